@@ -1,0 +1,244 @@
+// STAND-IN: not the real DeviceLib. Plain in-process stand-ins for the cabinet's instruments
+// (power supply, switching matrix, multimeter, calibrator, IO-Link master and module), with only
+// the members the program calls. They keep what the program sets; what only hardware can
+// produce comes from the bench file (Bench.cs). Not connected, they throw ArgumentException, as
+// the program's device check expects of an absent instrument.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace DeviceLib
+{
+    /// <summary>Common connect state of the stand-ins.</summary>
+    public abstract class Geraet
+    {
+        protected readonly string adresse;
+        protected bool verbunden;
+
+        protected Geraet(string adresse) { this.adresse = adresse; }
+
+        public virtual void Connect()
+        {
+            Bench.laden();
+            verbunden = true;
+        }
+
+        public virtual void Disconnect() { verbunden = false; }
+
+        protected void pruefe_verbindung()
+        {
+            if (!verbunden) throw new ArgumentException(GetType().Name + " (" + adresse + "): keine Verbindung");
+        }
+    }
+
+    /// <summary>Switching matrix: remembers its closed crosspoints.</summary>
+    public class LXI_Matrix : Geraet
+    {
+        public readonly HashSet<Tuple<int, int>> crosspoints = new HashSet<Tuple<int, int>>();
+
+        public LXI_Matrix(string ip, int port) : base(ip + ":" + port) { }
+
+        public void Reset()
+        {
+            pruefe_verbindung();
+            crosspoints.Clear();
+        }
+
+        public void Identifikation(ref string antwort)
+        {
+            pruefe_verbindung();
+            antwort = "LXI Matrix Stand-in " + adresse;
+        }
+
+        public void Set_Corsspoint(int y, int x, bool schliessen)
+        {
+            pruefe_verbindung();
+            if (schliessen) crosspoints.Add(Tuple.Create(y, x));
+            else crosspoints.Remove(Tuple.Create(y, x));
+        }
+    }
+
+    /// <summary>Dual power supply; the measured current comes from the bench (netzteil.strom.N).</summary>
+    public class cls_Netzteil : Geraet
+    {
+        readonly double[] strom_grenze = new double[2];
+        readonly bool[] ein = new bool[2];
+
+        cls_Netzteil(string adresse) : base(adresse) { }
+
+        public static cls_Netzteil Create(string[] parameter)
+        {
+            if (parameter[0] != "ttipl303") throw new ArgumentException("Unbekanntes Netzteil: " + parameter[0]);
+            return new cls_Netzteil(string.Join(":", parameter.Skip(1)));
+        }
+
+        public bool isAktiv()
+        {
+            pruefe_verbindung();
+            return true;
+        }
+
+        public void Reset()
+        {
+            pruefe_verbindung();
+            for (int k = 0; k < 2; k++)
+            {
+                ein[k] = false;
+                strom_grenze[k] = 0;
+                Bench.netzteil_spannung[k] = 0;
+            }
+        }
+
+        public void setSpannung(double spannung, int kanal)
+        {
+            pruefe_verbindung();
+            Bench.netzteil_spannung[kanal] = spannung;
+        }
+
+        public void setStrom(double strom, int kanal)
+        {
+            pruefe_verbindung();
+            strom_grenze[kanal] = strom;
+        }
+
+        public void PowerOn(int kanal) { pruefe_verbindung(); ein[kanal] = true; }
+
+        public void PowerOff(int kanal) { pruefe_verbindung(); ein[kanal] = false; }
+
+        /// <summary>0 with the output off; else the bench current, limited by the set current.</summary>
+        public double getStromGemessen(int kanal)
+        {
+            pruefe_verbindung();
+            if (!ein[kanal]) return 0;
+            return Math.Min(Bench.zahl("netzteil.strom." + kanal), strom_grenze[kanal]);
+        }
+    }
+
+    /// <summary>Multimeter: only connect and reset are called.</summary>
+    public class cls_Multimeter : Geraet
+    {
+        cls_Multimeter(string adresse) : base(adresse) { }
+
+        public static cls_Multimeter Create(string[] parameter)
+        {
+            if (parameter[0] != "keithley2000") throw new ArgumentException("Unbekanntes Multimeter: " + parameter[0]);
+            return new cls_Multimeter(string.Join(",", parameter.Skip(1)));
+        }
+
+        public void Reset() { pruefe_verbindung(); }
+    }
+
+    /// <summary>Calibrator: its resistance or voltage output feeds the bench tables.</summary>
+    public class cls_kalibrator : Geraet
+    {
+        cls_kalibrator(string adresse) : base(adresse) { }
+
+        public static cls_kalibrator Create(string[] parameter)
+        {
+            if (parameter[0] != "martel3001") throw new ArgumentException("Unbekannter Kalibrator: " + parameter[0]);
+            return new cls_kalibrator(string.Join(",", parameter.Skip(1)));
+        }
+
+        public string GetVersion() { return "Kalibrator Stand-in " + adresse; }
+
+        public void Reset()
+        {
+            pruefe_verbindung();
+            Bench.kalibrator_ein = false;
+            Bench.kalibrator_ohm = 0;
+            Bench.kalibrator_volt = 0;
+        }
+
+        public void setOhmAusgang(double ohm) { pruefe_verbindung(); Bench.kalibrator_ohm = ohm; Bench.kalibrator_volt = 0; }
+
+        public void setSpannungAusgang(double volt) { pruefe_verbindung(); Bench.kalibrator_volt = volt; Bench.kalibrator_ohm = 0; }
+
+        public void setOutputEnable() { pruefe_verbindung(); Bench.kalibrator_ein = true; }
+
+        public void setOutputDisable() { pruefe_verbindung(); Bench.kalibrator_ein = false; }
+    }
+
+    /// <summary>
+    /// IO-Link master with one module. A read returns, in this order: a bench table (a value
+    /// following an instrument setting), what the program wrote, the bench's initial content
+    /// (iolink.0xII.S). An index with none of them answers with an error, as a module does.
+    /// </summary>
+    public class cls_IOLink : Geraet
+    {
+        readonly Dictionary<string, byte[]> speicher = new Dictionary<string, byte[]>();
+
+        public cls_IOLink() : base("USB") { }
+
+        static string schluessel(int index, int subindex)
+        {
+            return "iolink.0x" + index.ToString("x2") + "." + subindex;
+        }
+
+        public bool isAktiv() { return verbunden; }
+
+        public void waitReady(uint timeout_ms) { pruefe_verbindung(); }
+
+        public void ReadDeviceData(int index, int subindex, ref byte[] daten)
+        {
+            pruefe_verbindung();
+            string key = schluessel(index, subindex);
+            string bench = Bench.text(key);
+            byte[] wert;
+            if (bench != null && bench.StartsWith("@")) wert = Bench.bytes(key);
+            else if (!speicher.TryGetValue(key, out wert)) wert = Bench.bytes(key);
+            if (wert == null) throw new ArgumentException("IO-Link: Index 0x" + index.ToString("X2") + "/" + subindex + " nicht vorhanden");
+            daten = (byte[])wert.Clone();
+        }
+
+        public void WriteDeviceData(int index, int subindex, byte[] daten)
+        {
+            pruefe_verbindung();
+            speicher[schluessel(index, subindex)] = (byte[])daten.Clone();
+        }
+
+        /// <summary>Process input data from the bench (prozessdaten); output data is kept.</summary>
+        public void ProcessData(byte[] ausgang, ref byte[] eingang)
+        {
+            pruefe_verbindung();
+            if (ausgang != null) speicher["prozessdaten.aus"] = (byte[])ausgang.Clone();
+            eingang = Bench.bytes("prozessdaten") ?? new byte[0];
+        }
+    }
+
+    /// <summary>
+    /// The module's factory mode: opened by writing the unlock code to index 0x60, closed by
+    /// writing zeros there; "unlocked" is read back from the module.
+    /// </summary>
+    public class cls_ValdalioIOLinkDevice
+    {
+        static readonly byte[] entriegeln = { 0x46, 0x41, 0x43, 0x54 };
+
+        public void Init(cls_IOLink master)
+        {
+            byte[] daten = new byte[0];
+            master.ReadDeviceData(0x10, 0, ref daten);
+        }
+
+        public bool istEntriegelt(cls_IOLink master)
+        {
+            string daten = "";
+            return istEntriegelt(master, ref daten);
+        }
+
+        public bool istEntriegelt(cls_IOLink master, ref string antwort)
+        {
+            if (!master.isAktiv()) throw new ArgumentException("IO-Link: keine Verbindung");
+            byte[] daten = new byte[0];
+            try { master.ReadDeviceData(0x60, 0, ref daten); }
+            catch (ArgumentException) { daten = new byte[0]; }
+            antwort = BitConverter.ToString(daten);
+            return daten.Any(b => b != 0);
+        }
+
+        public void setFactoryMode(cls_IOLink master, Form hauptfenster)
+        {
+            master.WriteDeviceData(0x60, 0, entriegeln);
+        }
+    }
+}
