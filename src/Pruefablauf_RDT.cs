@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.Reflection;
-using OutputMagic;
 using IO_Adapter;
 using DeviceLib;
 using System.Threading;
@@ -16,8 +15,6 @@ using Pruefsystem.Editoren.artikel;
 using Pruefsystem;
 using System.Net.Mail;
 using System.Net.Sockets;
-using ValdalioInc.Common;
-using ValdalioInc.Device;
 
 
 namespace Pruefsystem

@@ -12,14 +12,11 @@ namespace Pruefsystem
     using System.Threading;
     using Pruefsystem.Editoren;
 
-    using DataMatrix;
-    using DataMatrix.net;
 
     using DeviceLib;
 
 
     // Neue
-    using DeviceLib.DeviceControl;
     using IO_Adapter;
     using System.Drawing;
 
@@ -818,7 +815,7 @@ namespace Pruefsystem
                 Hauptfenster.add_debug_log("Speichern");
                 // The tolerance's lower limit for pruefindex is used here as a delay in ms, not as
                 // a limit.
-                Thread.Sleep(prf_allg.get_toleranz(pruefindex).toleranz_von);
+                Thread.Sleep(prf_allg.get_toleranz(pruefindex).Item4);
 
                 byte[] speichern = {0xA5};
                 gerate.dev_IOlink.WriteDeviceData(0x61, 0, speichern);
@@ -1065,7 +1062,7 @@ namespace Pruefsystem
 
             gerate.dev_netzteil.PowerOn(0);
             Hauptfenster.add_debug_log("Schalte Netzteil Kanal 0 ein");
-            Thread.Sleep(prf_allg.get_toleranz(pruef_index).toleranz_von);
+            Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
             try
             {
                 double dummy = 0;
@@ -1120,7 +1117,7 @@ namespace Pruefsystem
             gerate.dev_netzteil.PowerOn(0);
             Hauptfenster.add_debug_log("Schalte Netzteil Kanal 0 ein");
 
-            Thread.Sleep(prf_allg.get_toleranz(pruef_index).toleranz_von);
+            Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
             try
             {
                 Thread.Sleep(1000);
@@ -1169,7 +1166,7 @@ namespace Pruefsystem
 
             gerate.dev_netzteil.PowerOn(0);
             Hauptfenster.add_debug_log("Schalte Netzteil Kanal 0 ein");
-            Thread.Sleep(prf_allg.get_toleranz(pruef_index).toleranz_von);
+            Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
 
             try
             {
@@ -1235,7 +1232,7 @@ namespace Pruefsystem
 
             try
             {
-                bool ergebnis = prf_allg.factorymode_open(prf_allg.get_toleranz(pruef_index).toleranz_von);
+                bool ergebnis = prf_allg.factorymode_open(prf_allg.get_toleranz(pruef_index).Item4);
                 return prf_allg.add_pruefergebnis(pruef_index, ergebnis, "");
             }
             catch (Exception e)
@@ -1313,7 +1310,7 @@ namespace Pruefsystem
                 byte[] daten_aus = { 0x04 };
                 Hauptfenster.add_debug_log("dev_IOlink.WriteDeviceData: 0x6A, 0, 0x04");
                 prf_allg.write_io_link(0x6A, 0, daten_aus);
-                Thread.Sleep(prf_allg.get_toleranz(7).toleranz_von);
+                Thread.Sleep(prf_allg.get_toleranz(7).Item4);
                 Thread.Sleep(100);
                 Hauptfenster.add_debug_log("LED Auswertung AUS");
                 if (Hauptfenster.FT && gerate.dev_led.eyeVision_pruefung_xml(Hauptfenster.config_dir + "Led_aus_ft.xml") == false)
@@ -1338,7 +1335,7 @@ namespace Pruefsystem
                 byte[] daten_v24_gruen = { 0x01 };
                 Hauptfenster.add_debug_log("dev_IOlink.WriteDeviceData: 0x6A, 0, 0x01");
                 prf_allg.write_io_link(0x6A, 0, daten_v24_gruen);
-                Thread.Sleep(prf_allg.get_toleranz(8).toleranz_von);
+                Thread.Sleep(prf_allg.get_toleranz(8).Item4);
                 Thread.Sleep(100);
                 Hauptfenster.add_debug_log("LED Auswertung V24 Gruen");
                 if (Hauptfenster.FT && gerate.dev_led.eyeVision_pruefung_xml(Hauptfenster.config_dir + "Led_V24_Gruen_ft.xml") == false)
@@ -1362,7 +1359,7 @@ namespace Pruefsystem
                 Hauptfenster.add_debug_log("dev_IOlink.WriteDeviceData: 0x6A, 0, 0x02");
                 byte[] daten_v24_rot = { 0x02 };
                 prf_allg.write_io_link(0x6A, 0, daten_v24_rot);
-                Thread.Sleep(prf_allg.get_toleranz(9).toleranz_von);
+                Thread.Sleep(prf_allg.get_toleranz(9).Item4);
                 Thread.Sleep(100);
                 Hauptfenster.add_debug_log("LED Auswertung V24 ROT");
                 if (Hauptfenster.FT && gerate.dev_led.eyeVision_pruefung_xml(Hauptfenster.config_dir + "Led_V24_Rot_ft.xml") == false)
@@ -1386,7 +1383,7 @@ namespace Pruefsystem
                 Hauptfenster.add_debug_log("dev_IOlink.WriteDeviceData: 0x6A, 0, 0x03");
                 byte[] daten_v26_gruen = { 0x03 };
                 prf_allg.write_io_link(0x6A, 0, daten_v26_gruen);
-                Thread.Sleep(prf_allg.get_toleranz(10).toleranz_von);
+                Thread.Sleep(prf_allg.get_toleranz(10).Item4);
                 Thread.Sleep(100);
                 Hauptfenster.add_debug_log("LED Auswertung V26 Gruen");
                 if (Hauptfenster.FT && gerate.dev_led.eyeVision_pruefung_xml(Hauptfenster.config_dir + "Led_V26_Gruen_ft.xml") == false)
@@ -1407,7 +1404,7 @@ namespace Pruefsystem
                 Hauptfenster.add_debug_log("dev_IOlink.WriteDeviceData: 0x6A, 0, 0x00");
                 byte[] daten_ende = { 0x00 };
                 prf_allg.write_io_link(0x6A, 0, daten_ende);
-                Thread.Sleep(prf_allg.get_toleranz(11).toleranz_von);
+                Thread.Sleep(prf_allg.get_toleranz(11).Item4);
                 prf_allg.add_pruefergebnis(11, 1d, "");
 
                 Hauptfenster.add_debug_log("LED Auswertung Fertig");
@@ -1573,7 +1570,7 @@ namespace Pruefsystem
             Hauptfenster.add_debug_log("Schalte Netzteil Kanal 0 ein");
             try
             {
-                Thread.Sleep(prf_allg.get_toleranz(6).toleranz_von);
+                Thread.Sleep(prf_allg.get_toleranz(6).Item4);
 
                 prf_allg.factorymode_close();
                 bool entsperrt = ioLinkdevice.istEntriegelt(gerate.dev_IOlink);
@@ -1938,8 +1935,8 @@ namespace Pruefsystem
                 pruef_index = 3;
 
                 prf_allg.set_relais_2_4(true);
-                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).toleranz_von.ToString());
-                Thread.Sleep(prf_allg.get_toleranz(pruef_index).toleranz_von);
+                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).Item4.ToString());
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
 
 
                 dummy1 = read_prozessdaten_value_in_Celius();
@@ -1971,8 +1968,8 @@ namespace Pruefsystem
                 prf_allg.write_io_link(0x47, 0, input);
 
 
-                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).toleranz_von.ToString());
-                Thread.Sleep(prf_allg.get_toleranz(pruef_index).toleranz_von);
+                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).Item4.ToString());
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
 
                 dummy1 = read_prozessdaten_value_in_Celius();
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, dummy1, "°C"));
@@ -1995,8 +1992,8 @@ namespace Pruefsystem
                 gerate.dev_kalibrator.setSpannungAusgang((prf_allg.get_paramter(38) / 1000));
                 gerate.dev_kalibrator.setOutputEnable();
 
-                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).toleranz_von.ToString());
-                Thread.Sleep(prf_allg.get_toleranz(pruef_index).toleranz_von);
+                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).Item4.ToString());
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
 
                 dummy1 = read_prozessdaten_value_in_Celius();
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, dummy1, "°C"));
@@ -2150,8 +2147,8 @@ namespace Pruefsystem
                 Hauptfenster.add_debug_log("Setze Spannung auf :  " + value_changed.ToString());
                 set_spannung_dual(value_changed);                
 
-                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).toleranz_von.ToString());
-                Thread.Sleep(prf_allg.get_toleranz(pruef_index).toleranz_von);
+                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).Item4.ToString());
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
                 daten = new byte[2];
                 gerate.dev_IOlink.ReadDeviceData(0x45, 0, ref daten);
                 Hauptfenster.add_debug_log("Lese Daten von 0x45:  " + BitConverter.ToString(daten, 0));
@@ -2175,8 +2172,8 @@ namespace Pruefsystem
                 Hauptfenster.add_debug_log("Setze Spannung auf :  " + value_changed.ToString());
                 set_spannung_dual(value_changed);
 
-                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).toleranz_von.ToString());
-                Thread.Sleep(prf_allg.get_toleranz(pruef_index).toleranz_von);
+                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).Item4.ToString());
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
                 daten = new byte[2];
                 gerate.dev_IOlink.ReadDeviceData(0x45, 0, ref daten);
                 Hauptfenster.add_debug_log("Lese Daten von 0x45:  " + BitConverter.ToString(daten, 0));
@@ -2200,8 +2197,8 @@ namespace Pruefsystem
                 Hauptfenster.add_debug_log("Setze Spannung auf :  " + value_changed.ToString());
                 set_spannung_dual(value_changed);
 
-                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).toleranz_von.ToString());
-                Thread.Sleep(prf_allg.get_toleranz(pruef_index).toleranz_von);
+                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).Item4.ToString());
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
                 daten = new byte[2];
                 gerate.dev_IOlink.ReadDeviceData(0x45, 0, ref daten);
                 Hauptfenster.add_debug_log("Lese Daten von 0x45:  " + BitConverter.ToString(daten, 0));
@@ -2222,8 +2219,8 @@ namespace Pruefsystem
                 set_spannung_dual(value_changed);
 
 
-                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).toleranz_von.ToString());
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von);
+                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).Item4.ToString());
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4);
                 daten = new byte[2];
                 gerate.dev_IOlink.ReadDeviceData(0x45, 0, ref daten);
                 Hauptfenster.add_debug_log("Lese Daten von 0x45:  " + BitConverter.ToString(daten, 0));
@@ -2355,7 +2352,7 @@ namespace Pruefsystem
 
                 bool erg_all = false;
 
-                Thread.Sleep(prf_allg.get_toleranz(pruef_index).toleranz_von);
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
                 Thread.Sleep(100);
                 Hauptfenster.add_debug_log("LED Auswertung Bootloader Gruen LED2");
                 if (gerate.dev_led.eyeVision_pruefung_xml(Hauptfenster.config_dir + "Led_bootloader_Gruen2_hft.xml") == false)
@@ -2398,7 +2395,7 @@ namespace Pruefsystem
 
 
                 erg_all = false;
-                Thread.Sleep(prf_allg.get_toleranz(pruef_index).toleranz_von);
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
                 Thread.Sleep(100);
                 Hauptfenster.add_debug_log("LED Auswertung Bootloader Gruen LED1");
                 if (gerate.dev_led.eyeVision_pruefung_xml(Hauptfenster.config_dir + "Led_bootloader_Gruen1_hft.xml") == false)
@@ -2506,8 +2503,8 @@ namespace Pruefsystem
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, true, ""));
                 pruef_index++;
 
-                Thread.Sleep(prf_allg.get_toleranz(pruef_index).toleranz_von);
-                bool entsperrt = prf_allg.factorymode_open(prf_allg.get_toleranz(pruef_index).toleranz_von);
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
+                bool entsperrt = prf_allg.factorymode_open(prf_allg.get_toleranz(pruef_index).Item4);
 
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, ioLinkdevice.istEntriegelt(gerate.dev_IOlink), ""));
                 prf_allg.wait_IO_Link_ready(3000);
@@ -2534,7 +2531,7 @@ namespace Pruefsystem
 
                 Hauptfenster.add_debug_log("Write DeviceTyp Typ E");
                 byte[] switch_0x0E = { 0x0E };
-                double ergebnis_mode = prf_allg.switch_mode(switch_0x0E, prf_allg.get_toleranz(pruef_index).toleranz_von, 3);
+                double ergebnis_mode = prf_allg.switch_mode(switch_0x0E, prf_allg.get_toleranz(pruef_index).Item4, 3);
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, ergebnis_mode, ""));
                 pruef_index++;
 
@@ -2550,7 +2547,7 @@ namespace Pruefsystem
                 gerate.dev_kalibrator.setOutputEnable();
                 pruef_index++;
 
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, "");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, "");
 
                 Hauptfenster.add_debug_log("Messwert ");
                 messwert_M1 = read_aux_adc_raw_value_MW(System.Convert.ToInt32(prf_allg.get_paramter(93)), System.Convert.ToInt32(prf_allg.get_paramter(94)));
@@ -2572,7 +2569,7 @@ namespace Pruefsystem
 
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, true, ""));
                 pruef_index++;
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, "");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, "");
 
                 Hauptfenster.add_debug_log("Messwert 2 ");
                 messwert_M2 = read_aux_adc_raw_value_MW(System.Convert.ToInt32(prf_allg.get_paramter(93)), System.Convert.ToInt32(prf_allg.get_paramter(94)));
@@ -2650,7 +2647,7 @@ namespace Pruefsystem
                 gerate.dev_kalibrator.setOutputEnable();
                 pruef_index++;
 
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, "");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, "");
                 Hauptfenster.add_debug_log("Messwert ");
                 messwert_M1 = read_main_adc_raw_value();
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, true, ""));
@@ -2664,7 +2661,7 @@ namespace Pruefsystem
                 gerate.dev_kalibrator.setOutputEnable();
                 pruef_index++;
 
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, "");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, "");
                 Hauptfenster.add_debug_log("Messwert ");
                 messwert_M2 = read_main_adc_raw_value();
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, true, ""));
@@ -2722,11 +2719,11 @@ namespace Pruefsystem
                 byte[] switch_0x0F = { 0x0F };
                 // Switches the measuring type to R after the negative source is already applied,
                 // so the first R reading follows the switch.
-                ergebnis_mode = prf_allg.switch_mode(switch_0x0F, prf_allg.get_toleranz(pruef_index).toleranz_von, 3);
+                ergebnis_mode = prf_allg.switch_mode(switch_0x0F, prf_allg.get_toleranz(pruef_index).Item4, 3);
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, ergebnis_mode, ""));
                 pruef_index++;
 
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, "");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, "");
                 Hauptfenster.add_debug_log("Messwert ");
                 messwert_M1 = read_main_adc_raw_value();
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, true, ""));
@@ -2740,7 +2737,7 @@ namespace Pruefsystem
                 gerate.dev_kalibrator.setOutputEnable();
                 pruef_index++;
 
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, "");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, "");
                 Hauptfenster.add_debug_log("Messwert ");
                 messwert_M2 = read_main_adc_raw_value();
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, true, ""));
@@ -2808,7 +2805,7 @@ namespace Pruefsystem
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, geschrieben, ""));
 
                 // Gives the module time to finish the commit before pruefung_reset removes power.
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, " bis Speicherung durchgeführt ist.");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, " bis Speicherung durchgeführt ist.");
 
                 prf_allg.pruefung_reset();
 
@@ -2971,7 +2968,7 @@ namespace Pruefsystem
                     prf_allg.set_relais_100Ohm(true);
                 }
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, true, ""));
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, "");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, "");
 
 
                 pruef_index++;
@@ -2989,7 +2986,7 @@ namespace Pruefsystem
 
 
 
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, " bis Messung startet.");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, " bis Messung startet.");
                 dummy1 = read_prozessdaten_value_in_Celius();
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, dummy1, "°C"));
                 pruef_index++;
@@ -3015,13 +3012,13 @@ namespace Pruefsystem
                     prf_allg.set_relais_120Ohm(true);
                 }
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, true, ""));
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, "");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, "");
 
                 pruef_index++;
 
 
 
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, " bis Messung startet.");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, " bis Messung startet.");
                 dummy1 = read_prozessdaten_value_in_Celius();
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, dummy1, "°C"));
                 set_speise_ohm(false);
@@ -3046,7 +3043,7 @@ namespace Pruefsystem
                 pruef_index++;
 
 
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, " bis Messung startet.");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, " bis Messung startet.");
                 dummy1 = read_prozessdaten_value_in_Celius();
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, dummy1, "°C"));
                 pruef_index++;
@@ -3070,7 +3067,7 @@ namespace Pruefsystem
                 gerate.dev_kalibrator.setSpannungAusgang(prf_allg.get_paramter(53)/ -1000);
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, true, ""));
                 gerate.dev_kalibrator.setOutputEnable();
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, "");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, "");
 
                 pruef_index++;
 
@@ -3079,12 +3076,12 @@ namespace Pruefsystem
 
                 Hauptfenster.add_debug_log("Umschalten auf Type E");
                 byte[] switch_0x1D = { 0x0E };
-                double tmp = prf_allg.switch_mode(switch_0x1D, prf_allg.get_toleranz(pruef_index).toleranz_von, 3);
+                double tmp = prf_allg.switch_mode(switch_0x1D, prf_allg.get_toleranz(pruef_index).Item4, 3);
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, tmp, ""));
 
                 pruef_index++;
 
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, " bis Messung startet.");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, " bis Messung startet.");
                 dummy1 = read_prozessdaten_value_in_Celius();
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, dummy1, "°C"));
 
@@ -3103,12 +3100,12 @@ namespace Pruefsystem
                 gerate.dev_kalibrator.setSpannungAusgang(prf_allg.get_paramter(54) / 1000);
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, true, ""));
                 gerate.dev_kalibrator.setOutputEnable();
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, "");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, "");
 
 
                 pruef_index++;
 
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, " bis Messung startet.");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, " bis Messung startet.");
                 dummy1 = read_prozessdaten_value_in_Celius();
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, dummy1, "°C"));
                 set_speise_spannung(false, false);
@@ -3126,7 +3123,7 @@ namespace Pruefsystem
                 gerate.dev_kalibrator.setSpannungAusgang(prf_allg.get_paramter(55)/ -1000);
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, true, ""));
                 gerate.dev_kalibrator.setOutputEnable();
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, "");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, "");
 
                 pruef_index++;
 
@@ -3135,14 +3132,14 @@ namespace Pruefsystem
 
                 Hauptfenster.add_debug_log("Umschalten auf Type R");
                 byte[] switch1_0x1F = { 0x0F };
-                tmp = prf_allg.switch_mode(switch1_0x1F, prf_allg.get_toleranz(pruef_index).toleranz_von, 3);
+                tmp = prf_allg.switch_mode(switch1_0x1F, prf_allg.get_toleranz(pruef_index).Item4, 3);
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, tmp, ""));
                 // Writes type R to 0x44 as well, so that the read after the reset checks it was
                 // stored.
                 prf_allg.write_io_link(0x44, 0, switch1_0x1F);
                 pruef_index++;
 
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, " bis Messung startet.");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, " bis Messung startet.");
                 dummy1 = read_prozessdaten_value_in_Celius();
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, dummy1, "°C"));
                 set_speise_spannung(false, false);
@@ -3161,12 +3158,12 @@ namespace Pruefsystem
                 gerate.dev_kalibrator.setSpannungAusgang(prf_allg.get_paramter(56) / 1000);
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, true, ""));
                 gerate.dev_kalibrator.setOutputEnable();
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, "");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, "");
 
 
                 pruef_index++;
 
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, " bis Messung startet.");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, " bis Messung startet.");
                 dummy1 = read_prozessdaten_value_in_Celius();
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, dummy1, "°C"));
                 set_speise_spannung(false, false);
@@ -3179,7 +3176,7 @@ namespace Pruefsystem
                 prf_allg.reset_device(false, false, true);
                 prf_allg.wait_IO_Link_ready(3000);
                 erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, true, ""));
-                prf_allg.warten(prf_allg.get_toleranz(pruef_index).toleranz_von, " Warten bis bereit.");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, " Warten bis bereit.");
                 pruef_index++;
 
 

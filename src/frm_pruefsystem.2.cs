@@ -838,6 +838,15 @@ namespace Pruefsystem
 
 
 
+        /// <summary>
+        /// Writes the device mode byte to the parameter server address: index is the high byte,
+        /// subindex the low byte (0x4400 -> index 0x44, subindex 0x00, as switch_mode reads back).
+        /// </summary>
+        public void setParameterServer_DeviceMode(cls_IOLink master, uint adresse, byte modus)
+        {
+            master.WriteDeviceData((int)(adresse >> 8), (int)(adresse & 0xFF), new byte[] { modus });
+        }
+
         private void fuelle_geraete_name()
         {
             add_debug_log("Start");
@@ -923,9 +932,9 @@ namespace Pruefsystem
                 }
 
                 hwd_schrank_geraete.dev_led.eyeVision_disconnect();
-                // Because && binds tighter than ||, this reads as (connect failed and not ignored)
-                // or manual. As a result, a failed connect is reported as connected.
-                if (hwd_schrank_geraete.dev_led.eyeVision_connect() == false && TSM_IgnorLED.Checked == false || TSM_manuelLED.Checked == true)
+                // The LED row counts as connected when the camera connects or either LED override
+                // menu item is checked, as in verbinde_device.
+                if (hwd_schrank_geraete.dev_led.eyeVision_connect() == true || TSM_IgnorLED.Checked == true || TSM_manuelLED.Checked == true)
                     device_status.Items.Add("Verbindung hergestellt");
                 else
                     device_status.Items.Add(hwd_schrank_geraete.dev_led.eyeVision_connect());

@@ -1,10 +1,8 @@
-using DataMatrix.net;
 using System;
 using System.Drawing.Imaging;
 using System.Threading;
 using System.Windows.Forms;
 
-using DeviceLib.devices;
 using BIB_Schichtfuehrer;
 using System.Text;
 using DeviceLib;

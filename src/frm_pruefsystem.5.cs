@@ -1,13 +1,10 @@
 using BIB_Schichtfuehrer;
-using DataMatrix.net;
 using DeviceLib;
 using EyeVisionDLL;
 using IO_Adapter;
 using Pruefsystem.Dialoge;
 using Pruefsystem.Editoren;
-using Pruefsystem.Editorn;
 using Pruefsystem.Global;
-using Pruefsystem.Schwingversuch;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -174,18 +171,18 @@ namespace Pruefsystem
 		private void trm_device_Tick(object sender, EventArgs e)
 		{
 			// teiler cycles through 0 to 111 and wraps, i.e. 112 distinct values.
-			if (this.teiler != 111u)
+			if (this.teiler != 111)
 			{
-				this.teiler += 1u;
+				this.teiler += 1;
 			}
 			else
 			{
-				this.teiler = 0u;
+				this.teiler = 0;
 			}
 			if (this.pruefung_laeuft)
 			{
 				// pruef_sec counts ticks while a test runs, so its unit is the timer interval.
-				this.pruef_sec += 1u;
+				this.pruef_sec += 1;
 			}
 			if (this.ignore_error)
 			{
@@ -299,11 +296,7 @@ namespace Pruefsystem
 			{
 				try
 				{
-					if (System.Deployment.Application.ApplicationDeployment.IsNetworkDeployed)
-					{
-						return System.Deployment.Application.ApplicationDeployment.CurrentDeployment.CurrentVersion.ToString();
-					}
-					return "Debug";
+					return version_deployment();
 				}
 				catch
 				{
@@ -317,6 +310,20 @@ namespace Pruefsystem
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// The deployment query stands in its own method: where System.Deployment is missing
+		/// (Mono), the TypeLoadException is raised when this method is compiled, inside the
+		/// caller's try, so version() answers with the assembly version.
+		/// </summary>
+		private string version_deployment()
+		{
+			if (System.Deployment.Application.ApplicationDeployment.IsNetworkDeployed)
+			{
+				return System.Deployment.Application.ApplicationDeployment.CurrentDeployment.CurrentVersion.ToString();
+			}
+			return "Debug";
 		}
 
 		private void datenbankToolStripMenuItem_Click(object sender, EventArgs e)

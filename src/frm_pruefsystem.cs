@@ -17,8 +17,6 @@ using System.Diagnostics;
 using System.Text.RegularExpressions;
 using EyeVisionDLL;
 using Pruefsystem.Editoren.artikel;
-using Pruefsystem.Auswertung;
-using Pruefsystem.Database;
 using BIB_Schichtfuehrer;
 
 
@@ -60,10 +58,10 @@ namespace Pruefsystem
         public bool ausgabe_Unterschrift = false;
         public bool ausgabe_Database = false;
         public bool ausgabe_File = false;
-        public bool ausgabe_murr_db = false;
-        public bool ausgabe_murr_db_enzel = false;
-        public bool ausgabe_murr_db_laser = false;
-        public bool ausgabe_murr_db_only_good = false;
+        public bool ausgabe_valdalio_db = false;
+        public bool ausgabe_valdalio_db_enzel = false;
+        public bool ausgabe_valdalio_db_laser = false;
+        public bool ausgabe_valdalio_db_only_good = false;
         public string ausgabe_data_adress = "";
         public string ausgabe_data_port = "";
         public string ausgabe_data_user = "";
@@ -76,13 +74,13 @@ namespace Pruefsystem
         public string ausgabe_mac_speicherort = "";
         string[] hash = new string[6];
 
-        public string Murr_DB_server = "192.168.0.13";
-        public string Murr_DB_Database = "mtsdb";
-        public string Murr_DB_UID = "root";
-        public string Murr_DB_PWD = "<db-password>";
-        public string Murr_DB_pruefgeraet_nr = "10";
-        public string Murr_DB_File_Pfad = @"C:\Users\pruefer\Documents\Fehler\";
-        public List<string> Murr_DB_Proc_Station = new List<string>();
+        public string Valdalio_DB_server = "192.168.0.13";
+        public string Valdalio_DB_Database = "mtsdb";
+        public string Valdalio_DB_UID = "root";
+        public string Valdalio_DB_PWD = "<db-password>";
+        public string Valdalio_DB_pruefgeraet_nr = "10";
+        public string Valdalio_DB_File_Pfad = @"C:\Users\pruefer\Documents\Fehler\";
+        public List<string> Valdalio_DB_Proc_Station = new List<string>();
 
         public string modul_infos_VendorName;
         public string modul_infos_VendorText;
@@ -330,10 +328,10 @@ namespace Pruefsystem
             frm_serial serial = new frm_serial(this);
             frm_device_check geräte_check = new frm_device_check(this,false);
 
-            Murr_DB_Proc_Station = new List<string>();
-            Murr_DB_Proc_Station.Add("51");
-            Murr_DB_Proc_Station.Add("52");
-            Murr_DB_Proc_Station.Add("53");
+            Valdalio_DB_Proc_Station = new List<string>();
+            Valdalio_DB_Proc_Station.Add("51");
+            Valdalio_DB_Proc_Station.Add("52");
+            Valdalio_DB_Proc_Station.Add("53");
 
             // The "u" format gives a sortable timestamp such as "2000-01-02 03:04:05Z"; colons
             // become underscores and the space is removed, giving a file-name-safe

@@ -972,6 +972,12 @@ namespace Pruefsystem
         /// The fixed 200 ms before and 500 ms after are added to timeout. Any exception from
         /// waitReady is reported as false.
         /// </summary>
+        /// <summary>Wartet mit dem Timeout aus Parameterzeile 97.</summary>
+        public bool wait_IO_Link_ready()
+        {
+            return wait_IO_Link_ready(Convert.ToUInt16(get_paramter(97)));
+        }
+
         public bool wait_IO_Link_ready(uint timeout)
         {
             try
@@ -1233,7 +1239,16 @@ namespace Pruefsystem
         /// pruefung_reset and only a log entry is written. There are at most 3 passes, and retries
         /// after the first are always hardware-only.
         /// </summary>
-        public void reset_device(bool hard, bool soft, bool werkseinstellungen, int y1, int y2 = -1)
+        /// <summary>
+        /// Werkseinstellungen mit der RTD-Verdrahtung (y1 = 2, y2 = 4), wie die TH-Abläufe an
+        /// denselben Stellen reset_device(false, false, true) aufrufen.
+        /// </summary>
+        public void reset_device()
+        {
+            reset_device(false, false, true, 2, 4);
+        }
+
+        public void reset_device(bool hard, bool soft, bool werkseinstellungen, int y1 = 2, int y2 = -1)
         {
             int retrys = 2;
             bool hws = hard;
