@@ -27,13 +27,13 @@ namespace DeviceLib
 
         /// <summary>
         /// PRUEF_BENCH names the file; otherwise stubs/bench.txt is searched upwards from the
-        /// assembly's folder (the repo layout puts it beside src/bin/...).
+        /// program folder (the repo layout puts it beside src/bin/...).
         /// </summary>
         public static string pfad()
         {
             string env = Environment.GetEnvironmentVariable("PRUEF_BENCH");
             if (!string.IsNullOrEmpty(env)) return env;
-            DirectoryInfo dir = new DirectoryInfo(Path.GetDirectoryName(typeof(Bench).Assembly.Location));
+            DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (dir != null)
             {
                 string kandidat = Path.Combine(dir.FullName, "stubs", "bench.txt");

@@ -32,7 +32,7 @@ namespace Pruefsystem.Global
             csb.UserID = uid;
             csb.Password = pwd;
             csb.Database = database;
-            csb.SslMode = MySqlSslMode.None;
+            csb.SslMode = MySqlSslMode.Disabled;
             csb.ConnectionTimeout = 5;
             verbindung = csb.ConnectionString;
             this.station_nr = station_nr;
