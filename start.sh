@@ -4,8 +4,13 @@
 # configuration's folders are relative to it). Without a display it runs under xvfb-run.
 set -e
 repo="$(cd "$(dirname "$0")" && pwd)"
-[ -d ~/Pruef_config_iolink ] || cp -r "$repo/Pruef_config_iolink" ~/
-mkdir -p ~/Pruef_config_iolink/Ergebnisse
+if [ ! -d ~/Pruef_config_iolink ]; then
+    cp -r "$repo/Pruef_config_iolink" ~/
+    # Mono finds files through relative paths only without backslashes; the output paths the
+    # program joins with "\" become absolute.
+    sed -i "s#Pruef_config_iolink/#$HOME/Pruef_config_iolink/#g" ~/Pruef_config_iolink/ausgabe.shsw
+fi
+mkdir -p ~/Pruef_config_iolink/Ergebnisse ~/Pruef_config_iolink/Fehler
 "$repo/stubs/eyevision_runtime.sh"
 cd ~
 export MONO_IOMAP=all LANG=de_DE.UTF-8
