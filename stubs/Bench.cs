@@ -14,13 +14,17 @@ namespace DeviceLib
 {
     public static class Bench
     {
-        //Zustand, den das Programm an den Geräten einstellt (für Tabellen über eine Einstellung)
+        //Zustand, den das Programm an den Geräten einstellt (für Tabellen und Bedingungen)
         public static double kalibrator_ohm;
         public static double kalibrator_volt;
         public static bool kalibrator_ein;
         public static double[] netzteil_spannung = new double[2];
+        public static bool[] netzteil_ein = new bool[2];
+        public static readonly HashSet<string> kreuzpunkte = new HashSet<string>();
+        public static readonly Dictionary<string, byte[]> modul = new Dictionary<string, byte[]>();
 
-        static Dictionary<string, string> werte = new Dictionary<string, string>();
+        // Zeilen der Bench-Datei in Dateireihenfolge: Schlüssel, Bedingungen, Wert
+        static List<Tuple<string, string[], string>> werte = new List<Tuple<string, string[], string>>();
         static DateTime geladen_zeit;
         static string geladen_pfad;
         static readonly object sperre = new object();
@@ -53,15 +57,23 @@ namespace DeviceLib
                     throw new ArgumentException("Bench-Datei nicht gefunden: " + datei);
                 DateTime zeit = File.GetLastWriteTimeUtc(datei);
                 if (datei == geladen_pfad && zeit == geladen_zeit) return;
-                Dictionary<string, string> neu = new Dictionary<string, string>();
+                List<Tuple<string, string[], string>> neu = new List<Tuple<string, string[], string>>();
                 foreach (string roh in File.ReadAllLines(datei))
                 {
                     string zeile = roh.Trim();
                     if (zeile == "" || zeile.StartsWith("#")) continue;
-                    int gleich = zeile.IndexOf('=');
+                    int gleich = zeile.IndexOf(" = ");
                     if (gleich < 1)
                         throw new ArgumentException("Bench-Datei unlesbar: " + zeile);
-                    neu[zeile.Substring(0, gleich).Trim().ToLowerInvariant()] = zeile.Substring(gleich + 1).Trim();
+                    string links = zeile.Substring(0, gleich).Trim().ToLowerInvariant();
+                    string[] bedingungen = new string[0];
+                    int klammer = links.IndexOf('[');
+                    if (klammer > 0)
+                    {
+                        bedingungen = links.Substring(klammer + 1).TrimEnd(']').Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(b => b.Trim()).ToArray();
+                        links = links.Substring(0, klammer).Trim();
+                    }
+                    neu.Add(Tuple.Create(links, bedingungen, zeile.Substring(gleich + 3).Trim()));
                 }
                 werte = neu;
                 geladen_pfad = datei;
@@ -69,12 +81,52 @@ namespace DeviceLib
             }
         }
 
-        public static string text(string schluessel)
+        /// <summary>The first line of that key whose conditions all hold, else null.</summary>
+        static Tuple<string, string[], string> treffer(string schluessel)
         {
             laden();
-            string wert;
+            schluessel = schluessel.ToLowerInvariant();
             lock (sperre)
-                return werte.TryGetValue(schluessel.ToLowerInvariant(), out wert) ? wert : null;
+                return werte.FirstOrDefault(w => w.Item1 == schluessel && w.Item2.All(bedingung));
+        }
+
+        public static string text(string schluessel)
+        {
+            Tuple<string, string[], string> t = treffer(schluessel);
+            return t == null ? null : t.Item3;
+        }
+
+        /// <summary>True when the value follows a setting now: a table, or a line with conditions.</summary>
+        public static bool ist_bedingt(string schluessel)
+        {
+            Tuple<string, string[], string> t = treffer(schluessel);
+            return t != null && (t.Item2.Length > 0 || t.Item3.StartsWith("@"));
+        }
+
+        /// <summary>
+        /// A condition on what the program set: "spannung&lt;18" / "spannung&gt;30" (sum of the
+        /// supply channels that are on), "4/21" (crosspoint y 4, x 21 closed), "!4/21" (open),
+        /// "0x48.0=01" (the module's index 0x48/0 holds these bytes).
+        /// </summary>
+        static bool bedingung(string b)
+        {
+            if (b.StartsWith("!")) return !bedingung(b.Substring(1));
+            if (b.StartsWith("spannung"))
+            {
+                double u = Enumerable.Range(0, 2).Where(k => netzteil_ein[k]).Sum(k => netzteil_spannung[k]);
+                double grenze = double.Parse(b.Substring(9), CultureInfo.InvariantCulture);
+                return b[8] == '<' ? u < grenze : u > grenze;
+            }
+            if (b.StartsWith("0x"))
+            {
+                string[] teile = b.Split('=');
+                byte[] inhalt;
+                lock (modul)
+                    if (!modul.TryGetValue("iolink." + teile[0], out inhalt)) return false;
+                return BitConverter.ToString(inhalt).Replace("-", "").ToLowerInvariant() == teile[1].Replace(" ", "");
+            }
+            lock (kreuzpunkte)
+                return kreuzpunkte.Contains(b);
         }
 
         public static double zahl(string schluessel)

@@ -32,17 +32,16 @@ namespace DeviceLib
         }
     }
 
-    /// <summary>Switching matrix: remembers its closed crosspoints.</summary>
+    /// <summary>Switching matrix: remembers its closed crosspoints ("y/x", in Bench.kreuzpunkte).</summary>
     public class LXI_Matrix : Geraet
     {
-        public readonly HashSet<Tuple<int, int>> crosspoints = new HashSet<Tuple<int, int>>();
 
         public LXI_Matrix(string ip, int port) : base(ip + ":" + port) { }
 
         public void Reset()
         {
             pruefe_verbindung();
-            crosspoints.Clear();
+            lock (Bench.kreuzpunkte) Bench.kreuzpunkte.Clear();
         }
 
         public void Identifikation(ref string antwort)
@@ -54,8 +53,11 @@ namespace DeviceLib
         public void Set_Corsspoint(int y, int x, bool schliessen)
         {
             pruefe_verbindung();
-            if (schliessen) crosspoints.Add(Tuple.Create(y, x));
-            else crosspoints.Remove(Tuple.Create(y, x));
+            lock (Bench.kreuzpunkte)
+            {
+                if (schliessen) Bench.kreuzpunkte.Add(y + "/" + x);
+                else Bench.kreuzpunkte.Remove(y + "/" + x);
+            }
         }
     }
 
@@ -63,7 +65,6 @@ namespace DeviceLib
     public class cls_Netzteil : Geraet
     {
         readonly double[] strom_grenze = new double[2];
-        readonly bool[] ein = new bool[2];
 
         cls_Netzteil(string adresse) : base(adresse) { }
 
@@ -84,7 +85,7 @@ namespace DeviceLib
             pruefe_verbindung();
             for (int k = 0; k < 2; k++)
             {
-                ein[k] = false;
+                Bench.netzteil_ein[k] = false;
                 strom_grenze[k] = 0;
                 Bench.netzteil_spannung[k] = 0;
             }
@@ -102,15 +103,15 @@ namespace DeviceLib
             strom_grenze[kanal] = strom;
         }
 
-        public void PowerOn(int kanal) { pruefe_verbindung(); ein[kanal] = true; }
+        public void PowerOn(int kanal) { pruefe_verbindung(); Bench.netzteil_ein[kanal] = true; }
 
-        public void PowerOff(int kanal) { pruefe_verbindung(); ein[kanal] = false; }
+        public void PowerOff(int kanal) { pruefe_verbindung(); Bench.netzteil_ein[kanal] = false; }
 
         /// <summary>0 with the output off; else the bench current, limited by the set current.</summary>
         public double getStromGemessen(int kanal)
         {
             pruefe_verbindung();
-            if (!ein[kanal]) return 0;
+            if (!Bench.netzteil_ein[kanal]) return 0;
             return Math.Min(Bench.zahl("netzteil.strom." + kanal), strom_grenze[kanal]);
         }
     }
@@ -160,14 +161,14 @@ namespace DeviceLib
     }
 
     /// <summary>
-    /// IO-Link master with one module. A read returns, in this order: a bench table (a value
-    /// following an instrument setting), what the program wrote, the bench's initial content
-    /// (iolink.0xII.S). An index with none of them answers with an error, as a module does.
+    /// IO-Link master with one module (its parameter memory is Bench.modul). A read returns, in
+    /// this order: a bench table or conditional line (a value following an instrument setting),
+    /// what the program wrote, the bench's initial content (iolink.0xII.S). The identification
+    /// written in factory mode to 0x80-0x87 is read back at 0x10-0x17. An index with none of them
+    /// answers with an error, as a module does.
     /// </summary>
     public class cls_IOLink : Geraet
     {
-        readonly Dictionary<string, byte[]> speicher = new Dictionary<string, byte[]>();
-
         public cls_IOLink() : base("USB") { }
 
         static string schluessel(int index, int subindex)
@@ -183,10 +184,11 @@ namespace DeviceLib
         {
             pruefe_verbindung();
             string key = schluessel(index, subindex);
-            string bench = Bench.text(key);
+            string key_geschrieben = index >= 0x10 && index <= 0x17 ? schluessel(index + 0x70, subindex) : key;
             byte[] wert;
-            if (bench != null && bench.StartsWith("@")) wert = Bench.bytes(key);
-            else if (!speicher.TryGetValue(key, out wert)) wert = Bench.bytes(key);
+            bool geschrieben;
+            lock (Bench.modul) geschrieben = Bench.modul.TryGetValue(key_geschrieben, out wert);
+            if (Bench.ist_bedingt(key) || !geschrieben) wert = Bench.bytes(key);
             if (wert == null) throw new ArgumentException("IO-Link: Index 0x" + index.ToString("X2") + "/" + subindex + " nicht vorhanden");
             daten = (byte[])wert.Clone();
         }
@@ -194,14 +196,21 @@ namespace DeviceLib
         public void WriteDeviceData(int index, int subindex, byte[] daten)
         {
             pruefe_verbindung();
-            speicher[schluessel(index, subindex)] = (byte[])daten.Clone();
+            lock (Bench.modul)
+            {
+                Bench.modul[schluessel(index, subindex)] = (byte[])daten.Clone();
+                // Factory reset command: the parameters return to their defaults.
+                if (index == 0x02 && daten.Length > 0 && daten[0] == 0x82)
+                    foreach (string key in Bench.modul.Keys.Where(k => k.StartsWith("iolink.0x4") || k.StartsWith("iolink.0x5")).ToList())
+                        Bench.modul.Remove(key);
+            }
         }
 
         /// <summary>Process input data from the bench (prozessdaten); output data is kept.</summary>
         public void ProcessData(byte[] ausgang, ref byte[] eingang)
         {
             pruefe_verbindung();
-            if (ausgang != null) speicher["prozessdaten.aus"] = (byte[])ausgang.Clone();
+            if (ausgang != null) lock (Bench.modul) Bench.modul["prozessdaten.aus"] = (byte[])ausgang.Clone();
             eingang = Bench.bytes("prozessdaten") ?? new byte[0];
         }
     }

@@ -90,7 +90,7 @@ namespace Pruefsystem.Tests
                 st.frm.hwd_schrank_info = new str_schrank { adapter_bin_OT = "000000000", adapter_bin_UT = "000000000" };
                 Ui.Setze(st.frm, "hwd_schrank_geraete", new str_geraete_schrank { dev_cube = cube });
 
-                bench.Setze("cube.eingaenge", "29 28 27 13 12 11");
+                bench.Setze("cube.eingaenge", Bench_Datei.ft_adapter);
                 cube.Connect();
                 Ui.Run(() => Ui.Aufruf(st.frm, "check_cube_adapter_UT_OT"));
                 Assert.Equal("000011100", st.frm.hwd_schrank_info.adapter_bin_OT);
@@ -137,6 +137,7 @@ namespace Pruefsystem.Tests
     /// <summary>A bench file of its own for one test (PRUEF_BENCH), from the repo's bench.</summary>
     public class Bench_Datei : IDisposable
     {
+        public const string ft_adapter = "29 28 27 13 12 11";
         static int aenderungen;
         readonly string pfad = Path.Combine(Path.GetTempPath(), "bench_" + Guid.NewGuid().ToString("N") + ".txt");
 

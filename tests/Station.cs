@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using Xunit;
 using System.Threading;
 using System.Windows.Forms;
 using Timer = System.Windows.Forms.Timer;
@@ -24,6 +26,8 @@ namespace Pruefsystem.Tests
             config_dir = Path.Combine(home, "Pruef_config_iolink") + Path.DirectorySeparatorChar;
             kopiere(Path.Combine(repo, "Pruef_config_iolink"), config_dir);
             Directory.CreateDirectory(config_dir + "Ergebnisse");
+            // As start.sh: the output paths become absolute.
+            File.WriteAllText(config_dir + "ausgabe.shsw", File.ReadAllText(config_dir + "ausgabe.shsw").Replace("Pruef_config_iolink/", config_dir));
             Ui.Run(() =>
             {
                 frm = new frm_pruefsystem();
@@ -61,6 +65,59 @@ namespace Pruefsystem.Tests
         {
             Environment.SetEnvironmentVariable("HOME", home);
             Ui.Run(() => frm.Show(), dialoge);
+        }
+
+        /// <summary>Cabinet and instruments as frm_pruefsystem_Load sets them up.</summary>
+        public void verbinde_geraete()
+        {
+            Ui.Run(() =>
+            {
+                frm.hwd_schrank_info = new str_schrank { adapter_bin_OT = "000000000", adapter_bin_UT = "000000000" };
+                Ui.Setze(frm, "hwd_schrank_geraete", new str_geraete_schrank());
+                Ui.Aufruf(frm, "fuelle_geraete_name");
+                Ui.Aufruf(frm, "fuelle_geraete_addressen");
+                Ui.Aufruf(frm, "init_geraete_klassen");
+                Ui.Aufruf(frm, "verbinde_device");
+                Ui.Aufruf(frm, "lade_config_algemein");
+                Ui.Aufruf(frm, "get_ausgabe_art");
+                // As the cube thread and the device timer do while an order is taken.
+                Ui.Aufruf(frm, "check_cube_adapter_UT_OT");
+                Ui.Aufruf(frm, "trm_device_Tick", null, EventArgs.Empty);
+            }, Dialoge.Abbrechen());
+        }
+
+        /// <summary>
+        /// Tests one unit of an article as pruefung_neu does: order and serial taken over as the
+        /// dialogs do, only_pruefung on a worker thread while the UI thread pumps.
+        /// </summary>
+        public bool pruefe_einheit(string artikel, string serial, Dialoge dialoge = null)
+        {
+            string fehler = null;
+            Ui.Run(() =>
+            {
+                fehler = new frm_erfassung(frm, frm.hwd_schrank_info.adapter_typ_OT, frm.hwd_schrank_info.adapter_typ_UT).uebernehmen(artikel, "A4711", "1");
+                if (fehler != null) return;
+                frm.lbl_serial.Text = serial;
+                frm.modul_ME_Serial = serial;
+                frm.modul_Serial = "00" + serial.Substring(serial.Length - 14);
+                Thread worker = new Thread(() => Ui.Aufruf(frm, "only_pruefung"));
+                worker.Start();
+                while (worker.IsAlive)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(10);
+                }
+            }, dialoge ?? Dialoge.Abbrechen());
+            Assert.Null(fehler);
+            return frm.geprüft_ok;
+        }
+
+        public string[] Ergebnisse()
+        {
+            string[] zeilen = null;
+            Ui.Run(() => zeilen = Liste("lst_pruefung").Items.Cast<ListViewItem>()
+                .Select(i => (i.BackColor == System.Drawing.Color.Red ? "ROT " : "") + i.Text + " | " + i.SubItems[1].Text + " | " + i.SubItems[2].Text + " | " + i.SubItems[3].Text).ToArray());
+            return zeilen;
         }
 
         public string Datei(string name) { return config_dir + name; }

@@ -93,42 +93,58 @@ namespace Pruefsystem.Tests
     }
 
     /// <summary>
-    /// Answers modal windows: each new form is handed to the test's answer, which fills it and
-    /// returns the DialogResult to close it with (null: leave it open for now). Every window seen
-    /// is recorded as "title: text".
+    /// Answers modal windows: the topmost open dialog is handed to the test's answer with the
+    /// number of earlier answers to it; the answer fills it and returns the DialogResult to close
+    /// it with (None: the answer clicked a button itself and is asked again if the dialog stays
+    /// open; null: leave it open for now). Every answer is recorded as "title: text".
     /// </summary>
     public class Dialoge
     {
-        readonly Func<Form, string, DialogResult?> antwort;
-        readonly HashSet<Form> erledigt = new HashSet<Form>();
+        readonly Func<Form, string, int, DialogResult?> antwort;
+        readonly Dictionary<Form, int> beantwortet = new Dictionary<Form, int>();
+        readonly Dictionary<Form, DateTime> zuletzt = new Dictionary<Form, DateTime>();
         public readonly List<string> gesehen = new List<string>();
-        bool laeuft;
 
-        public Dialoge(Func<Form, string, DialogResult?> antwort) { this.antwort = antwort; }
+        public Dialoge(Func<Form, string, DialogResult?> antwort) : this((f, t, n) => antwort(f, t)) { }
+        public Dialoge(Func<Form, string, int, DialogResult?> antwort) { this.antwort = antwort; }
 
         /// <summary>Closes every window with its cancel answer (OK for a message box).</summary>
         public static Dialoge Abbrechen() { return new Dialoge((f, t) => DialogResult.Cancel); }
 
+        static bool ist_meldung(Form f) { return f.GetType().Name.Contains("MessageBox"); }
+
         internal void pruefe()
         {
-            if (laeuft) return;
-            laeuft = true;
-            try
+            Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Visible && x.Modal);
+            if (f == null) return;
+            int mal;
+            beantwortet.TryGetValue(f, out mal);
+            DateTime wann;
+            if (mal > 0 && (!zuletzt.TryGetValue(f, out wann) || (DateTime.Now - wann).TotalMilliseconds < 300)) return;
+            string text = ist_meldung(f) ? Ui.MeldungsText(f) : string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text));
+            DialogResult? ergebnis = antwort(f, text, mal);
+            if (ergebnis == null) return;
+            gesehen.Add(f.Text + ": " + text);
+            beantwortet[f] = mal + 1;
+            if (ergebnis == DialogResult.None)
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                {
-                    if (erledigt.Contains(f) || !f.Visible || !f.Modal) continue;
-                    string text = f.GetType().Name.Contains("MessageBox") ? Ui.MeldungsText(f) : string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text));
-                    DialogResult? ergebnis = antwort(f, text);
-                    if (ergebnis == null) continue;
-                    gesehen.Add(f.Text + ": " + text);
-                    erledigt.Add(f);
-                    f.DialogResult = f.GetType().Name.Contains("MessageBox") && ergebnis == DialogResult.Cancel ? DialogResult.OK : ergebnis.Value;
-                }
+                zuletzt[f] = DateTime.Now;
+                return;
             }
-            finally { laeuft = false; }
+            zuletzt.Remove(f);
+            f.DialogResult = ist_meldung(f) && ergebnis == DialogResult.Cancel ? DialogResult.OK : ergebnis.Value;
         }
 
         public bool Enthaelt(string teil) { return gesehen.Any(g => g.Contains(teil)); }
+
+        /// <summary>Fills the named fields of a dialog, then clicks its button with that text (after this tick).</summary>
+        public static DialogResult Ausfuellen(Form f, string knopf, params string[] feld_wert)
+        {
+            for (int i = 0; i < feld_wert.Length; i += 2)
+                Ui.Feld<Control>(f, feld_wert[i]).Text = feld_wert[i + 1];
+            Button b = f.Controls.OfType<Button>().First(x => x.Text == knopf);
+            f.BeginInvoke(new MethodInvoker(b.PerformClick));
+            return DialogResult.None;
+        }
     }
 }
