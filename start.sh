@@ -12,6 +12,8 @@ if [ ! -d ~/Pruef_config_iolink ]; then
 fi
 mkdir -p ~/Pruef_config_iolink/Ergebnisse ~/Pruef_config_iolink/Fehler
 "$repo/stubs/eyevision_runtime.sh"
+# A bench file named relative to where the script was called from stays found after the cd.
+[ -z "$PRUEF_BENCH" ] || export PRUEF_BENCH="$(realpath "$PRUEF_BENCH")"
 cd ~
 export MONO_IOMAP=all LANG=de_DE.UTF-8
 if [ -z "$DISPLAY" ]; then

@@ -444,7 +444,7 @@ namespace Pruefsystem
                         if ((!File.Exists(ausgabe_file_speicherort + "\\" + dateiname)) && (!ausgabe_file_vorhanden))
                         {
                             //schreibe Datei
-                            File.WriteAllText(ausgabe_file_speicherort + "\\" + dateiname, "Erstellt von Prüfsystem-IO-Link, Version: " + version() + ", Time: " + DateTime.Now.ToString());
+                            File.WriteAllText(ausgabe_file_speicherort + "\\" + dateiname, "Erstellt von Prüfsystem-IO-Link, Version: " + version() + ", Time: " + DateTime.Now.ToString() + Environment.NewLine);
                         }
                         // The pause comes between creating the file and appending to it.
                         system_pause(500);

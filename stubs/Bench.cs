@@ -47,7 +47,10 @@ namespace DeviceLib
             return "bench.txt";
         }
 
-        /// <summary>Reloads when the file changed; throws when it is missing or unreadable.</summary>
+        /// <summary>
+        /// Reloads when the file changed; throws when it is missing or unreadable. A bench read
+        /// anew describes a module just inserted: what was written to the module is dropped.
+        /// </summary>
         public static void laden()
         {
             lock (sperre)
@@ -76,6 +79,7 @@ namespace DeviceLib
                     neu.Add(Tuple.Create(links, bedingungen, zeile.Substring(gleich + 3).Trim()));
                 }
                 werte = neu;
+                lock (modul) modul.Clear();
                 geladen_pfad = datei;
                 geladen_zeit = zeit;
             }

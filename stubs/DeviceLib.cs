@@ -164,7 +164,7 @@ namespace DeviceLib
     /// IO-Link master with one module (its parameter memory is Bench.modul). A read returns, in
     /// this order: a bench table or conditional line (a value following an instrument setting),
     /// what the program wrote, the bench's initial content (iolink.0xII.S). The identification
-    /// written in factory mode to 0x80-0x87 is read back at 0x10-0x17. An index with none of them
+    /// written in factory mode to 0x80-0x86 is read back at 0x10-0x16. An index with none of them
     /// answers with an error, as a module does.
     /// </summary>
     public class cls_IOLink : Geraet
@@ -184,7 +184,7 @@ namespace DeviceLib
         {
             pruefe_verbindung();
             string key = schluessel(index, subindex);
-            string key_geschrieben = index >= 0x10 && index <= 0x17 ? schluessel(index + 0x70, subindex) : key;
+            string key_geschrieben = index >= 0x10 && index <= 0x16 ? schluessel(index + 0x70, subindex) : key;
             byte[] wert;
             bool geschrieben;
             lock (Bench.modul) geschrieben = Bench.modul.TryGetValue(key_geschrieben, out wert);

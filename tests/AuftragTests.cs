@@ -119,6 +119,7 @@ namespace Pruefsystem.Tests
                 });
                 string[] datei = File.ReadAllLines(st.Datei("Ergebnisse/110000000000413718.txt"));
                 Assert.StartsWith("Erstellt von Prüfsystem-IO-Link", datei[0]);
+                Assert.StartsWith("Date_Time: ", datei[1]);
                 Assert.Contains("Serial \t110000000000413718", datei);
                 Assert.Contains("Stromaufnahme\t20 mA\t80 mA\t45 mA\t", datei);
                 Assert.Equal("[Station3_HFT]=[OK]", datei.Last());

@@ -134,16 +134,16 @@ namespace Pruefsystem.Tests
         }
     }
 
-    /// <summary>A bench file of its own for one test (PRUEF_BENCH), from the repo's bench.</summary>
+    /// <summary>A bench file of its own for one test (PRUEF_BENCH), from one of the repo's benches.</summary>
     public class Bench_Datei : IDisposable
     {
         public const string ft_adapter = "29 28 27 13 12 11";
         static int aenderungen;
         readonly string pfad = Path.Combine(Path.GetTempPath(), "bench_" + Guid.NewGuid().ToString("N") + ".txt");
 
-        public Bench_Datei()
+        public Bench_Datei(string vorlage = "bench.txt")
         {
-            File.Copy(Path.Combine(Station.repo, "stubs", "bench.txt"), pfad);
+            File.Copy(Path.Combine(Station.repo, "stubs", vorlage), pfad);
             Environment.SetEnvironmentVariable("PRUEF_BENCH", pfad);
         }
 

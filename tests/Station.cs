@@ -53,11 +53,19 @@ namespace Pruefsystem.Tests
                 File.Copy(datei, Path.Combine(nach, Path.GetFileName(datei)));
         }
 
-        /// <summary>Starts the camera-runtime stand-in, as start.sh does.</summary>
+        static bool runtime_gestartet;
+
+        /// <summary>
+        /// Starts the camera-runtime stand-in once, as start.sh does. init_geraete_klassen reads
+        /// the name of every process, so the script's own short-lived processes must be gone
+        /// before a station connects.
+        /// </summary>
         public static void starte_runtime()
         {
+            if (runtime_gestartet) return;
             Process.Start("bash", Path.Combine(repo, "stubs", "eyevision_runtime.sh")).WaitForExit();
-            Thread.Sleep(200);
+            Thread.Sleep(1000);
+            runtime_gestartet = true;
         }
 
         /// <summary>Shows the form as Application.Run does: its load handler runs (wired to Shown).</summary>
