@@ -17,6 +17,8 @@ namespace DeviceLib
         //Zustand, den das Programm an den Geräten einstellt (für Tabellen und Bedingungen)
         public static double kalibrator_ohm;
         public static double kalibrator_volt;
+        public static double kalibrator_strom;
+        public static string kalibrator_art = "";
         public static bool kalibrator_ein;
         public static double[] netzteil_spannung = new double[2];
         public static bool[] netzteil_ein = new bool[2];
@@ -110,11 +112,19 @@ namespace DeviceLib
         /// <summary>
         /// A condition on what the program set: "spannung&lt;18" / "spannung&gt;30" (sum of the
         /// supply channels that are on), "4/21" (crosspoint y 4, x 21 closed), "!4/21" (open),
-        /// "0x48.0=01" (the module's index 0x48/0 holds these bytes).
+        /// "0x48.0=01" (the module's index 0x48/0 holds these bytes), "0x62.1" (the module holds
+        /// a value there, written or from the bench), "kalibrator=strom" (its output kind).
         /// </summary>
         static bool bedingung(string b)
         {
             if (b.StartsWith("!")) return !bedingung(b.Substring(1));
+            if (b.StartsWith("kalibrator=")) return b.Substring(11) == kalibrator_art;
+            if (b.StartsWith("0x") && !b.Contains("="))
+            {
+                lock (modul)
+                    if (modul.ContainsKey("iolink." + b)) return true;
+                return werte.Any(w => w.Item1 == "iolink." + b && w.Item2.Length == 0);
+            }
             if (b.StartsWith("spannung"))
             {
                 double u = Enumerable.Range(0, 2).Where(k => netzteil_ein[k]).Sum(k => netzteil_spannung[k]);
@@ -144,7 +154,8 @@ namespace DeviceLib
         /// <summary>
         /// Bytes of a bench line: "text" as ASCII, hex bytes ("00 FA"), or a table
         /// "@quelle breite x:y x:y ..." giving y (signed, big-endian, breite bytes) interpolated
-        /// over the instrument setting quelle (ohm, volt, spannung0, spannung1). Null if absent.
+        /// over the instrument setting quelle (ohm, volt, strom: the calibrator output; spannung0,
+        /// spannung1: the supply channels; ausgang: the module's process output value). Null if absent.
         /// </summary>
         public static byte[] bytes(string schluessel)
         {
@@ -192,8 +203,14 @@ namespace DeviceLib
         {
             switch (name)
             {
-                case "ohm": return kalibrator_ein ? kalibrator_ohm : double.PositiveInfinity; //offener Eingang
-                case "volt": return kalibrator_ein ? kalibrator_volt : 0;
+                case "ohm": return kalibrator_ein && kalibrator_art == "ohm" ? kalibrator_ohm : double.PositiveInfinity; //offener Eingang
+                case "volt": return kalibrator_ein && kalibrator_art == "volt" ? kalibrator_volt : 0;
+                case "strom": return kalibrator_ein && kalibrator_art == "strom" ? kalibrator_strom : 0;
+                case "ausgang": //Prozessdaten-Ausgang des Moduls, 16 Bit mit Vorzeichen
+                    byte[] aus;
+                    lock (modul)
+                        if (!modul.TryGetValue("prozessdaten.aus", out aus) || aus.Length < 2) return 0;
+                    return (short)((aus[0] << 8) | aus[1]);
                 case "spannung0": return netzteil_spannung[0];
                 case "spannung1": return netzteil_spannung[1];
                 default: throw new ArgumentException("Unbekannte Tabellenquelle: " + name);

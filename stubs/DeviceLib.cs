@@ -116,10 +116,14 @@ namespace DeviceLib
         }
     }
 
-    /// <summary>Multimeter: only connect and reset are called.</summary>
+    /// <summary>Multimeter: its readings come from the bench (multimeter.spannung in V, multimeter.strom in A).</summary>
     public class cls_Multimeter : Geraet
     {
         cls_Multimeter(string adresse) : base(adresse) { }
+
+        public double getSpannung() { pruefe_verbindung(); return Bench.zahl("multimeter.spannung"); }
+
+        public double getStrom() { pruefe_verbindung(); return Bench.zahl("multimeter.strom"); }
 
         public static cls_Multimeter Create(string[] parameter)
         {
@@ -147,13 +151,15 @@ namespace DeviceLib
         {
             pruefe_verbindung();
             Bench.kalibrator_ein = false;
-            Bench.kalibrator_ohm = 0;
-            Bench.kalibrator_volt = 0;
+            Bench.kalibrator_art = "";
         }
 
-        public void setOhmAusgang(double ohm) { pruefe_verbindung(); Bench.kalibrator_ohm = ohm; Bench.kalibrator_volt = 0; }
+        public void setOhmAusgang(double ohm) { pruefe_verbindung(); Bench.kalibrator_ohm = ohm; Bench.kalibrator_art = "ohm"; }
 
-        public void setSpannungAusgang(double volt) { pruefe_verbindung(); Bench.kalibrator_volt = volt; Bench.kalibrator_ohm = 0; }
+        public void setSpannungAusgang(double volt) { pruefe_verbindung(); Bench.kalibrator_volt = volt; Bench.kalibrator_art = "volt"; }
+
+        /// <summary>Current output in mA.</summary>
+        public void setStromAusgang(double milliampere) { pruefe_verbindung(); Bench.kalibrator_strom = milliampere; Bench.kalibrator_art = "strom"; }
 
         public void setOutputEnable() { pruefe_verbindung(); Bench.kalibrator_ein = true; }
 

@@ -12,16 +12,18 @@ namespace Pruefsystem.Tests
         public SequenzTests(ITestOutputHelper ausgabe) { this.ausgabe = ausgabe; }
 
         /// <summary>One unit of an article on the given bench, in the HFT or the FT adapter.</summary>
-        bool einheit(string bench_vorlage, bool ft_adapter, string artikel, string serial)
+        bool einheit(string bench_vorlage, bool ft_adapter, string artikel, string serial, Action<Bench_Datei, Station> vorher = null, Action<Station> nachher = null)
         {
             Station.starte_runtime();
             using (Bench_Datei bench = new Bench_Datei(bench_vorlage))
             using (Station st = new Station())
             {
                 if (ft_adapter) bench.Setze("cube.eingaenge", Bench_Datei.ft_adapter);
+                if (vorher != null) vorher(bench, st);
                 st.verbinde_geraete();
                 bool ok = st.pruefe_einheit(artikel, serial);
                 foreach (string z in st.Ergebnisse()) ausgabe.WriteLine(z);
+                if (nachher != null) nachher(st);
                 return ok;
             }
         }
@@ -65,6 +67,63 @@ namespace Pruefsystem.Tests
         public void TH_FT_Einheit_wird_kalibriert_und_besteht()
         {
             Assert.True(einheit("bench_th.txt", true, "1007001", "110000000000413721"));
+        }
+
+        [Fact]
+        public void Standard_HFT_Eingang_wird_abgeglichen_und_besteht()
+        {
+            Assert.True(einheit("bench_ain.txt", false, "1001000", "110000000000413730"));
+        }
+
+        [Fact]
+        public void Standard_HFT_Ausgang_wird_abgeglichen_und_besteht()
+        {
+            Assert.True(einheit("bench_aout.txt", false, "1001001", "110000000000413731"));
+        }
+
+        [Fact]
+        public void Standard_FT_Eingang_ungeeicht_laeuft_durch_den_Re_Abgleich()
+        {
+            Assert.True(einheit("bench_ain.txt", true, "1003000", "110000000000413732",
+                (bench, st) => st.setze_config("RE_Abgleich", "true"),
+                st =>
+                {
+                    string[] zeilen = st.Ergebnisse();
+                    Assert.Contains(zeilen, z => z.StartsWith("ROT Kontrolle nach Prägung Abweichung"));
+                    Assert.Contains(zeilen, z => z.StartsWith("Re-Abgleich erforderlich"));
+                    Assert.Contains(zeilen, z => z.StartsWith("Abgleich AIn Spannung Gain"));
+                    Assert.Contains(zeilen, z => z == "Re-Abgleich abgeschlossen. | 1 | 1 | 1");
+                    Assert.Equal(7, st.frm.artikelgewaehlt.modul_type);
+                    Assert.Equal(new byte[] { 0x05 }, st.frm.artikelgewaehlt.modul_DeviceType);
+                    Assert.False(st.frm.re_abgleich);
+                }));
+        }
+
+        [Fact]
+        public void Standard_FT_Ausgang_geeicht_besteht_ohne_Re_Abgleich()
+        {
+            Assert.True(einheit("bench_aout.txt", true, "1002000", "110000000000413733",
+                (bench, st) => { bench.Setze("iolink.0x62.3", "80 00"); bench.Setze("iolink.0x62.4", "80 00"); }));
+        }
+
+        [Fact]
+        public void Single_Wire_HFT_Eingang_besteht()
+        {
+            Assert.True(einheit("bench_ain.txt", false, "1004000", "110000000000413734"));
+        }
+
+        [Fact]
+        public void Abgleich_aus_zwei_Messpunkten()
+        {
+            Tuple<double, double> abgleich = Pruefablauf_std_in_out.berechne_abgleich(1, 9, 1.01, 9.09);
+            Assert.Equal(1 / 1.01, abgleich.Item1, 9);
+            Assert.Equal(0, abgleich.Item2, 9);
+            Tuple<byte[], byte[]> bytes = Pruefablauf_std_in_out.abgleich_bytes(Tuple.Create(1.0, -0.013));
+            Assert.Equal(new byte[] { 0x80, 0x00 }, bytes.Item1);
+            Assert.Equal(new byte[] { 0xFF, 0xF3 }, bytes.Item2);
+            abgleich = Pruefablauf_std_in_out.berechne_abgleich(4, 16, 4.1, 16.1);
+            Assert.Equal(1, abgleich.Item1, 9);
+            Assert.Equal(-0.1, abgleich.Item2, 9);
         }
     }
 }

@@ -130,6 +130,17 @@ namespace Pruefsystem.Tests
 
         public string Datei(string name) { return config_dir + name; }
 
+        /// <summary>Sets a value line of config.shsw and renews its hash line with the program's own hash.</summary>
+        public void setze_config(string name, string wert)
+        {
+            string[] zeilen = File.ReadAllLines(Datei("config.shsw"));
+            for (int i = 2; i < zeilen.Length; i++)
+                if (zeilen[i].StartsWith(name + ";")) zeilen[i] = name + ";" + wert + ";";
+            zeilen[1] = "";
+            zeilen[1] = frm.make_hash_byt(frm.string_arr_tobyte_arr(zeilen));
+            File.WriteAllLines(Datei("config.shsw"), zeilen);
+        }
+
         public ListView Liste(string name) { return Ui.Feld<ListView>(frm, name); }
 
         public void Dispose()
