@@ -83,59 +83,37 @@ namespace Pruefsystem
         #endregion
 
         #region Schaltungen
-        private void set_power_master_ground(bool set)
-        {
-            Hauptfenster.add_debug_log("Verbinde=" + set.ToString() + " Netzteil(-),126 mit IOMaster(-),187 ");
-            gerate.dev_matrix.Set_Corsspoint(1, 126, set);
-            gerate.dev_matrix.Set_Corsspoint(1, 187, set);
-        }
-
-        private void set_power_master_pruefling(bool set)
-        {
-            Hauptfenster.add_debug_log("Verbinde=" + set.ToString() + " Netzteil(+),125 mit Pruefling(InPin1),190 ");
-            gerate.dev_matrix.Set_Corsspoint(2, 125, set);
-            gerate.dev_matrix.Set_Corsspoint(2, 190, set);
-        }
-
-        /// <summary>Prüfling an Netzteil und Master, Netzteil mit Spannung und Strom aus den Parametern 58/57.</summary>
+        /// <summary>Prüfling an Netzteil und Master, Netzteil mit der Spannung und dem Strom aus Parameter 57.</summary>
         private void pruefling_ein(double spannung)
         {
             gerate.dev_netzteil.setSpannung(spannung, 0);
             gerate.dev_netzteil.setStrom(prf_allg.get_paramter(57), 0);
-            set_power_master_ground(true);
-            set_power_master_pruefling(true);
+            verbinde(true, "Netzteil(-),126 mit IOMaster(-),187; Netzteil(+),125 mit Pruefling(InPin1),190", 1, 126, 1, 187, 2, 125, 2, 190);
             gerate.dev_netzteil.PowerOn(0);
             Hauptfenster.add_debug_log("Schalte Netzteil Kanal 0 ein");
         }
 
-        /// <summary>Multimeter (V+ 122, V- 123) an Pin 4 und Pin 3 des Prüflings.</summary>
+        /// <summary>Schaltet die Kreuzpunkte (y, x) der Liste.</summary>
+        private void verbinde(bool set, string text, params int[] y_x)
+        {
+            Hauptfenster.add_debug_log("Verbinde=" + set.ToString() + "  " + text);
+            for (int i = 0; i < y_x.Length; i += 2)
+                gerate.dev_matrix.Set_Corsspoint(y_x[i], y_x[i + 1], set);
+        }
+
         private void set_messe_spannung(bool set)
         {
-            Hauptfenster.add_debug_log("Verbinde=" + set.ToString() + "  Multimert(V+),122 auf  Pruefling(OutPin4),24");
-            gerate.dev_matrix.Set_Corsspoint(5, 24, set);
-            gerate.dev_matrix.Set_Corsspoint(5, 122, set);
-            gerate.dev_matrix.Set_Corsspoint(6, 23, set);
-            gerate.dev_matrix.Set_Corsspoint(6, 123, set);
+            verbinde(set, "Multimeter(V+),122 / (V-),123 auf Pruefling Pin 4 / Pin 3", 5, 24, 5, 122, 6, 23, 6, 123);
         }
 
-        /// <summary>Multimeter (I+ 121, I- 124) in den Ausgangskreis Pin 4 / Pin 3.</summary>
         private void set_messe_strom(bool set)
         {
-            Hauptfenster.add_debug_log("Verbinde=" + set.ToString() + "  Multimert(I+),121 auf  Pruefling(OutPin4),24");
-            gerate.dev_matrix.Set_Corsspoint(5, 24, set);
-            gerate.dev_matrix.Set_Corsspoint(5, 121, set);
-            gerate.dev_matrix.Set_Corsspoint(7, 23, set);
-            gerate.dev_matrix.Set_Corsspoint(7, 124, set);
+            verbinde(set, "Multimeter(I+),121 / (I-),124 in den Ausgangskreis Pin 4 / Pin 3", 5, 24, 5, 121, 7, 23, 7, 124);
         }
 
-        /// <summary>Multimeter (V+ 122, V- 123) an die Sensorversorgung Pin 1 / Pin 3.</summary>
         private void set_messe_sensor(bool set)
         {
-            Hauptfenster.add_debug_log("Verbinde=" + set.ToString() + "  Multimert(V+),122 auf  Pruefling(Sensor Pin1),21");
-            gerate.dev_matrix.Set_Corsspoint(8, 21, set);
-            gerate.dev_matrix.Set_Corsspoint(8, 122, set);
-            gerate.dev_matrix.Set_Corsspoint(6, 23, set);
-            gerate.dev_matrix.Set_Corsspoint(6, 123, set);
+            verbinde(set, "Multimeter(V+),122 / (V-),123 auf Sensorversorgung Pin 1 / Pin 3", 8, 21, 8, 122, 6, 23, 6, 123);
         }
 
         /// <summary>Kalibrator (U+ 130, U- 131) an den Eingang Pin 4 / Pin 3.</summary>
@@ -143,11 +121,7 @@ namespace Pruefsystem
         {
             gerate.dev_kalibrator.setOutputDisable();
             Thread.Sleep(100);
-            Hauptfenster.add_debug_log("Verbinde=" + set.ToString() + "  Martel(U+),130 auf  Pruefling (Pin4),24");
-            gerate.dev_matrix.Set_Corsspoint(5, 130, set);
-            gerate.dev_matrix.Set_Corsspoint(5, 24, set);
-            gerate.dev_matrix.Set_Corsspoint(6, 131, set);
-            gerate.dev_matrix.Set_Corsspoint(6, 23, set);
+            verbinde(set, "Martel(U+),130 / (U-),131 auf Pruefling Pin 4 / Pin 3", 5, 130, 5, 24, 6, 131, 6, 23);
         }
 
         /// <summary>Kalibrator (R+ 136, R- 137) an den Messwiderstandseingang Pin 1 / Pin 3.</summary>
@@ -155,11 +129,7 @@ namespace Pruefsystem
         {
             gerate.dev_kalibrator.setOutputDisable();
             Thread.Sleep(100);
-            Hauptfenster.add_debug_log("Verbinde=" + set.ToString() + "  Martel(R+),136 auf  Pruefling (Pin1),21");
-            gerate.dev_matrix.Set_Corsspoint(4, 136, set);
-            gerate.dev_matrix.Set_Corsspoint(4, 21, set);
-            gerate.dev_matrix.Set_Corsspoint(5, 137, set);
-            gerate.dev_matrix.Set_Corsspoint(5, 23, set);
+            verbinde(set, "Martel(R+),136 / (R-),137 auf Pruefling Pin 1 / Pin 3", 4, 136, 4, 21, 5, 137, 5, 23);
         }
         #endregion
 

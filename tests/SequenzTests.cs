@@ -37,18 +37,14 @@ namespace Pruefsystem.Tests
         [Fact]
         public void Strom_ausserhalb_der_Toleranz_macht_die_Einheit_rot_und_schlecht()
         {
-            Station.starte_runtime();
-            using (Bench_Datei bench = new Bench_Datei())
-            using (Station st = new Station())
-            {
-                bench.Setze("netzteil.strom.0", "0.15");
-                st.verbinde_geraete();
-                bool ok = st.pruefe_einheit("1006000", "110000000000413722");
-                Assert.False(ok);
-                Assert.Equal(1, Ui.Feld<int>(st.frm, "schlecht"));
-                Assert.Equal(0, Ui.Feld<int>(st.frm, "gut"));
-                Assert.Equal("ROT Stromaufnahme [A] | 20 mA | 80 mA | 150 mA", st.Ergebnisse().Single());
-            }
+            Assert.False(einheit("bench.txt", false, "1006000", "110000000000413722",
+                (bench, st) => bench.Setze("netzteil.strom.0", "0.15"),
+                st =>
+                {
+                    Assert.Equal(1, Ui.Feld<int>(st.frm, "schlecht"));
+                    Assert.Equal(0, Ui.Feld<int>(st.frm, "gut"));
+                    Assert.Equal("ROT Stromaufnahme [A] | 20 mA | 80 mA | 150 mA", st.Ergebnisse().Single());
+                }));
         }
 
         [Fact]
