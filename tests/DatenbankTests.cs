@@ -136,6 +136,22 @@ namespace Pruefsystem.Tests
         }
 
         [Fact]
+        public void Pruefbericht_mit_Unterschriftsfeld_geht_an_den_Drucker()
+        {
+            using (Station st = new Station())
+            {
+                string ordner = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
+                int vorher = Directory.Exists(ordner) ? Directory.GetFiles(ordner).Length : 0;
+                ausgabe(st, "1#0#0#0");
+                Dialoge d = speichere(st, "PB" + serial_basis, true);
+                Assert.Empty(d.gesehen);
+                for (int i = 0; i < 40 && (!Directory.Exists(ordner) || Directory.GetFiles(ordner).Length == vorher); i++)
+                    System.Threading.Thread.Sleep(250);
+                Assert.Equal(vorher + 1, Directory.GetFiles(ordner).Length);
+            }
+        }
+
+        [Fact]
         public void Gestoppter_Server_gibt_die_Fehlermeldung_des_Programms()
         {
             using (Station st = new Station())

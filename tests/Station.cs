@@ -71,8 +71,10 @@ namespace Pruefsystem.Tests
         /// <summary>Shows the form as Application.Run does: its load handler runs (wired to Shown).</summary>
         public void starte(Dialoge dialoge)
         {
+            string echtes_home = Environment.GetEnvironmentVariable("HOME");
             Environment.SetEnvironmentVariable("HOME", home);
-            Ui.Run(() => frm.Show(), dialoge);
+            try { Ui.Run(() => frm.Show(), dialoge); }
+            finally { Environment.SetEnvironmentVariable("HOME", echtes_home); }
         }
 
         /// <summary>Cabinet and instruments as frm_pruefsystem_Load sets them up.</summary>
