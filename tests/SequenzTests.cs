@@ -109,6 +109,26 @@ namespace Pruefsystem.Tests
         }
 
         [Fact]
+        public void Single_Wire_FT_Eingang_Abgleich_erzwungen()
+        {
+            Assert.True(einheit("bench_ain.txt", true, "1005001", "110000000000413735",
+                (bench, st) =>
+                {
+                    bench.Setze("iolink.0x62.1", "80 00");
+                    bench.Setze("iolink.0x62.2", "80 00");
+                    st.setze_config("RE_Abgleich", "true");
+                    st.frm.re_abgleich = true;
+                },
+                st =>
+                {
+                    string[] zeilen = st.Ergebnisse();
+                    Assert.Contains(zeilen, z => z.StartsWith("only_pruefung() \t Re-Abgleich abgeschlossen. | 1 | 1 | 1"));
+                    Assert.Equal(14, st.frm.artikelgewaehlt.modul_type);
+                    Assert.Equal(new byte[] { 0x16 }, st.frm.artikelgewaehlt.modul_DeviceType);
+                }));
+        }
+
+        [Fact]
         public void Abgleich_aus_zwei_Messpunkten()
         {
             Tuple<double, double> abgleich = Pruefablauf_std_in_out.berechne_abgleich(1, 9, 1.01, 9.09);
