@@ -140,7 +140,9 @@ namespace Pruefsystem.Tests
         {
             using (Station st = new Station())
             {
-                string ordner = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
+                // CUPS-PDF writes to ~/PDF of the job's user as the system knows it (the test host's HOME is its own).
+                System.Diagnostics.Process p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("sh", "-c \"getent passwd $(id -u) | cut -d: -f6\"") { RedirectStandardOutput = true, UseShellExecute = false });
+                string ordner = Path.Combine(p.StandardOutput.ReadToEnd().Trim(), "PDF");
                 int vorher = Directory.Exists(ordner) ? Directory.GetFiles(ordner).Length : 0;
                 ausgabe(st, "1#0#0#0");
                 Dialoge d = speichere(st, "PB" + serial_basis, true);

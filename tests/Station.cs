@@ -10,24 +10,30 @@ using Timer = System.Windows.Forms.Timer;
 namespace Pruefsystem.Tests
 {
     /// <summary>
-    /// A station as the program builds it: a temporary home folder with a copy of the sample
-    /// configuration, and the main form created on the UI thread.
+    /// A station as the program builds it: the configuration folder in the test host's home
+    /// (test.runsettings; the program derives it from the profile folder) holding a fresh copy of
+    /// the sample configuration, and the main form created on the UI thread.
     /// </summary>
     public class Station : IDisposable
     {
         public static readonly string repo = finde_repo();
-        public readonly string home;
         public readonly string config_dir;
         public frm_pruefsystem frm;
 
-        public Station()
+        /// <param name="leer">an empty configuration folder, as at the very first start</param>
+        public Station(bool leer = false)
         {
-            home = Path.Combine(Path.GetTempPath(), "pruefsystem_test_" + Guid.NewGuid().ToString("N"));
+            string home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            if (!home.Contains("pruefsystem_test")) throw new InvalidOperationException("HOME is " + home + ": run the tests with tests/test.runsettings");
             config_dir = Path.Combine(home, "Pruef_config_iolink") + Path.DirectorySeparatorChar;
-            kopiere(Path.Combine(repo, "Pruef_config_iolink"), config_dir);
+            if (Directory.Exists(config_dir)) Directory.Delete(config_dir, true);
             Directory.CreateDirectory(config_dir + "Ergebnisse");
-            // As start.sh: the output paths become absolute.
-            File.WriteAllText(config_dir + "ausgabe.shsw", File.ReadAllText(config_dir + "ausgabe.shsw").Replace("Pruef_config_iolink/", config_dir));
+            if (!leer)
+            {
+                kopiere(Path.Combine(repo, "Pruef_config_iolink"), config_dir);
+                // As start.sh: the output paths become absolute.
+                File.WriteAllText(config_dir + "ausgabe.shsw", File.ReadAllText(config_dir + "ausgabe.shsw").Replace("Pruef_config_iolink/", config_dir));
+            }
             Ui.Run(() =>
             {
                 frm = new frm_pruefsystem();
@@ -71,10 +77,7 @@ namespace Pruefsystem.Tests
         /// <summary>Shows the form as Application.Run does: its load handler runs (wired to Shown).</summary>
         public void starte(Dialoge dialoge)
         {
-            string echtes_home = Environment.GetEnvironmentVariable("HOME");
-            Environment.SetEnvironmentVariable("HOME", home);
-            try { Ui.Run(() => frm.Show(), dialoge); }
-            finally { Environment.SetEnvironmentVariable("HOME", echtes_home); }
+            Ui.Run(() => frm.Show(), dialoge);
         }
 
         /// <summary>Cabinet and instruments as frm_pruefsystem_Load sets them up.</summary>
@@ -157,7 +160,7 @@ namespace Pruefsystem.Tests
                 foreach (Timer t in new[] { Ui.Feld<Timer>(frm, "trm_input"), Ui.Feld<Timer>(frm, "trm_device") }) t.Stop();
                 frm.Dispose();
             });
-            try { Directory.Delete(home, true); } catch (IOException) { }
+            try { Directory.Delete(config_dir, true); } catch (IOException) { }
         }
     }
 }

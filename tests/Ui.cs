@@ -142,9 +142,16 @@ namespace Pruefsystem.Tests
         {
             for (int i = 0; i < feld_wert.Length; i += 2)
                 Ui.Feld<Control>(f, feld_wert[i]).Text = feld_wert[i + 1];
-            Button b = f.Controls.OfType<Button>().First(x => x.Text == knopf);
+            Button b = Knopf(f, knopf);
             f.BeginInvoke(new MethodInvoker(b.PerformClick));
             return DialogResult.None;
+        }
+
+        /// <summary>The button with that text anywhere in the form.</summary>
+        public static Button Knopf(Control c, string text)
+        {
+            return c.Controls.OfType<Button>().FirstOrDefault(x => x.Text == text)
+                ?? c.Controls.Cast<Control>().Select(k => Knopf(k, text)).FirstOrDefault(x => x != null);
         }
     }
 }
