@@ -393,7 +393,7 @@ namespace Pruefsystem
 						}
 					}
 
-					if (this.sperre_pruefsystem_nach_fehler) this.system_sperr_check();
+					if (this.sperre_pruefsystem_nach_fehler && this.system_sperr_check()) return;
 				}
 
 				clear_pruefergebnis();

@@ -34,6 +34,11 @@ namespace Pruefsystem.Tests
                 // As start.sh: the output paths become absolute.
                 File.WriteAllText(config_dir + "ausgabe.shsw", File.ReadAllText(config_dir + "ausgabe.shsw").Replace("Pruef_config_iolink/", config_dir));
             }
+            erzeuge_form();
+        }
+
+        void erzeuge_form()
+        {
             Ui.Run(() =>
             {
                 frm = new frm_pruefsystem();
@@ -57,6 +62,8 @@ namespace Pruefsystem.Tests
             Directory.CreateDirectory(nach);
             foreach (string datei in Directory.GetFiles(von))
                 File.Copy(datei, Path.Combine(nach, Path.GetFileName(datei)));
+            foreach (string ordner in Directory.GetDirectories(von))
+                kopiere(ordner, Path.Combine(nach, Path.GetFileName(ordner)));
         }
 
         static bool runtime_gestartet;
@@ -148,7 +155,21 @@ namespace Pruefsystem.Tests
 
         public ListView Liste(string name) { return Ui.Feld<ListView>(frm, name); }
 
+        /// <summary>Closes the program's window and starts it anew on the same configuration.</summary>
+        public void neustart(Dialoge dialoge)
+        {
+            schliesse_form();
+            erzeuge_form();
+            starte(dialoge);
+        }
+
         public void Dispose()
+        {
+            schliesse_form();
+            try { Directory.Delete(config_dir, true); } catch (IOException) { }
+        }
+
+        void schliesse_form()
         {
             Ui.Run(() =>
             {
@@ -160,7 +181,6 @@ namespace Pruefsystem.Tests
                 foreach (Timer t in new[] { Ui.Feld<Timer>(frm, "trm_input"), Ui.Feld<Timer>(frm, "trm_device") }) t.Stop();
                 frm.Dispose();
             });
-            try { Directory.Delete(config_dir, true); } catch (IOException) { }
         }
     }
 }
