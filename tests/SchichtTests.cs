@@ -29,7 +29,7 @@ namespace Pruefsystem.Tests
 
         static DialogResult? anmelden(Form f, string passwort = "schicht")
         {
-            return Dialoge.Ausfuellen(f, ((frm_schichtfuehrer_meldung)f).Controls.OfType<Button>().First().Text, "txt_name", "Schichtfuehrer", "txt_passwort", passwort);
+            return Dialoge.Ausfuellen(f, f.Controls.OfType<Button>().First().Text, "txt_name", "Schichtfuehrer", "txt_passwort", passwort);
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Globalization;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace Pruefsystem.Dialoge
@@ -126,10 +125,10 @@ namespace Pruefsystem.Dialoge
             return Controls.Find(name, true)[0].Text.Trim();
         }
 
-        /// <summary>Eine Zahl wie in den Konfigurationsdateien ('.' oder ',').</summary>
+        /// <summary>Eine Zahl, wie get_toleranz/get_paramter sie lesen ('.' wird zu ',').</summary>
         private double zahl(string name)
         {
-            return double.Parse(wert(name).Replace('.', ','), NumberStyles.Float, CultureInfo.GetCultureInfo("de-DE"));
+            return double.Parse(wert(name).Replace('.', ','), NumberStyles.Any);
         }
 
         private int ganz(string name)
@@ -143,9 +142,9 @@ namespace Pruefsystem.Dialoge
 
         private byte[] daten()
         {
-            if (!wert("iolink_daten").Split(new[] { ' ', '-' }, StringSplitOptions.RemoveEmptyEntries).Any())
-                throw new FormatException("keine Daten");
-            return frm_erfassung.hex(wert("iolink_daten"));
+            byte[] daten = frm_erfassung.hex(wert("iolink_daten"));
+            if (daten.Length == 0) throw new FormatException("keine Daten");
+            return daten;
         }
     }
 }
