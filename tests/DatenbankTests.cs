@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using MySql.Data.MySqlClient;
 using Npgsql;
 using System.Windows.Forms;
@@ -24,7 +26,7 @@ namespace Pruefsystem.Tests
         }
 
         /// <summary>Two result rows of a unit, then Pruefung_save as after a test.</summary>
-        static Dialoge speichere(Station st, string serial, bool ok, string ist2 = "45 mA")
+        static Dialoge speichere(Station st, string serial, bool ok, string ist2 = "45 mA", int weitere_schritte = 0)
         {
             Dialoge d = Dialoge.Abbrechen();
             Ui.Run(() =>
@@ -33,6 +35,8 @@ namespace Pruefsystem.Tests
                 pruefungen_allg allg = new pruefungen_allg(st.frm, st.Liste("lst_gruppe"), st.Liste("lst_pruefung"), new str_geraete_schrank(), true, new Editoren.artikel.str_artikel { modul_type = 18 });
                 allg.add_preufergebnis("Temperatur", "-2 °C", "2 °C", "0,5 °C", true);
                 allg.add_preufergebnis("Stromaufnahme", "20 mA", "80 mA", ist2, ok);
+                for (int i = 1; i <= weitere_schritte; i++)
+                    allg.add_preufergebnis("Schritt " + i, "0", "10", "5", true);
                 st.frm.lbl_serial.Text = serial;
                 st.frm.lbl_Auftragsnummer.Text = "A4711";
                 st.frm.lbl_Artikelnummer.Text = "1006000";
@@ -145,11 +149,26 @@ namespace Pruefsystem.Tests
                 string ordner = Path.Combine(p.StandardOutput.ReadToEnd().Trim(), "PDF");
                 int vorher = Directory.Exists(ordner) ? Directory.GetFiles(ordner).Length : 0;
                 ausgabe(st, "1#0#0#0");
-                Dialoge d = speichere(st, "PB" + serial_basis, true);
+                // Longer than a page: every row, the verdict and the signature line, each above the bottom margin.
+                Dialoge d = speichere(st, "PB" + serial_basis, true, weitere_schritte: 100);
                 Assert.Empty(d.gesehen);
                 for (int i = 0; i < 40 && (!Directory.Exists(ordner) || Directory.GetFiles(ordner).Length == vorher); i++)
                     System.Threading.Thread.Sleep(250);
                 Assert.Equal(vorher + 1, Directory.GetFiles(ordner).Length);
+                System.Threading.Thread.Sleep(1000);
+                string pdf = new DirectoryInfo(ordner).GetFiles().OrderBy(f => f.LastWriteTime).Last().FullName;
+                Func<string, string> pdftotext = art => System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("pdftotext", art + " \"" + pdf + "\" -") { RedirectStandardOutput = true, UseShellExecute = false }).StandardOutput.ReadToEnd();
+                string text = pdftotext("-layout");
+                Assert.True(text.Count(c => c == '\f') > 1);
+                for (int i = 1; i <= 100; i++) Assert.Matches("Schritt " + i + " +0 +10 +5", text);
+                Assert.Matches("Ergebnis: +i\\.O\\.", text);
+                Assert.Contains("Unterschrift:", text);
+                foreach (string seite in pdftotext("-bbox").Split(new[] { "<page " }, StringSplitOptions.None).Skip(1))
+                {
+                    double hoehe = double.Parse(Regex.Match(seite, "height=\"([0-9.]+)\"").Groups[1].Value, CultureInfo.InvariantCulture);
+                    foreach (Match wort in Regex.Matches(seite, "yMax=\"([0-9.]+)\">([^<]*)<"))
+                        Assert.True(hoehe - double.Parse(wort.Groups[1].Value, CultureInfo.InvariantCulture) > 70, wort.Groups[2].Value + " unter dem Rand");
+                }
             }
         }
 

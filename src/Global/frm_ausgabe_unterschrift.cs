@@ -76,11 +76,14 @@ namespace Pruefsystem.Global
         {
             using (Font schrift = new Font(FontFamily.GenericMonospace, 8))
             {
-                float y = e.MarginBounds.Top;
+                // MarginBounds ist in 1/100 Zoll; gezeichnet wird in Punkt (1/72 Zoll), der Einheit,
+                // in der Mono die Druckgrafik ohnehin anlegt.
+                e.Graphics.PageUnit = GraphicsUnit.Point;
+                float y = e.MarginBounds.Top * 0.72f;
                 float hoehe = schrift.GetHeight(e.Graphics);
-                while (naechste_zeile < zeilen.Count && y + hoehe <= e.MarginBounds.Bottom)
+                while (naechste_zeile < zeilen.Count && y + hoehe <= e.MarginBounds.Bottom * 0.72f)
                 {
-                    e.Graphics.DrawString(zeilen[naechste_zeile++], schrift, Brushes.Black, e.MarginBounds.Left - 40, y);
+                    e.Graphics.DrawString(zeilen[naechste_zeile++], schrift, Brushes.Black, e.MarginBounds.Left * 0.72f, y);
                     y += hoehe;
                 }
             }
