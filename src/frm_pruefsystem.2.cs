@@ -545,10 +545,7 @@ namespace Pruefsystem
                 ausgabe_file_speicherort = File_data[1];
                 ausgabe_file_name_FT = File_data[2];
                 ausgabe_file_name_HFT = File_data[3];
-                // Unlike the flags above, these options are only ever set to true and never reset
-                // to false. A second call keeps true values from the previous read.
-                if (File_data[4] == "1")
-                    ausgabe_file_vorhanden = true;
+                ausgabe_file_vorhanden = File_data[4] == "1";
 
 
                 string[] valdalio_database_mysql = config_data[5].Split('#');
@@ -558,12 +555,9 @@ namespace Pruefsystem
                 Valdalio_DB_Database = valdalio_database_mysql[4];
                 Valdalio_DB_pruefgeraet_nr = valdalio_database_mysql[5];
                 Valdalio_DB_File_Pfad = valdalio_database_mysql[6];
-                if (valdalio_database_mysql[7] == "1")
-                    ausgabe_valdalio_db_laser = true;
-                if (valdalio_database_mysql[8] == "1")
-                    ausgabe_valdalio_db_enzel = true;
-                if (valdalio_database_mysql[9] == "1")
-                    ausgabe_valdalio_db_only_good = true;
+                ausgabe_valdalio_db_laser = valdalio_database_mysql[7] == "1";
+                ausgabe_valdalio_db_enzel = valdalio_database_mysql[8] == "1";
+                ausgabe_valdalio_db_only_good = valdalio_database_mysql[9] == "1";
                 // Column 10 must be a number within Int16 range, or the whole read fails. Because
                 // that happens after all the earlier assignments, they remain in effect.
                 provider = Convert.ToInt16(valdalio_database_mysql[10]);

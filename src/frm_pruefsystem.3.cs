@@ -97,9 +97,10 @@ namespace Pruefsystem
 					// "test running" signal set as long as a test is active.
 					if (pruefung_laeuft) hwd_schrank_geraete.dev_cube.Set_Bit(1, true);
 					else hwd_schrank_geraete.dev_cube.Set_Bit(1, false);
-                    // The adapter coding is re-read only when fixture checking is enabled.
-                    // Otherwise the adapter types keep their last values.
-                    if(hwd_schrank_info.check_pruefadapter) check_cube_adapter_UT_OT(); 
+                    // The adapter coding is re-read only when fixture checking is enabled and the
+                    // cube is not ignored. Otherwise the adapter types keep their last values (with
+                    // "Adapter-Cube ignorieren", the HFT adapter check_cube_adapter set).
+                    if(hwd_schrank_info.check_pruefadapter && !ignorAdapterCubeToolStripMenuItem.Checked) check_cube_adapter_UT_OT(); 
                 }
 				cube_check_laeuft = false;
 			}
@@ -552,6 +553,8 @@ namespace Pruefsystem
 				modul_Serial = "00" + modul_ME_Serial.Substring(ma_ser_begin, 14);
 
 				clear_pruefergebnis();
+
+				this.StartDateTime = DateTime.Now;
 
 				reset_com_port(true);
 

@@ -968,16 +968,16 @@ namespace Pruefsystem
             }
         }
 
-        /// <summary>
-        /// The fixed 200 ms before and 500 ms after are added to timeout. Any exception from
-        /// waitReady is reported as false.
-        /// </summary>
-        /// <summary>Wartet mit dem Timeout aus Parameterzeile 97.</summary>
+        /// <summary>Waits with the timeout of parameter line 97.</summary>
         public bool wait_IO_Link_ready()
         {
             return wait_IO_Link_ready(Convert.ToUInt16(get_paramter(97)));
         }
 
+        /// <summary>
+        /// The fixed 200 ms before and 500 ms after are added to timeout. Any exception from
+        /// waitReady is reported as false.
+        /// </summary>
         public bool wait_IO_Link_ready(uint timeout)
         {
             try
@@ -1235,19 +1235,19 @@ namespace Pruefsystem
         }
 
         /// <summary>
-        /// Errors are never passed to the caller. After retries run out, devices are reset through
-        /// pruefung_reset and only a log entry is written. There are at most 3 passes, and retries
-        /// after the first are always hardware-only.
-        /// </summary>
-        /// <summary>
-        /// Werkseinstellungen mit der RTD-Verdrahtung (y1 = 2, y2 = 4), wie die TH-Abläufe an
-        /// denselben Stellen reset_device(false, false, true) aufrufen.
+        /// Factory reset with the RTD wiring (y1 = 2, y2 = 4), as the TH sequences call
+        /// reset_device(false, false, true) at the same places.
         /// </summary>
         public void reset_device()
         {
             reset_device(false, false, true, 2, 4);
         }
 
+        /// <summary>
+        /// Errors are never passed to the caller. After retries run out, devices are reset through
+        /// pruefung_reset and only a log entry is written. There are at most 3 passes, and retries
+        /// after the first are always hardware-only.
+        /// </summary>
         public void reset_device(bool hard, bool soft, bool werkseinstellungen, int y1 = 2, int y2 = -1)
         {
             int retrys = 2;

@@ -260,7 +260,9 @@ namespace BIB_Schichtfuehrer
         {
             TextBox txt_log = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, WordWrap = false, Dock = DockStyle.Fill, Font = new Font(FontFamily.GenericMonospace, 9) };
             txt_log.Text = string.Join("\r\n", schicht.lese_log());
-            Controls.Add(txt_log);
+            Button btn_schliessen = new Button { Text = "Schließen", Dock = DockStyle.Bottom, DialogResult = DialogResult.Cancel };
+            Controls.AddRange(new Control[] { txt_log, btn_schliessen });
+            CancelButton = btn_schliessen;
             Text = "Schichtführer Log";
             ClientSize = new Size(800, 450);
             StartPosition = FormStartPosition.CenterScreen;

@@ -56,6 +56,56 @@ namespace Pruefsystem.Tests
         }
 
         [Fact]
+        public void Adapter_Cube_ignorieren_nimmt_den_HFT_Adapter_an()
+        {
+            using (Bench_Datei bench = new Bench_Datei())
+            using (Station st = new Station())
+            {
+                bench.Setze("cube.eingaenge", Bench_Datei.ft_adapter);
+                st.verbinde_geraete();
+                // The device check stays open for some cube cycles; a refused order is cancelled.
+                Func<Dialoge> auftrag = () => new Dialoge((f, text, mal) =>
+                {
+                    if (f is frm_device_check) return mal == 0 ? DialogResult.None : DialogResult.OK;
+                    if (f is frm_erfassung) return mal == 0 ? Dialoge.Ausfuellen(f, "OK", "cmb_artikel", "1006000", "txt_auftrag", "A4711", "txt_menge", "1") : DialogResult.Cancel;
+                    return DialogResult.Cancel;
+                });
+                Dialoge ohne = auftrag();
+                Ui.Run(() => Ui.Aufruf(st.frm, "TSM_auftrag_Click", null, EventArgs.Empty), ohne);
+                Assert.True(ohne.Enthaelt("passt nicht zum Prüfadapter"));
+
+                Ui.Run(() => Ui.Aufruf(st.frm, "ignorAdapterCubeToolStripMenuItem_Click", null, EventArgs.Empty));
+                Dialoge mit = auftrag();
+                Ui.Run(() => Ui.Aufruf(st.frm, "TSM_auftrag_Click", null, EventArgs.Empty), mit);
+                Assert.False(mit.Enthaelt("passt nicht zum Prüfadapter"));
+                Assert.Equal(27, st.frm.hwd_schrank_info.adapter_typ_OT);
+                Assert.Equal("1006000", st.frm.lbl_Artikelnummer.Text);
+            }
+        }
+
+        [Fact]
+        public void Automatischer_Ablauf_mit_erzeugter_Seriennummer_und_eigener_Startzeit()
+        {
+            Station.starte_runtime();
+            using (Bench_Datei bench = new Bench_Datei())
+            using (Station st = new Station())
+            {
+                bench.Setze("netzteil.strom.0", "0.15");
+                st.verbinde_geraete();
+                DateTime start = DateTime.Now.AddSeconds(-1);
+                Ui.Run(() =>
+                {
+                    Assert.Null(new frm_erfassung(st.frm, 27, 27).uebernehmen("1006000", "A4711", "1"));
+                    // Quantity 0: the loop tests one unit (it fails at its first step) and ends.
+                    st.frm.lbl_menge.Text = "0";
+                    Ui.Aufruf(st.frm, "autoAblaufToolStripMenuItem_Click", null, EventArgs.Empty);
+                }, new Dialoge((f, text) => DialogResult.OK));
+                string zeile = File.ReadAllLines(st.Datei("Ergebnisse/AU0000000000000000.txt")).First(z => z.StartsWith("Date_Time: "));
+                Assert.InRange(DateTime.Parse(zeile.Substring(11).Trim()), start, DateTime.Now);
+            }
+        }
+
+        [Fact]
         public void Seriennummer_leer_abgewiesen_sonst_abgeleitet()
         {
             using (Station st = new Station())

@@ -185,19 +185,31 @@ namespace Pruefsystem.Tests
         }
 
         [Fact]
-        public void Mac_Suche_ueber_die_Stationen()
+        public void Mac_Suche_ueber_die_Stationen_und_Verbindungspruefung()
         {
             using (Station st = new Station())
             {
                 ausgabe(st, "0#0#0#0");
                 my("INSERT INTO test_protocol (station_nr, serial, mac, ok) VALUES ('52', @s, '00:11:22:33:44:55', 1)", "110000000000413718");
-                Dialoge d = Dialoge.Abbrechen();
-                Ui.Run(() =>
+                Func<Dialoge> menue = () =>
                 {
-                    Ui.Aufruf(st.frm, "get_ausgabe_art");
-                    Ui.Aufruf(st.frm, "valdalioDBMacToolStripMenuItem_Click", null, EventArgs.Empty);
-                }, d);
-                Assert.True(d.Enthaelt("Ergebnis: '00:11:22:33:44:55'"));
+                    Dialoge d = Dialoge.Abbrechen();
+                    Ui.Run(() =>
+                    {
+                        Ui.Aufruf(st.frm, "get_ausgabe_art");
+                        Ui.Aufruf(st.frm, "valdalioDBMacToolStripMenuItem_Click", null, EventArgs.Empty);
+                        Ui.Aufruf(st.frm, "dbcloseToolStripMenuItem_Click", null, EventArgs.Empty);
+                    }, d);
+                    return d;
+                };
+                Dialoge gut = menue();
+                Assert.True(gut.Enthaelt("Ergebnis: '00:11:22:33:44:55'\nFehler: False"));
+                Assert.True(gut.Enthaelt("Link: True"));
+
+                File.WriteAllText(st.Datei("ausgabe.shsw"), File.ReadAllText(st.Datei("ausgabe.shsw")).Replace("#pruefsystem#pruefsystem#mtsdb#", "#pruefsystem#falsch#mtsdb#"));
+                Dialoge falsch = menue();
+                Assert.True(falsch.Enthaelt("Fehler: True"));
+                Assert.True(falsch.Enthaelt("Link: False"));
             }
         }
     }

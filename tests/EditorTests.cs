@@ -86,8 +86,13 @@ namespace Pruefsystem.Tests
         {
             using (Station st = new Station())
             {
+                File.WriteAllText(st.Datei("ausgabe.shsw"), File.ReadAllText(st.Datei("ausgabe.shsw")).Replace("Station3_HFT#0", "Station3_HFT#1").Replace("Fehler#0#1#0#", "Fehler#1#1#1#"));
+                Ui.Run(() => Ui.Aufruf(st.frm, "get_ausgabe_art"));
+                Assert.False(st.frm.check_serialfile("fehlt"));
                 Dialoge d = Editor<frm_edit_ausgabe>((f, mal) =>
                 {
+                    foreach (string flag in new[] { "Datei muss vorhanden sein (1/0)", "Valdalio-DB Laser (1/0)", "Valdalio-DB Einzelergebnisse (1/0)", "Valdalio-DB nur Gute (1/0)" })
+                        Zelle(f, flag, 1, "0");
                     Zelle(f, "Datei (1/0)", 1, "0");
                     Zelle(f, "Datenbank (1/0)", 1, "1");
                     Zelle(f, "Valdalio-DB Provider", 1, mal == 0 ? "eins" : "2");
@@ -99,6 +104,7 @@ namespace Pruefsystem.Tests
                 Assert.True(st.frm.ausgabe_Database);
                 Assert.Equal(2, Ui.Feld<int>(st.frm, "provider"));
                 Assert.Equal("Ausgabe#0#1#0#0", File.ReadAllLines(st.Datei("ausgabe.shsw"))[1]);
+                Assert.False(st.frm.ausgabe_file_vorhanden || st.frm.ausgabe_valdalio_db_laser || st.frm.ausgabe_valdalio_db_enzel || st.frm.ausgabe_valdalio_db_only_good);
             }
         }
 

@@ -58,7 +58,7 @@ namespace Pruefsystem.Global
 
         public bool check_Database_link()
         {
-            try { return con != null && con.Ping(); }
+            try { return Database_verbinde() && con.Ping(); }
             catch (Exception) { return false; }
         }
 
