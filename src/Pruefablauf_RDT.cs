@@ -66,17 +66,17 @@ private void set_power_master_ground(int y1,bool set)
             gerate.dev_matrix.Set_Corsspoint(y1, 190, set);
         }
         /// <summary>
-        /// The set flag is only logged. All four crosspoints are always switched on.
+        /// set switches all four crosspoints on or off.
         /// </summary>
         private void set_ext_power_master(int y_gnd, int y_vcc, bool set)
         {
             Hauptfenster.add_debug_log("Verbinde=" + set.ToString() + " Netzteil(-),126 mit IOMaster(-),187 über Schine: "+y_gnd.ToString());
-            gerate.dev_matrix.Set_Corsspoint(y_gnd, 126,true);
-            gerate.dev_matrix.Set_Corsspoint(y_gnd, 187, true);
+            gerate.dev_matrix.Set_Corsspoint(y_gnd, 126,set);
+            gerate.dev_matrix.Set_Corsspoint(y_gnd, 187, set);
 
             Hauptfenster.add_debug_log("Verbinde=" + set.ToString() + " Netzteil(+),125 mit IOMaster(+),186 über Schine: " + y_vcc.ToString());
-            gerate.dev_matrix.Set_Corsspoint(y_vcc, 125, true);
-            gerate.dev_matrix.Set_Corsspoint(y_vcc, 186, true);
+            gerate.dev_matrix.Set_Corsspoint(y_vcc, 125, set);
+            gerate.dev_matrix.Set_Corsspoint(y_vcc, 186, set);
         }
 
 
@@ -2229,8 +2229,6 @@ private void set_power_master_ground(int y1,bool set)
                 gerate.dev_kalibrator.setOutputDisable();
                 set_speise_ohm(false, false, false, false);
                 prf_allg.set_relais_2_4(false);
-                // The set flag is ignored, so this call switches the same crosspoints on again
-                // rather than off. The pruefung_reset that follows is what clears the setup.
                 set_ext_power_master(1, 2, false);
                 prf_allg.pruefung_reset();
                 prf_allg.warten(2000, "Reset_Device nach Spannungstest");
@@ -2421,10 +2419,7 @@ private void set_power_master_ground(int y1,bool set)
                 indes_pruefen++;
 
                 Hauptfenster.add_debug_log("Warten auf IO-Link Ready");
-                prf_allg.wait_IO_Link_ready(3000);
-                // This result is always true. The step only waits for IO-Link and does not check
-                // that it is ready.
-                bool ergebnis_bootloader_puefung = true;
+                bool ergebnis_bootloader_puefung = prf_allg.wait_IO_Link_ready(3000);
                 prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_bootloader_puefung, "");
                 reslutle.Add(ergebnis_bootloader_puefung);
 
@@ -2576,16 +2571,13 @@ private void set_power_master_ground(int y1,bool set)
                 prf_allg.wait_IO_Link_ready(3000);
                 indes_pruefen++;
                 set_speise_ohm(true, true, true, true);
-                // The measuring points passed to berechnung_Ohm are the fixed literals 200 and
-                // 3800, not parameters 68 and 69. If those parameters change, the calculation and
-                // the real output no longer match.
                 reslutle.AddRange(lese_temperatur_raw_idx93(ref indes_pruefen, new byte[] { 0x17 }, new byte[] { 0x02 }, prf_allg.get_paramter(68)/*200*/,ref x93_value1));
                 indes_pruefen ++;
                 reslutle.AddRange(lese_temperatur_raw_idx93(ref indes_pruefen, new byte[] { 0x17 }, new byte[] { 0x02 }, prf_allg.get_paramter(69)/*3800*/,ref x93_value2));
                 indes_pruefen ++;
                 // The ADC gains passed here are 1, 2, 4, 8 and 16 for the ranges 0x17 down to
                 // 0x13. Raw values are divided by them.
-                ergebnis_berechnung= berechnung_Ohm(200,3800, x93_value1, x93_value2, 1,ref gain_adj,ref offset_ADJ);
+                ergebnis_berechnung= berechnung_Ohm(Convert.ToInt32(prf_allg.get_paramter(68)), Convert.ToInt32(prf_allg.get_paramter(69)), x93_value1, x93_value2, 1,ref gain_adj,ref offset_ADJ);
                 Hauptfenster.add_debug_log("Ergbnis: Faktor GAINadj: " + gain_adj.ToString()+ " und OFFSETadj: " + offset_ADJ.ToString());
                 reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_berechnung, ""));
                 // BitConverter gives little-endian bytes on this platform. The Reverse call puts
@@ -2613,7 +2605,7 @@ private void set_power_master_ground(int y1,bool set)
                 indes_pruefen ++;
                 reslutle.AddRange(lese_temperatur_raw_idx93(ref indes_pruefen, new byte[] { 0x16 }, new byte[] { 0x02 }, prf_allg.get_paramter(71)/*1900*/,ref x93_value2));
                 indes_pruefen ++;
-                ergebnis_berechnung = berechnung_Ohm(100, 1900, x93_value1, x93_value2, 2, ref gain_adj, ref offset_ADJ);
+                ergebnis_berechnung = berechnung_Ohm(Convert.ToInt32(prf_allg.get_paramter(70)), Convert.ToInt32(prf_allg.get_paramter(71)), x93_value1, x93_value2, 2, ref gain_adj, ref offset_ADJ);
                 Hauptfenster.add_debug_log("Ergbnis: Faktor GAINadj: " + gain_adj.ToString() + " und OFFSETadj: " + offset_ADJ.ToString());
                 reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_berechnung, ""));
                 byte[] current_secund_gain_adj = BitConverter.GetBytes(gain_adj);
@@ -2634,7 +2626,7 @@ private void set_power_master_ground(int y1,bool set)
                 indes_pruefen ++;
                 reslutle.AddRange(lese_temperatur_raw_idx93(ref indes_pruefen, new byte[] { 0x15 }, new byte[] { 0x02 }, prf_allg.get_paramter(73)/*760*/,ref x93_value2));
                 indes_pruefen ++;
-                ergebnis_berechnung = berechnung_Ohm(40, 760, x93_value1, x93_value2, 4, ref gain_adj, ref offset_ADJ);
+                ergebnis_berechnung = berechnung_Ohm(Convert.ToInt32(prf_allg.get_paramter(72)), Convert.ToInt32(prf_allg.get_paramter(73)), x93_value1, x93_value2, 4, ref gain_adj, ref offset_ADJ);
                 Hauptfenster.add_debug_log("Ergbnis: Faktor GAINadj: " + gain_adj.ToString() + " und OFFSETadj: " + offset_ADJ.ToString());
                 reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_berechnung, ""));
                 byte[] current_third_gain_adj = BitConverter.GetBytes(gain_adj);
@@ -2655,7 +2647,7 @@ private void set_power_master_ground(int y1,bool set)
                 indes_pruefen ++;
                 reslutle.AddRange(lese_temperatur_raw_idx93(ref indes_pruefen, new byte[] { 0x14 }, new byte[] { 0x02 }, prf_allg.get_paramter(75)/*380*/,ref x93_value2));
                 indes_pruefen ++;
-                ergebnis_berechnung = berechnung_Ohm(20, 380, x93_value1, x93_value2, 8, ref gain_adj, ref offset_ADJ);
+                ergebnis_berechnung = berechnung_Ohm(Convert.ToInt32(prf_allg.get_paramter(74)), Convert.ToInt32(prf_allg.get_paramter(75)), x93_value1, x93_value2, 8, ref gain_adj, ref offset_ADJ);
                 Hauptfenster.add_debug_log("Ergbnis: Faktor GAINadj: " + gain_adj.ToString() + " und OFFSETadj: " + offset_ADJ.ToString());
                 reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_berechnung, ""));
                 byte[] current_fourth_gain_adj = BitConverter.GetBytes(gain_adj);
@@ -2676,7 +2668,7 @@ private void set_power_master_ground(int y1,bool set)
                 indes_pruefen ++;
                 reslutle.AddRange(lese_temperatur_raw_idx93(ref indes_pruefen, new byte[] { 0x13 }, new byte[] { 0x02 }, prf_allg.get_paramter(77)/*145*/, ref x93_value2));
                 indes_pruefen ++;
-                ergebnis_berechnung = berechnung_Ohm(55, 145, x93_value1, x93_value2, 16, ref gain_adj, ref offset_ADJ);
+                ergebnis_berechnung = berechnung_Ohm(Convert.ToInt32(prf_allg.get_paramter(76)), Convert.ToInt32(prf_allg.get_paramter(77)), x93_value1, x93_value2, 16, ref gain_adj, ref offset_ADJ);
                 Hauptfenster.add_debug_log("Ergbnis: Faktor GAINadj: " + gain_adj.ToString() + " und OFFSETadj: " + offset_ADJ.ToString());
                 reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_berechnung, ""));
                 byte[] current_fith_gain_adj = BitConverter.GetBytes(gain_adj);

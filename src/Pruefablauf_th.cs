@@ -674,12 +674,12 @@ namespace Pruefsystem
         private void set_ext_power_master(int y_gnd, int y_vcc, bool set)
         {
             Hauptfenster.add_debug_log("Verbinde=" + set.ToString() + " Netzteil(-),126 mit IOMaster(-),187 über Schine: " + y_gnd.ToString());
-            gerate.dev_matrix.Set_Corsspoint(   y_gnd, 126,   true);
-            gerate.dev_matrix.Set_Corsspoint(   y_gnd, 187,   true);
+            gerate.dev_matrix.Set_Corsspoint(   y_gnd, 126,   set);
+            gerate.dev_matrix.Set_Corsspoint(   y_gnd, 187,   set);
 
             Hauptfenster.add_debug_log("Verbinde=" + set.ToString() + " Netzteil(+),125 mit IOMaster(+),186 über Schine: " + y_vcc.ToString());
-            gerate.dev_matrix.Set_Corsspoint(   y_vcc, 125,   true);
-            gerate.dev_matrix.Set_Corsspoint(   y_vcc, 186,   true);
+            gerate.dev_matrix.Set_Corsspoint(   y_vcc, 125,   set);
+            gerate.dev_matrix.Set_Corsspoint(   y_vcc, 186,   set);
         }
 
         /// <summary>
@@ -2855,16 +2855,15 @@ namespace Pruefsystem
             // above: 100 - 99.5 * 1.001 ≈ 0.40.
             double OFFSET = Messpunkt1 - (AdcWert1 * GAIN);
 
-            if (GAIN >= 1.01 && GAIN <= 0.99)
+            if (GAIN >= 1.01 || GAIN <= 0.99)
                 return false;
 
             Hauptfenster.add_debug_log("berechnung: GAIN: " + GAIN.ToString() + " OFFSET: " + OFFSET.ToString());
 
 
             // Encodes GAIN as 0.99 + GAINadj / 3276800, so 0.99 maps to 0 and 1.00 maps to 32768.
-            // GAIN 1.001 gives about 36048. Convert.ToUInt16 rounds, and it throws
-            // OverflowException for results outside 0..65535, that is, for GAIN below 0.99 or at
-            // about 1.01 and above.
+            // GAIN 1.001 gives about 36048. Convert.ToUInt16 rounds; a GAIN outside 0.99 to 1.01
+            // has already returned false above.
             GAINadj = Convert.ToUInt16((GAIN - 0.99) * 100 * 32768);  //   Gain - 0.99 / 0.01 * 32768
             // Offset is stored in thousandths, so 0.40 becomes 400. Convert.ToInt16 throws when
             // the offset is outside about ±32.767.
@@ -2893,14 +2892,13 @@ namespace Pruefsystem
             double GAIN = (Messpunkt2 - Messpunkt1) / (AdcWert2 - AdcWert1);
             double OFFSET = Messpunkt1 - (AdcWert1 * GAIN);
 
-            if (GAIN >= 1.01 && GAIN <= 0.99)
+            if (GAIN >= 1.01 || GAIN <= 0.99)
                 return false;
 
             Hauptfenster.add_debug_log("berechnung: GAIN: " + GAIN.ToString() + " OFFSET: " + OFFSET.ToString());
 
 
-            // Same 0.99 + n / 3276800 encoding and the same overflow limits as the resistance
-            // range.
+            // Same 0.99 + n / 3276800 encoding and the same range check as the resistance range.
             GAINadj = Convert.ToUInt16((GAIN - 0.99) * 100 * 32768);  //   Gain - 0.99 / 0.01 * 32768
             OFFSETadj = Convert.ToInt16(OFFSET * 1000);
 

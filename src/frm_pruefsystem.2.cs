@@ -1038,16 +1038,17 @@ namespace Pruefsystem
             // devices and exits the process.
             if (hwd_schrank_info.notaus == true)
             {
-                MessageBox.Show("Notaus wurde betätigt! \nProgramm wird beendet!", "Hilfe!", MessageBoxButtons.OK, MessageBoxIcon.Stop);
                 trm_input.Enabled = false;
+                MessageBox.Show("Notaus wurde betätigt! \nProgramm wird beendet!", "Hilfe!", MessageBoxButtons.OK, MessageBoxIcon.Stop);
                 this.Hide();
                 this.Close();
             }
             else if (hwd_schrank_info.lichtvorhang_unterbrochen == true)
             {
-                // When the light curtain is broken, only the cube is reset, and the timer keeps
-                // polling afterwards.
+                // When the light curtain is broken, only the cube is reset. The timer pauses while
+                // the message is open and keeps polling afterwards.
                 hwd_schrank_geraete.dev_cube.Reset();
+                trm_input.Enabled = false;
                 MessageBox.Show("Lichtvorhang wurde unterbrochen!", "Hilfe!", MessageBoxButtons.OK, MessageBoxIcon.Stop);
                 trm_input.Enabled = true;
             }

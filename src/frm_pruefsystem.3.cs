@@ -172,7 +172,7 @@ namespace Pruefsystem
 
 			// The shift-supervisor object is built per order and needs the order quantity as a
 			// number. An empty or non-numeric quantity throws here and ends in the generic error
-			// message below.
+			// message below, and no unit is tested.
 			if (schichtfuehrer)
 			{
 				try
@@ -201,12 +201,14 @@ namespace Pruefsystem
 							{
 								MessageBox.Show("Das Prüfgerät wurde auf Grund einer manipulierten LogDatei gesperrt.\n\nDiese Sperre kann nur durch den Schichtführer oder die Prüftechnik aufgehoben werden", "Sperre", MessageBoxButtons.OK, MessageBoxIcon.Error);
 								this.Close();
+								return;
 							}
 						}
 						else
 						{
 							MessageBox.Show("Das Prüfgerät wurde auf Grund einer manipulierten LogDatei gesperrt.\n\nDiese Sperre kann nur durch den Schichtführer oder die Prüftechnik aufgehoben werden", "Sperre", MessageBoxButtons.OK, MessageBoxIcon.Error);
 							this.Close();
+							return;
 						}
 
 					//Datei lesen und prüfen ob die Datei manipuliert wurde
@@ -225,6 +227,7 @@ namespace Pruefsystem
 							schichtfuehrer_meldung.Close();
 							MessageBox.Show("Das Prüfgerät wurde auf Grund einer manipulierten Datei gesperrt.\n\nDiese Sperre kann nur durch den Schichtführer oder die Prüftechnik aufgehoben werden", "Sperre", MessageBoxButtons.OK, MessageBoxIcon.Error);
 							this.Close();
+							return;
 						}
 
 
@@ -238,6 +241,7 @@ namespace Pruefsystem
 							schichtfuehrer_meldung.Close();
 							MessageBox.Show("Das Prüfgerät wurde auf Grund einer manipulierten Datei gesperrt. Die Datei wurde gelöscht!\n\nDiese Sperre kann nur durch den Schichtführer oder die Prüftechnik aufgehoben werden", "Sperre", MessageBoxButtons.OK, MessageBoxIcon.Error);
 							this.Close();
+							return;
 						}
 					}
 					else if (!datei_geloescht && !hash_manip && retunr == "Fehler")
@@ -248,16 +252,18 @@ namespace Pruefsystem
 							schichtfuehrer_meldung.Close();
 							MessageBox.Show("Das Prüfgerät wurde auf Grund einer manipulierten Datei gesperrt.\n\nDiese Sperre kann nur durch den Schichtführer oder die Prüftechnik aufgehoben werden", "Sperre", MessageBoxButtons.OK, MessageBoxIcon.Error);
 							this.Close();
+							return;
 						}
 					}
 				}
 				catch
 				{
 					MessageBox.Show("Fehler Nr:8484");
+					return;
 				}
 			}
 
-            // The test loop is entered even after the supervisor checks above.
+            // The test loop is entered only after the supervisor checks above passed.
             pruefung_neu();
         }
 

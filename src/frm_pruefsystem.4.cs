@@ -145,7 +145,7 @@ namespace Pruefsystem
                             else if ((modul_typ == (byte)typ.FT_Input_Multi_SW_Brarivik) || (modul_typ == (byte)typ.FT_Input_Multi_SW_Valdalio))
                             {
                                 add_debug_log("FT neuer Abgleich setzte modultyp auf modultyp=16 -> HFT Single Wire Input AIN");
-                                ablauf.set_modultype((byte)typ.FT_Input_Multi_SW_Brarivik);//FT Modul -> AIN
+                                ablauf.set_modultype((byte)typ.HFT_Input_Multi_SW_Brarivik);//HFT Modul -> AIN
 
                                 artikelgewaehlt.modul_DeviceType = new byte[] { 0x05 };//HFT Modul -> AIN
 
@@ -470,11 +470,12 @@ namespace Pruefsystem
                 if (ausgabe_Database) //speichert Ergebnisse auf Datenbank ab
                 {
                     add_debug_log("Ausgabe_Database");
+                    datenbank db = null;
                     try
                     {
                         string ok_nio = "";
 
-                        datenbank db = new datenbank(ausgabe_data_adress, ausgabe_data_user, ausgabe_data_pass, ausgabe_data_name , config_dir);
+                        db = new datenbank(ausgabe_data_adress, ausgabe_data_user, ausgabe_data_pass, ausgabe_data_name , config_dir);
                         // The schema and tables are created on every save before the rows are
                         // written, so an empty database works too.
                         db.create_schemata();
@@ -506,11 +507,14 @@ namespace Pruefsystem
                         {
                             MessageBox.Show("Datenbankfehler! Konnte dynamische Values nicht richtig generieren", "Fehler", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
-                        db.disconnect_to_DB();
                     }
                     catch (Exception er)
                     {
                         MessageBox.Show("Datenbankfehler: \n" + er.Message.ToString(), "Fehler", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    }
+                    finally
+                    {
+                        if (db != null) db.disconnect_to_DB();
                     }
                 }
                 if (ausgabe_valdalio_db)  //Valdalio Datenbank

@@ -215,7 +215,7 @@ namespace Pruefsystem
 			if (this.debug_infos == true || version() == "Debug")
 			{
 				// The window's visibility guards this block, so " DEBUG" is appended to the title
-				// only once per showing. ignore_error is forced on at that moment and stays on
+				// only once per showing and removed again when it hides. ignore_error is forced on at that moment and stays on
 				// after debug mode is switched off.
 				if (this.grp_debug.Visible != true)
 				{
@@ -229,6 +229,7 @@ namespace Pruefsystem
 			else
 			{
 				this.TSM_DEBUG_INFOS.Checked = false;
+				if (this.grp_debug.Visible) this.Text = this.Text.Replace(" DEBUG", "");
 				this.grp_debug.Visible = false;
 			}
 			if(this.reset_modul_abgleich == true )
@@ -371,9 +372,8 @@ namespace Pruefsystem
 		private void autoAblaufToolStripMenuItem_Click(object sender, EventArgs e)
 		{
 			autoAblaufToolStripMenuItem.Enabled = false;
-			// The menu item stays disabled after the automatic run.
 			pruefung_auto();
-			autoAblaufToolStripMenuItem.Enabled = false;
+			autoAblaufToolStripMenuItem.Enabled = true;
 		}
 
 		private void TSM_IgnorLED_Click(object sender, EventArgs e)
@@ -536,6 +536,12 @@ namespace Pruefsystem
 
 		private void valdalioDBInfoToolStripMenuItem_Click(object sender, EventArgs e)
 		{
+			frm_passwort frm_passwort = new frm_passwort(this, this.passwd);
+			if (frm_passwort.ShowDialog() != DialogResult.OK)
+			{
+				MessageBox.Show("Zugang verweigert!", "Fehler", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				return;
+			}
 			MessageBox.Show("User: " + Valdalio_DB_UID +
 							"\nPasswd: " + Valdalio_DB_PWD +
 							"\nDatenbank: " + Valdalio_DB_Database +
@@ -602,6 +608,12 @@ namespace Pruefsystem
 
 		private void dbcloseToolStripMenuItem_Click(object sender, EventArgs e)
 		{
+			frm_passwort frm_passwort = new frm_passwort(this, this.passwd);
+			if (frm_passwort.ShowDialog() != DialogResult.OK)
+			{
+				MessageBox.Show("Zugang verweigert!", "Fehler", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				return;
+			}
 			MessageBox.Show("User: " + Valdalio_DB_UID +
 							"\nPasswd: " + Valdalio_DB_PWD +
 							"\nDatenbank: " + Valdalio_DB_Database +
@@ -797,13 +809,14 @@ namespace Pruefsystem
 		public string get_version_zeit()
 		{
 			string rueckgabe = "";
-			rueckgabe += string.Format("{0:yyyy}", System.DateTime.Now);
-			rueckgabe += string.Format("{0:MM}", System.DateTime.Now);
-			rueckgabe += string.Format("{0:dd}", System.DateTime.Now);
+			System.DateTime jetzt = System.DateTime.Now;
+			rueckgabe += string.Format("{0:yyyy}", jetzt);
+			rueckgabe += string.Format("{0:MM}", jetzt);
+			rueckgabe += string.Format("{0:dd}", jetzt);
 			rueckgabe += "_";
-			rueckgabe += string.Format("{0:HH}", System.DateTime.Now);
-			rueckgabe += string.Format("{0:mm}", System.DateTime.Now);
-			rueckgabe += string.Format("{0:ss}", System.DateTime.Now);
+			rueckgabe += string.Format("{0:HH}", jetzt);
+			rueckgabe += string.Format("{0:mm}", jetzt);
+			rueckgabe += string.Format("{0:ss}", jetzt);
 			rueckgabe += "_P";
 			rueckgabe += this.version();
 			rueckgabe += "_T";
@@ -974,8 +987,7 @@ namespace Pruefsystem
 		private void btn_save_debug_Click(object sender, EventArgs e)
 		{
 			SaveFileDialog myDialog = new SaveFileDialog();
-			// The array has one slot more than the list has items.
-			var lines = new string[lst_debug.Items.Count + 1];
+			var lines = new string[lst_debug.Items.Count];
 			for (int i = 0; i < lst_debug.Items.Count; i++)
 				lines[i] = lst_debug.Items[i].ToString();
 			if (myDialog.ShowDialog() == DialogResult.OK)

@@ -44,21 +44,20 @@ namespace Pruefsystem {
             // Repaint the list now, because the following steps block the UI thread.
             Application.DoEvents(); // erzwinge Ausführung Grafik
                                     //              A) Entfernen des USB-Gerätes
-            reset_com_port(true);
+            bool ok = reset_com_port(true);
             //aktualisiere Anzeige lst_ergebnis
             lst_gruppe.Items.Remove(lvi1);
             // Clearing sub-items also clears the item text, so Text is set again; re-adding moves
             // the item to the end.
             lvi1.SubItems.Clear();
             lvi1.Text = "USB-Port Reset";
-            lvi1.SubItems.Add("abgeschlossen");
-            lvi1.BackColor = System.Drawing.Color.YellowGreen;
+            lvi1.SubItems.Add(ok ? "abgeschlossen" : "fehlerhaft");
+            lvi1.BackColor = ok ? System.Drawing.Color.YellowGreen : System.Drawing.Color.Red;
             lst_gruppe.Items.Add(lvi1);
             lst_gruppe.EnsureVisible(lst_gruppe.Items.Count - 1); //Scrollt an letzte Stelle
 
             try{
-                // The reconnect is tried even when the removal failed, since reset_com_port
-                // swallows its errors.
+                // The reconnect is tried even when the removal failed; the row above shows it.
                 add_debug_log("Connect Master");
                 hwd_schrank_geraete.dev_IOlink.Connect();
 
@@ -93,14 +92,14 @@ namespace Pruefsystem {
             lst_gruppe.EnsureVisible(lst_gruppe.Items.Count - 1); //Scrollt an letzte Stelle
 
             //              A) Entfernen des USB-Gerätes
-            reset_com_port(false);
+            bool ok = reset_com_port(false);
 
             //aktualisiere Anzeige lst_ergebnis
             lst_gruppe.Items.Remove(lvi1);
             lvi1.SubItems.Clear();
             lvi1.Text = "USB-Port entfernen";
-            lvi1.SubItems.Add("abgeschlossen");
-            lvi1.BackColor = System.Drawing.Color.YellowGreen;
+            lvi1.SubItems.Add(ok ? "abgeschlossen" : "fehlerhaft");
+            lvi1.BackColor = ok ? System.Drawing.Color.YellowGreen : System.Drawing.Color.Red;
             lst_gruppe.Items.Add(lvi1);
             lst_gruppe.EnsureVisible(lst_gruppe.Items.Count - 1); //Scrollt an letzte Stelle
 
@@ -116,10 +115,10 @@ namespace Pruefsystem {
 
         //optional rescan um COM-Port erneut zu Installieren oder fertig löschen
         //erst aktiv wenn reset_usb_port == true;
-        private unsafe void reset_com_port(bool rescan)
+        private unsafe bool reset_com_port(bool rescan)
         {
             if (!reset_usb_port)
-                return;
+                return false;
 
             add_debug_log(" Start");
             add_debug_log("Erstelle Zugangsinformationen");
@@ -153,18 +152,19 @@ namespace Pruefsystem {
                 process.StartInfo.Arguments = " /C C:\\devcon.exe findall =ports > C:\\Temp\\Ports.txt";
                 process.StartInfo.UseShellExecute = false;
                 process.Start();
-                // The process is not awaited, so this pause is what gives devcon time to write
-                // Ports.txt before it is read.
-                Thread.Sleep(500);
-            }catch{
-
+                // Ports.txt is read only after devcon has written it.
+                process.WaitForExit();
+                process.Dispose();
+            }catch (Exception ex){
+                add_debug_log("Fehler Scanne Ports: " + ex.Message);
+                return false;
             }
             Application.DoEvents();
 
-            //              B) öffne Ports.txt
-            add_debug_log("öffne Ports");
-            string[] ports = System.IO.File.ReadAllLines("C:\\Temp\\Ports.txt");
             try{
+                //              B) öffne Ports.txt
+                add_debug_log("öffne Ports");
+                string[] ports = System.IO.File.ReadAllLines("C:\\Temp\\Ports.txt");
                 Application.DoEvents();
 
                 Process proc_kill_com = new Process();
@@ -197,7 +197,7 @@ namespace Pruefsystem {
                             proc_kill_com.StartInfo.Arguments = " /C C:\\devcon.exe remove *" + interne_id_u[1] + "* > ausgabe.txt";
                             proc_kill_com.Start();
                             Application.DoEvents();
-                            Thread.Sleep(500);
+                            proc_kill_com.WaitForExit();
                             add_debug_log("Antwort von devcon.exe: \t \"" + System.IO.File.ReadAllText("C:\\Temp\\ausgabe.txt") + "\"");
                         }
                     }
@@ -214,10 +214,12 @@ namespace Pruefsystem {
                         // caller reconnects the Master.
                         Thread.Sleep(10000);
                     }
+                proc_kill_com.Dispose();
                 add_debug_log("Fertig");
-                return;
-            }catch{
-                
+                return true;
+            }catch (Exception ex){
+                add_debug_log("Fehler USB-Port: " + ex.Message);
+                return false;
             }
 
         }

@@ -459,8 +459,8 @@ namespace Pruefsystem
 
                     int x = Width - groupBox4.Width;
                     // groupBox4 is anchored to the lower right corner; for example, with Width
-                    // 1364 and group width 1348, x is 16.
-                    int y = Height - groupBox4.Height + 24;
+                    // 1364 and group width 1348, x is 16. Its bottom sits on the status strip.
+                    int y = ClientSize.Height - statusStrip1.Height - groupBox4.Height;
                     groupBox4.Location = new Point(x, y);
 
                     lst_ok_nio.Visible = true;
@@ -553,7 +553,7 @@ namespace Pruefsystem
                 foreach (Process proc in Process.GetProcesses())
                 {
                     add_debug_log("Suche EyeVision Prozess Runtime");
-                    if (proc.ProcessName.Contains("Runtime")) {
+                    if (proc.ProcessName == "Runtime") {
                         EyeVison_prozess_läuft = true;
                         add_debug_log("Gefunden, Runtime läuft");
                     }
@@ -587,7 +587,7 @@ namespace Pruefsystem
                         {
                             Application.DoEvents();
                             Thread.Sleep(10);
-                            if (proc.ProcessName.Contains("Runtime")) {
+                            if (proc.ProcessName == "Runtime") {
                                 EyeVison_prozess_läuft = true;
                                 add_debug_log("Prüfe Runtime: Runtime läuft");
                             }

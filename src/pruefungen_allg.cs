@@ -619,6 +619,9 @@ namespace Pruefsystem
         #region "-->> Strings vergleichen"
         public bool vergleiche_string(String soll, String ist)
         {
+            if (ist.Length != soll.Length)
+                return false;
+
             for (int i = 0; ist.Length > i; i++)
             {
                 if (ist[i] != soll[i])
@@ -804,8 +807,8 @@ namespace Pruefsystem
 
         /// <summary>
         /// The order of writes is fixed: identification strings 0x80..0x87, then binary fields,
-        /// then calibration defaults. Each step is listed as "ok" without checking the write's
-        /// return value. A throwing write_io_link stops the whole sequence.
+        /// then calibration defaults. Each step is listed as "ok" once its write is done. A failed
+        /// write throws and stops the whole sequence.
         /// </summary>
         public void schreibe_moduldaten_allg()
         {
@@ -1085,7 +1088,7 @@ namespace Pruefsystem
         /// <summary>
         /// With fixed length on, the data is fitted to the size the module reports for that index.
         /// Longer data is cut, shorter data is padded with zero bytes. Example: field 16 bytes,
-        /// "ABC" -&gt; ABC + 13 zeros.
+        /// "ABC" -&gt; ABC + 13 zeros. A failed read or write is logged and thrown on.
         /// </summary>
         public bool write_moduldaten(int index, byte[] raw_daten)
         {
@@ -1120,7 +1123,7 @@ namespace Pruefsystem
                 catch (Exception error)
                 {
                     Hauptfenster.add_debug_log("write_moduldaten FEHLER: \n" + error.Message);
-                    return false;
+                    throw;
                 }
             }
             else
@@ -1137,7 +1140,7 @@ namespace Pruefsystem
                 catch (Exception error)
                 {
                     Hauptfenster.add_debug_log("write_moduldaten ohne Längenprüfung FEHLER: \n" + error.Message);
-                    return false;
+                    throw;
                 }
             }
         }
@@ -1411,13 +1414,12 @@ namespace Pruefsystem
         public void set_ext_power_master(int y_gnd, int y_vcc, bool set)
         {
             Hauptfenster.add_debug_log("Verbinde=" + set.ToString() + " Netzteil(-),126 mit IOMaster(-),187 über Schine: " + y_gnd.ToString());
-            // Both rails are always closed, whatever set is. set only shows up in the log.
-            gerate.dev_matrix.Set_Corsspoint(y_gnd, 126, true);
-            gerate.dev_matrix.Set_Corsspoint(y_gnd, 187, true);
+            gerate.dev_matrix.Set_Corsspoint(y_gnd, 126, set);
+            gerate.dev_matrix.Set_Corsspoint(y_gnd, 187, set);
 
             Hauptfenster.add_debug_log("Verbinde=" + set.ToString() + " Netzteil(+),125 mit IOMaster(+),186 über Schine: " + y_vcc.ToString());
-            gerate.dev_matrix.Set_Corsspoint(y_vcc, 125, true);
-            gerate.dev_matrix.Set_Corsspoint(y_vcc, 186, true);
+            gerate.dev_matrix.Set_Corsspoint(y_vcc, 125, set);
+            gerate.dev_matrix.Set_Corsspoint(y_vcc, 186, set);
         }
 
         /// <summary>

@@ -191,23 +191,30 @@ namespace Pruefsystem.Tests
             {
                 ausgabe(st, "0#0#0#0");
                 my("INSERT INTO test_protocol (station_nr, serial, mac, ok) VALUES ('52', @s, '00:11:22:33:44:55', 1)", "110000000000413718");
-                Func<Dialoge> menue = () =>
+                Func<string, Dialoge> menue = passwort =>
                 {
-                    Dialoge d = Dialoge.Abbrechen();
+                    Dialoge d = new Dialoge((f, text) => f is frm_passwort ? Dialoge.Ausfuellen(f, "OK", "txt_passwort", passwort) : DialogResult.Cancel);
                     Ui.Run(() =>
                     {
                         Ui.Aufruf(st.frm, "get_ausgabe_art");
+                        Ui.Aufruf(st.frm, "check_passwd");
                         Ui.Aufruf(st.frm, "valdalioDBMacToolStripMenuItem_Click", null, EventArgs.Empty);
                         Ui.Aufruf(st.frm, "dbcloseToolStripMenuItem_Click", null, EventArgs.Empty);
+                        Ui.Aufruf(st.frm, "valdalioDBInfoToolStripMenuItem_Click", null, EventArgs.Empty);
                     }, d);
                     return d;
                 };
-                Dialoge gut = menue();
+                // The database user and password are shown only after the admin password.
+                Dialoge verweigert = menue("falsch");
+                Assert.Equal(2, verweigert.gesehen.Count(g => g.Contains("Zugang verweigert!")));
+                Assert.False(verweigert.Enthaelt("Passwd:"));
+                Dialoge gut = menue("admin");
                 Assert.True(gut.Enthaelt("Ergebnis: '00:11:22:33:44:55'\nFehler: False"));
                 Assert.True(gut.Enthaelt("Link: True"));
+                Assert.True(gut.Enthaelt("Passwd: pruefsystem"));
 
                 File.WriteAllText(st.Datei("ausgabe.shsw"), File.ReadAllText(st.Datei("ausgabe.shsw")).Replace("#pruefsystem#pruefsystem#mtsdb#", "#pruefsystem#falsch#mtsdb#"));
-                Dialoge falsch = menue();
+                Dialoge falsch = menue("admin");
                 Assert.True(falsch.Enthaelt("Fehler: True"));
                 Assert.True(falsch.Enthaelt("Link: False"));
             }

@@ -142,6 +142,14 @@ namespace Pruefsystem.Tests
 
                 Ui.Run(() => Ui.Aufruf(st.frm, "tsm_schicht_log_Click", null, EventArgs.Empty), viewer);
                 Assert.Contains("Datei wiederhergestellt", angezeigt);
+
+                // Restore refused: the station is locked and no unit is tested.
+                File.WriteAllText(st.Datei("Schichtfuehrer/schichtfuehrer_log.txt"), log(st).Replace(";Admin;", ";Niemand;"));
+                st.ohne_programmende();
+                Dialoge nein = Auftrag("A5", new Queue<string>(new[] { "110000000000413799" }), (f, text, mal) => text.Contains("LogDatei wurde manipuliert") ? DialogResult.No : DialogResult.Cancel);
+                bestelle(st, nein);
+                Assert.True(nein.Enthaelt("auf Grund einer manipulierten LogDatei gesperrt"));
+                Assert.False(nein.Enthaelt("Seriennummer scannen"));
             }
         }
 

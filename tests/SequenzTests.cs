@@ -123,9 +123,40 @@ namespace Pruefsystem.Tests
                 {
                     string[] zeilen = st.Ergebnisse();
                     Assert.Contains(zeilen, z => z.StartsWith("only_pruefung() \t Re-Abgleich abgeschlossen. | 1 | 1 | 1"));
+                    // The re-calibration runs as the HFT single-wire input type.
+                    Assert.Contains(Ui.Feld<System.Windows.Forms.ListBox>(st.frm, "lst_debug").Items.Cast<object>(), z => z.ToString().EndsWith("Stelle Modultype um: 16"));
                     Assert.Equal(14, st.frm.artikelgewaehlt.modul_type);
                     Assert.Equal(new byte[] { 0x16 }, st.frm.artikelgewaehlt.modul_DeviceType);
                 }));
+        }
+
+        [Fact]
+        public void Moduldaten_Schreibfehler_stoppt_und_Kennungsvergleich()
+        {
+            Station.starte_runtime();
+            using (Bench_Datei bench = new Bench_Datei())
+            using (Station st = new Station())
+            {
+                st.verbinde_geraete();
+                st.frm.fix_lenght_modulinfos = true;
+                bool tag = true;
+                Exception fehler = null;
+                Ui.Run(() =>
+                {
+                    pruefungen_allg allg = new pruefungen_allg(st.frm, st.Liste("lst_gruppe"), st.Liste("lst_pruefung"), Ui.Feld<str_geraete_schrank>(st.frm, "hwd_schrank_geraete"), true,
+                        new Editoren.artikel.str_artikel { modul_type = 18, modul_VendorName = "Valdalio", modul_SpecificTag = "TAG" });
+                    // The bench's module reports no length for 0x80 and 0x18, so neither write can be done.
+                    fehler = Record.Exception(() => allg.schreibe_moduldaten_allg());
+                    tag = allg.write_moduldata_SpecificTag();
+                    Assert.False(allg.vergleiche_string("ABC", "AB"));
+                    Assert.False(allg.vergleiche_string("AB", "ABC"));
+                    Assert.True(allg.vergleiche_string("AXC", "ABC"));
+                }, Dialoge.Abbrechen());
+                Assert.NotNull(fehler);
+                Assert.False(tag);
+                Assert.DoesNotContain(st.Ergebnisse(), z => z.Contains("| ok"));
+                Assert.Contains(st.Ergebnisse(), z => z.StartsWith("ROT Schreibe modul_SpecificTag 0x18"));
+            }
         }
 
         [Fact]

@@ -109,6 +109,37 @@ namespace Pruefsystem.Tests
         }
 
         [Fact]
+        public void Lichtvorhang_meldet_sich_einmal_bis_quittiert()
+        {
+            using (Station st = new Station())
+            using (Bench_Datei bench = new Bench_Datei())
+            {
+                murr_cube_20 cube = new murr_cube_20("127.0.0.1", 80);
+                cube.Connect();
+                st.frm.hwd_schrank_info = new str_schrank { adapter_bin_OT = "000000000", adapter_bin_UT = "000000000", lichtvorhang_unterbrochen = true };
+                Ui.Setze(st.frm, "hwd_schrank_geraete", new str_geraete_schrank { dev_cube = cube });
+                DateTime beginn = DateTime.Now;
+                var meldungen = new System.Collections.Generic.HashSet<Form>();
+                Dialoge d = new Dialoge((f, text) =>
+                {
+                    meldungen.Add(f);
+                    if ((DateTime.Now - beginn).TotalMilliseconds < 1500) return null;
+                    st.frm.hwd_schrank_info.lichtvorhang_unterbrochen = false;
+                    return DialogResult.Cancel;
+                });
+                Timer timer = Ui.Feld<Timer>(st.frm, "trm_input");
+                Ui.Run(() =>
+                {
+                    timer.Start();
+                    Ui.Aufruf(st.frm, "trm_input_Tick", null, EventArgs.Empty);
+                    timer.Stop();
+                }, d);
+                Assert.Single(meldungen);
+                Assert.True(d.Enthaelt("Lichtvorhang wurde unterbrochen!"));
+            }
+        }
+
+        [Fact]
         public void Toleranzen_und_Praefixe_unter_deutscher_Kultur()
         {
             using (Station st = new Station())

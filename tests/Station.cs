@@ -169,15 +169,20 @@ namespace Pruefsystem.Tests
             try { Directory.Delete(config_dir, true); } catch (IOException) { }
         }
 
+        /// <summary>The program's FormClosing ends the process; a test closes only its form.</summary>
+        public void ohne_programmende()
+        {
+            typeof(Form).GetEvent("FormClosing").RemoveEventHandler(frm,
+                Delegate.CreateDelegate(typeof(FormClosingEventHandler), frm, "frm_pruefsystem_FormClosing"));
+        }
+
         void schliesse_form()
         {
             Ui.Run(() =>
             {
                 Thread cube = Ui.Feld<Thread>(frm, "Cubeworker");
                 if (cube != null) cube.Abort();
-                // The program's FormClosing ends the process; a test closes only its form.
-                typeof(Form).GetEvent("FormClosing").RemoveEventHandler(frm,
-                    Delegate.CreateDelegate(typeof(FormClosingEventHandler), frm, "frm_pruefsystem_FormClosing"));
+                ohne_programmende();
                 foreach (Timer t in new[] { Ui.Feld<Timer>(frm, "trm_input"), Ui.Feld<Timer>(frm, "trm_device") }) t.Stop();
                 frm.Dispose();
             });
