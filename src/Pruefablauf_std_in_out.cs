@@ -499,7 +499,7 @@ namespace Pruefsystem
                 gerate.dev_IOlink.ReadDeviceData(index[i], 0, ref daten);
                 string ist = text(daten);
                 // Eine leere Hardware-Revision im Artikel behält die des Moduls.
-                bool gleich = soll[i] == "" && index[i] == 0x16 || ist.Length == soll[i].Length && prf_allg.vergleiche_string(soll[i], ist);
+                bool gleich = soll[i] == "" && index[i] == 0x16 || prf_allg.vergleiche_string(soll[i], ist);
                 Hauptfenster.add_debug_log("Überprüfung 0x" + index[i].ToString("X2") + ": \tSoll: " + soll[i] + " Ist: " + ist);
                 ok &= prf_allg.add_pruefergebnis(34 + i, gleich, "");
             }

@@ -215,8 +215,8 @@ namespace Pruefsystem
 			if (this.debug_infos == true || version() == "Debug")
 			{
 				// The window's visibility guards this block, so " DEBUG" is appended to the title
-				// only once per showing and removed again when it hides. ignore_error is forced on at that moment and stays on
-				// after debug mode is switched off.
+				// only once per showing and removed again when it hides. ignore_error is forced on
+				// at that moment and stays on after debug mode is switched off.
 				if (this.grp_debug.Visible != true)
 				{
 					this.add_debug_log("Zeige Debug Log Fenster an");
