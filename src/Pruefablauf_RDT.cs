@@ -995,7 +995,7 @@ private void set_power_master_ground(int y1,bool set)
         private bool pruefung_0_0_0_Stromaufnahme_unter( bool einzelschritt)
         {
             
-            int indes_pruefen = 1;
+            int pruef_index = 1;
 
             System.Windows.Forms.ListViewItem pruef = new System.Windows.Forms.ListViewItem();
 
@@ -1026,7 +1026,7 @@ private void set_power_master_ground(int y1,bool set)
 
             gerate.dev_netzteil.PowerOn(0);
                 Hauptfenster.add_debug_log("Schalte Netzteil Kanal 0 ein");
-            Thread.Sleep(prf_allg.get_toleranz(indes_pruefen).Item4);
+            Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
             try 
             {
                 double value=0;
@@ -1047,7 +1047,7 @@ private void set_power_master_ground(int y1,bool set)
                 Hauptfenster.add_debug_log("pruefung_0_0_0_Stromaufnahme_unter Kleinste:" + min.ToString());
 
                 Hauptfenster.add_debug_log("pruefung_0_0_0_Stromaufnahme_unter MW:" + (value / 20).ToString());
-                return prf_allg.add_pruefergebnis(indes_pruefen, value / 20, "A");
+                return prf_allg.add_pruefergebnis(pruef_index, value / 20, "A");
             }
 
 
@@ -1062,7 +1062,7 @@ private void set_power_master_ground(int y1,bool set)
         }
         private bool pruefung_0_1_0_Stromaufnahme_norm()
         {
-            int indes_pruefen = 2;
+            int pruef_index = 2;
             System.Windows.Forms.ListViewItem pruef = new System.Windows.Forms.ListViewItem();
             
             double strom = prf_allg.get_paramter(57);
@@ -1085,7 +1085,7 @@ private void set_power_master_ground(int y1,bool set)
 
             gerate.dev_netzteil.PowerOn(0);
             Hauptfenster.add_debug_log("Schalte Netzteil Kanal 0 ein");
-            Thread.Sleep(prf_allg.get_toleranz(indes_pruefen).Item4);
+            Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
             try
             {
                 // The 20 readings here are taken back to back with no delay.
@@ -1093,7 +1093,7 @@ private void set_power_master_ground(int y1,bool set)
                 double value = 0;
                 for (int i = 0; i < 20; i++)
                     value+= gerate.dev_netzteil.getStromGemessen(0);
-                return prf_allg.add_pruefergebnis(indes_pruefen, value/20, "A");
+                return prf_allg.add_pruefergebnis(pruef_index, value/20, "A");
             }
             catch (Exception e)
             {
@@ -1108,7 +1108,7 @@ private void set_power_master_ground(int y1,bool set)
         private bool pruefung_5_0_0_Factory_open(bool einzelschritt)
         {
 
-            int indes_pruefen = 9;
+            int pruef_index = 9;
 
             System.Windows.Forms.ListViewItem pruef = new System.Windows.Forms.ListViewItem();
 
@@ -1142,7 +1142,7 @@ private void set_power_master_ground(int y1,bool set)
             try
             {
                 bool value = prf_allg.factorymode_open(prf_allg.get_toleranz(6).Item4);
-                return prf_allg.add_pruefergebnis(indes_pruefen, value, "");
+                return prf_allg.add_pruefergebnis(pruef_index, value, "");
 
             }
 
@@ -1164,7 +1164,7 @@ private void set_power_master_ground(int y1,bool set)
         private bool pruefung_5_1_x_Leds_save(bool einzelschritt)
         {
 
-            int indes_pruefen = 10;
+            int pruef_index = 10;
             if (Hauptfenster.TSM_IgnorLED.Checked)
                 return true;
             double strom = prf_allg.get_paramter(57);
@@ -1244,7 +1244,7 @@ private void set_power_master_ground(int y1,bool set)
 
                 Hauptfenster.add_debug_log("dev_IOlink.WriteDeviceData: 0x6A, 0, 0x04");
                 prf_allg.write_io_link(0x6A, 0, data);
-                Thread.Sleep(prf_allg.get_toleranz(indes_pruefen).Item4);
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
                 Thread.Sleep(100);
                 Hauptfenster.add_debug_log("LED Auswertung AUS");
                 if (Hauptfenster.FT)
@@ -1265,12 +1265,12 @@ private void set_power_master_ground(int y1,bool set)
                 // A failed image check records false, and a passing one records erg_all.
                 if(gerate.dev_led.erg_all==false)
                 {
-                    prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_aus, "");
+                    prf_allg.add_pruefergebnis(pruef_index, ergebnis_aus, "");
                 }
                 else
                 {
                     ergebnis_aus = gerate.dev_led.erg_all;
-                    prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_aus, "");
+                    prf_allg.add_pruefergebnis(pruef_index, ergebnis_aus, "");
                 }
 
 
@@ -1280,11 +1280,11 @@ private void set_power_master_ground(int y1,bool set)
                 prf_allg.write_io_link(0x6A, 0, data);
                 Thread.Sleep(100);
 
-                indes_pruefen++;
+                pruef_index++;
                 byte[] data_1 = { 1 };
                 Hauptfenster.add_debug_log("dev_IOlink.WriteDeviceData: 0x6A, 0, 0x01");
                 prf_allg.write_io_link(0x6A, 0, data_1);
-                Thread.Sleep(prf_allg.get_toleranz(indes_pruefen).Item4);
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
                 Thread.Sleep(100);
                 Hauptfenster.add_debug_log("LED Auswertung V24 Gruen");
                 if (Hauptfenster.FT)
@@ -1304,12 +1304,12 @@ private void set_power_master_ground(int y1,bool set)
 
                 if (gerate.dev_led.erg_all == false)
                 {
-                    prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_v24_Rot, "");
+                    prf_allg.add_pruefergebnis(pruef_index, ergebnis_v24_Rot, "");
                 }
                 else
                 {
                     ergebnis_v24_Gruen = gerate.dev_led.erg_all;
-                    prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_v24_Gruen, "");
+                    prf_allg.add_pruefergebnis(pruef_index, ergebnis_v24_Gruen, "");
                 }
 
 
@@ -1317,11 +1317,11 @@ private void set_power_master_ground(int y1,bool set)
                 prf_allg.write_io_link(0x6A, 0, data);
                 Thread.Sleep(100);
 
-                indes_pruefen++;
+                pruef_index++;
                 Hauptfenster.add_debug_log("dev_IOlink.WriteDeviceData: 0x6A, 0, 0x02");
                 byte[] data_2 = { 2 };
                 prf_allg.write_io_link(0x6A, 0, data_2);
-                Thread.Sleep(prf_allg.get_toleranz(indes_pruefen).Item4);
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
 
                 Thread.Sleep(100);
                 Hauptfenster.add_debug_log("LED Auswertung V24 ROT");
@@ -1340,12 +1340,12 @@ private void set_power_master_ground(int y1,bool set)
                     }
                 if (gerate.dev_led.erg_all == false)
                 {
-                    prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_v24_Rot, "");
+                    prf_allg.add_pruefergebnis(pruef_index, ergebnis_v24_Rot, "");
                 }
                 else
                 {
                     ergebnis_v24_Rot = gerate.dev_led.erg_all;
-                    prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_v24_Rot, "");
+                    prf_allg.add_pruefergebnis(pruef_index, ergebnis_v24_Rot, "");
                 }
 
 
@@ -1354,11 +1354,11 @@ private void set_power_master_ground(int y1,bool set)
                 prf_allg.write_io_link(0x6A, 0, data);
                 Thread.Sleep(100);
 
-                indes_pruefen++;
+                pruef_index++;
                 Hauptfenster.add_debug_log("dev_IOlink.WriteDeviceData: 0x6A, 0, 0x03");
                 byte[] data_3 = { 3 };
                 prf_allg.write_io_link(0x6A, 0, data_3);
-                Thread.Sleep(prf_allg.get_toleranz(indes_pruefen).Item4);
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
 
                 Thread.Sleep(100);
                 Hauptfenster.add_debug_log("LED Auswertung V26 Gruen");
@@ -1378,23 +1378,23 @@ private void set_power_master_ground(int y1,bool set)
                     }
                 if (gerate.dev_led.erg_all == false)
                 {
-                    prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_v26_Gruen, "");
+                    prf_allg.add_pruefergebnis(pruef_index, ergebnis_v26_Gruen, "");
                 }
                 else
                 {
                     ergebnis_v26_Gruen = gerate.dev_led.erg_all;
-                    prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_v26_Gruen, "");
+                    prf_allg.add_pruefergebnis(pruef_index, ergebnis_v26_Gruen, "");
                 }
                    
 
 
 
-                indes_pruefen++;
+                pruef_index++;
                 Hauptfenster.add_debug_log("dev_IOlink.WriteDeviceData: 0x6A, 0, 0x00");
                 byte[] data_0 = { 0 };
                 prf_allg.write_io_link(0x6A, 0, data_0);
                 Thread.Sleep(prf_allg.get_toleranz(11).Item4);
-                prf_allg.add_pruefergebnis(indes_pruefen, 1, "");
+                prf_allg.add_pruefergebnis(pruef_index, 1, "");
 
                 Hauptfenster.add_debug_log("LED Auswertung Fertig");
 
@@ -1422,7 +1422,7 @@ private void set_power_master_ground(int y1,bool set)
         /// </summary>
         private bool pruefung_5_1_x_Leds(bool einzelschritt)
         {
-            int indes_pruefen = 10;
+            int pruef_index = 10;
             // The LED-ignore switch replaces the check with a 5 s wait and a pass.
             if (Hauptfenster.TSM_IgnorLED.Checked)
             {
@@ -1479,35 +1479,35 @@ private void set_power_master_ground(int y1,bool set)
                     file_namen = "Led_aus_hft.xml";
                 if (Hauptfenster.FT)
                     file_namen = "Led_aus_ft.xml";
-                ergebnis_aus = prf_allg.led_prüfung(indes_pruefen, data, "LEDs aus", file_namen, true);
+                ergebnis_aus = prf_allg.led_prüfung(pruef_index, data, "LEDs aus", file_namen, true);
 
 
-                indes_pruefen++;
+                pruef_index++;
                 byte[] data_1 = { 1 };
                 if (Hauptfenster.HFT)
                     file_namen = "Led_V24_Gruen_hft.xml";
                 if (Hauptfenster.FT)
                     file_namen = "Led_V24_Gruen_ft.xml";
-                ergebnis_v24_Gruen = prf_allg.led_prüfung(indes_pruefen, data_1, "V24 Grün", file_namen, true);
+                ergebnis_v24_Gruen = prf_allg.led_prüfung(pruef_index, data_1, "V24 Grün", file_namen, true);
 
 
-                indes_pruefen++;
+                pruef_index++;
                 byte[] data_2 = { 2 };
                 if (Hauptfenster.HFT)
                     file_namen = "Led_V24_Rot_hft.xml";
                 if (Hauptfenster.FT)
                     file_namen = "Led_V24_Rot_ft.xml";
-                ergebnis_v24_Rot = prf_allg.led_prüfung(indes_pruefen, data_2, "V24 Rot", file_namen,true);
+                ergebnis_v24_Rot = prf_allg.led_prüfung(pruef_index, data_2, "V24 Rot", file_namen,true);
 
 
-                indes_pruefen++;
+                pruef_index++;
                 byte[] data_3 = { 3 };
                 if (Hauptfenster.HFT)
                     file_namen = "Led_V26_Gruen_hft.xml";
                 if (Hauptfenster.FT)
                     file_namen = "Led_V26_Gruen_ft.xml";
              
-                ergebnis_v26_Gruen = prf_allg.led_prüfung(indes_pruefen, data_3, "V26 Grün", file_namen, true);
+                ergebnis_v26_Gruen = prf_allg.led_prüfung(pruef_index, data_3, "V26 Grün", file_namen, true);
                
                 byte[] data_0 = { 0 };
                 file_namen = "";
@@ -1544,7 +1544,7 @@ private void set_power_master_ground(int y1,bool set)
         private bool pruefung_5_2_0_Factory_close(bool einzelschritt)
         {
 
-            int indes_pruefen = 15;
+            int pruef_index = 15;
 
             System.Windows.Forms.ListViewItem pruef = new System.Windows.Forms.ListViewItem();
            
@@ -1580,7 +1580,7 @@ private void set_power_master_ground(int y1,bool set)
                 prf_allg.factorymode_close();
                 bool statefactory_read = ioLinkdevice.istEntriegelt(gerate.dev_IOlink);
                 // The step passes when the device is locked again after closing.
-                return prf_allg.add_pruefergebnis(indes_pruefen, !statefactory_read, "");
+                return prf_allg.add_pruefergebnis(pruef_index, !statefactory_read, "");
 
             }
             catch (Exception e)
@@ -1792,7 +1792,7 @@ private void set_power_master_ground(int y1,bool set)
                 }
                 else
                 {
-                    prf_allg.add_preufergebnis("Modul Type " + artikel_geweahlt.modul_type.ToString() + " ungueltig oder unbekannt, Erwartet: 18 (HFT RTD) oder 19 (FT RTD) ", "", "", "Fehler",false);
+                    prf_allg.add_pruefergebnis("Modul Type " + artikel_geweahlt.modul_type.ToString() + " ungueltig oder unbekannt, Erwartet: 18 (HFT RTD) oder 19 (FT RTD) ", "", "", "Fehler",false);
                     if (Hauptfenster.ignore_error == false)
                         return false;
                 }
@@ -1810,12 +1810,12 @@ private void set_power_master_ground(int y1,bool set)
                 prf_allg.reset_device(true, true, true, 2, 4);
                 prf_allg.wait_IO_Link_ready(10000);
 
-                prf_allg.add_preufergebnis("Speicherrn", "", "", "OK", true);
+                prf_allg.add_pruefergebnis("Speicherrn", "", "", "OK", true);
             }
             catch (Exception e1)
             {
                // In ignore-error mode an exception is recorded and the method still returns true.
-               prf_allg.add_preufergebnis("Fehler: ", "", "", e1.ToString(), false);
+               prf_allg.add_pruefergebnis("Fehler: ", "", "", e1.ToString(), false);
                if (Hauptfenster.ignore_error == false)
                     return false;
                 
@@ -1865,7 +1865,7 @@ private void set_power_master_ground(int y1,bool set)
             }
             catch (Exception e1)
             {
-                prf_allg.add_preufergebnis("Fehler: ", "", "", e1.ToString(), false);
+                prf_allg.add_pruefergebnis("Fehler: ", "", "", e1.ToString(), false);
                 if (Hauptfenster.ignore_error == false)
                     return false;
 
@@ -1881,7 +1881,7 @@ private void set_power_master_ground(int y1,bool set)
         private bool pruefung_4_0_0_Temperaturmessung(bool einzelschritt)
         {
 
-            int indes_pruefen = 3;
+            int pruef_index = 3;
             System.Windows.Forms.ListViewItem pruef = new System.Windows.Forms.ListViewItem();
             
             double strom = prf_allg.get_paramter(57);
@@ -1919,7 +1919,7 @@ private void set_power_master_ground(int y1,bool set)
 
 
                 double value = 0;
-                List<bool> reslutl = new List<bool>();
+                List<bool> erg_list = new List<bool>();
                 prf_allg.set_relais_2_4(false);
                 set_speise_ohm(true, true, false, false);
                 Hauptfenster.add_debug_log("pruefung_4_0_0_Temperaturmessung() gerate.dev_kalibrator.setOhmAusgang ");
@@ -1928,60 +1928,60 @@ private void set_power_master_ground(int y1,bool set)
                 gerate.dev_kalibrator.setOutputEnable();
                 Thread.Sleep(250);
 
-                indes_pruefen = 3;
-                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(indes_pruefen).Item4.ToString());
-                Thread.Sleep(prf_allg.get_toleranz(indes_pruefen).Item4);
+                pruef_index = 3;
+                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).Item4.ToString());
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
                 value = read_prozessdaten_value_in_Celius();
-                reslutl.Add(prf_allg.add_pruefergebnis(indes_pruefen, value, "°C"));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, value, "°C"));
 
 
 
-                indes_pruefen++;
+                pruef_index++;
                 Hauptfenster.add_debug_log("Umschalten auf 4-Leiter Messung");
                 set_speise_ohm(true, true, true, true);
                 byte[] data_4_leiter = { 2 };
                 // Value 2 in index 0x48 selects 4-wire mode, and value 1 selects 3-wire mode.
                 prf_allg.write_io_link(0x48, 0, data_4_leiter);
                 gerate.dev_kalibrator.setOutputEnable();
-                prf_allg.warten((prf_allg.get_toleranz(indes_pruefen).Item4));
+                prf_allg.warten((prf_allg.get_toleranz(pruef_index).Item4));
                 value = read_prozessdaten_value_in_Celius();
-                reslutl.Add(prf_allg.add_pruefergebnis(indes_pruefen, value, "°C"));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, value, "°C"));
 
 
 
-                indes_pruefen++;
+                pruef_index++;
                 // Opening pin 1 simulates a wire break. The break flag is read from bit string
                 // position 5, which is bit 2 of byte 2.
                 set_speise_ohm(false, true, true, true);
                 Hauptfenster.add_debug_log("Simuliere Wire-Break");
-                prf_allg.warten((prf_allg.get_toleranz(indes_pruefen).Item4));
+                prf_allg.warten((prf_allg.get_toleranz(pruef_index).Item4));
                 byte[] rcv_bruch = new byte[4];
                 gerate.dev_IOlink.ReadDeviceData(0x45, 0, ref rcv_bruch);
                 // PadLeft gives 8 characters with the most significant bit first, so index 5 is
                 // bit 2.
                 string bit_string = Convert.ToString(rcv_bruch[2], 2).PadLeft(8, '0');
                 Hauptfenster.add_debug_log("Lese Daten von 0x45:  " + BitConverter.ToString(rcv_bruch) + " BitArray: " + bit_string);
-                reslutl.Add(prf_allg.add_pruefergebnis(indes_pruefen, Convert.ToDouble(bit_string[5].ToString()), ""));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(bit_string[5].ToString()), ""));
 
 
 
 
-                indes_pruefen++;
+                pruef_index++;
                 // Opening pin 4 simulates the second wire break.
                 set_speise_ohm(true, true, true, false);
                 Hauptfenster.add_debug_log("Simuliere Wire-Break");
-                prf_allg.warten((prf_allg.get_toleranz(indes_pruefen).Item4));
+                prf_allg.warten((prf_allg.get_toleranz(pruef_index).Item4));
                 byte[] rcv_bruch_1 = new byte[4];
                 gerate.dev_IOlink.ReadDeviceData(0x45, 0, ref rcv_bruch_1);
                 string bit_string_1 = Convert.ToString(rcv_bruch_1[2], 2).PadLeft(8, '0');
                 Hauptfenster.add_debug_log("Lese Daten von 0x45:  " + BitConverter.ToString(rcv_bruch_1) + " BitArray: " + bit_string_1);
-                reslutl.Add(prf_allg.add_pruefergebnis(indes_pruefen, Convert.ToDouble(bit_string_1[5].ToString()), ""));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(bit_string_1[5].ToString()), ""));
 
 
 
 
 
-                indes_pruefen++;
+                pruef_index++;
 
                 gerate.dev_kalibrator.setOutputEnable();
 
@@ -1990,19 +1990,19 @@ private void set_power_master_ground(int y1,bool set)
                 prf_allg.write_io_link(0x48, 0, data_3_leiter);// switch to 3 wire
                 byte[] rcv_bruch_2 = new byte[4];
 
-                prf_allg.warten((prf_allg.get_toleranz(indes_pruefen).Item4));
+                prf_allg.warten((prf_allg.get_toleranz(pruef_index).Item4));
                 gerate.dev_IOlink.ReadDeviceData(0x45, 0, ref rcv_bruch_2);
                 string bit_string_2 = Convert.ToString(rcv_bruch_2[2], 2).PadLeft(8, '0');
                 Hauptfenster.add_debug_log("Lese Daten von 0x45:  " + BitConverter.ToString(rcv_bruch_2) + " BitArray: " + bit_string_2);
-                reslutl.Add(prf_allg.add_pruefergebnis(indes_pruefen, Convert.ToDouble(bit_string_2[5].ToString()), ""));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(bit_string_2[5].ToString()), ""));
 
-                indes_pruefen++;
+                pruef_index++;
 
-                prf_allg.warten((prf_allg.get_toleranz(indes_pruefen).Item4));
+                prf_allg.warten((prf_allg.get_toleranz(pruef_index).Item4));
 
                 // In 3-wire mode the process value is read again with pin 4 still open.
                 value = read_prozessdaten_value_in_Celius();
-                reslutl.Add(prf_allg.add_pruefergebnis(indes_pruefen, value, "°C"));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, value, "°C"));
 
 
 
@@ -2011,9 +2011,9 @@ private void set_power_master_ground(int y1,bool set)
                 set_speise_ohm(false, false, false, false);
                 prf_allg.set_relais_2_4(false);
 
-                for (int i = 0; i < reslutl.Count; i++)
+                for (int i = 0; i < erg_list.Count; i++)
                 {
-                    if (reslutl[i] == false)
+                    if (erg_list[i] == false)
                         return false;
                 }
                 return true;
@@ -2068,7 +2068,7 @@ private void set_power_master_ground(int y1,bool set)
         private bool pruefung_6_0_0_Spannungsüberwachung(bool einzelschritt)
         {
 
-            int indes_pruefen = 16;
+            int pruef_index = 16;
 
             System.Windows.Forms.ListViewItem pruef = new System.Windows.Forms.ListViewItem();
 
@@ -2128,7 +2128,7 @@ private void set_power_master_ground(int y1,bool set)
             #region code
             try
             {
-                List<bool> reslutle = new List<bool>();
+                List<bool> erg_list = new List<bool>();
                 prf_allg.set_relais_2_4(false);
                 set_speise_ohm(true, true, false, false);
                 gerate.dev_kalibrator.setOhmAusgang(prf_allg.get_paramter(61));
@@ -2151,17 +2151,17 @@ private void set_power_master_ground(int y1,bool set)
                 // At nominal voltage neither flag may be set, and 0 is recorded. Otherwise the raw
                 // byte is recorded, parsed from its hex text as a decimal number.
                 if (payload_err_low == false && payload_err_hi == false)
-                    reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, Convert.ToDouble(0), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(0), ""));
                 else
-                    reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, Convert.ToDouble(rcv_bruch[3].ToString("X2")), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(rcv_bruch[3].ToString("X2")), ""));
 
 
-                indes_pruefen++;
+                pruef_index++;
                 spannung = prf_allg.get_paramter(62);
                 Hauptfenster.add_debug_log("Setze Spannung auf :  " + spannung.ToString());
                 set_spannung_dual(spannung);
-                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(indes_pruefen).Item4.ToString());
-                Thread.Sleep(prf_allg.get_toleranz(indes_pruefen).Item4);
+                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).Item4.ToString());
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
 
                 byte[] rcv_bruch1 = new byte[2];
                 gerate.dev_IOlink.ReadDeviceData(0x45, 0, ref rcv_bruch1);
@@ -2169,16 +2169,16 @@ private void set_power_master_ground(int y1,bool set)
                 int value1 = BitConverter.ToInt32(rcv_bruch1, 0);
                 bool payload_err_low1 = IsBitSet(rcv_bruch1[3], 5);
                 if (payload_err_low1 == true)
-                    reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, Convert.ToDouble(20), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(20), ""));
                 else
-                    reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, Convert.ToDouble(rcv_bruch1[3].ToString("X2")), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(rcv_bruch1[3].ToString("X2")), ""));
 
-                indes_pruefen++;
+                pruef_index++;
                 spannung = prf_allg.get_paramter(63);
                 Hauptfenster.add_debug_log("Setze Spannung auf :  " + spannung.ToString());
                 set_spannung_dual(spannung);
-                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(indes_pruefen).Item4.ToString());
-                Thread.Sleep(prf_allg.get_toleranz(indes_pruefen).Item4);
+                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).Item4.ToString());
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
                 byte[] rcv_bruch2 = new byte[2];
                 gerate.dev_IOlink.ReadDeviceData(0x45, 0, ref rcv_bruch2);
                 Hauptfenster.add_debug_log("Lese Daten von 0x45:  " + BitConverter.ToString(rcv_bruch2, 0));
@@ -2186,16 +2186,16 @@ private void set_power_master_ground(int y1,bool set)
                 bool payload_err_low2 = IsBitSet(rcv_bruch2[3], 5);
                 bool payload_err_hi2 = IsBitSet(rcv_bruch2[3], 4);
                 if (payload_err_low2 == false && payload_err_hi2 == false)
-                    reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, Convert.ToDouble(0), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(0), ""));
                 else
-                    reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, Convert.ToDouble(rcv_bruch2[3].ToString("X2")), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(rcv_bruch2[3].ToString("X2")), ""));
 
-                indes_pruefen++;
+                pruef_index++;
                 spannung = prf_allg.get_paramter(64);
                 Hauptfenster.add_debug_log("Setze Spannung auf :  " + spannung.ToString());
                 set_spannung_dual(spannung);
-                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(indes_pruefen).Item4.ToString());
-                Thread.Sleep(prf_allg.get_toleranz(indes_pruefen).Item4);
+                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).Item4.ToString());
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
                 byte[] rcv_bruch3 = new byte[2];
                 gerate.dev_IOlink.ReadDeviceData(0x45, 0, ref rcv_bruch3);
                 Hauptfenster.add_debug_log("Lese Daten von 0x45:  " + BitConverter.ToString(rcv_bruch3, 0));
@@ -2203,16 +2203,16 @@ private void set_power_master_ground(int y1,bool set)
                 // At this voltage only bit 4 is checked, and 10 is recorded when it is set.
                 bool payload_err_low3 = IsBitSet(rcv_bruch3[3], 4);
                 if (payload_err_low3 == true)
-                    reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, Convert.ToDouble(10), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(10), ""));
                 else
-                    reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, Convert.ToDouble(rcv_bruch3[3].ToString("X2")), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(rcv_bruch3[3].ToString("X2")), ""));
 
-                indes_pruefen++;
+                pruef_index++;
                 spannung = prf_allg.get_paramter(65);
                 Hauptfenster.add_debug_log("Setze Spannung auf :  " + spannung.ToString());
                 set_spannung_dual(spannung);
-                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(indes_pruefen).Item4.ToString());
-                Thread.Sleep(prf_allg.get_toleranz(indes_pruefen).Item4);
+                Hauptfenster.add_debug_log("Warten " + prf_allg.get_toleranz(pruef_index).Item4.ToString());
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
                 byte[] rcv_bruch4 = new byte[2];
                 gerate.dev_IOlink.ReadDeviceData(0x45, 0, ref rcv_bruch4);
                 Hauptfenster.add_debug_log("Lese Daten von 0x45:  " + BitConverter.ToString(rcv_bruch4, 0));
@@ -2220,9 +2220,9 @@ private void set_power_master_ground(int y1,bool set)
                 bool payload_err_low4 = IsBitSet(rcv_bruch4[3], 5);
                 bool payload_err_hi4 = IsBitSet(rcv_bruch4[3], 4);
                 if (payload_err_low4 == false && payload_err_hi4 == false)
-                    reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, Convert.ToDouble(0), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(0), ""));
                 else
-                    reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, Convert.ToDouble(rcv_bruch4[3].ToString("X2")), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(rcv_bruch4[3].ToString("X2")), ""));
 
 
 
@@ -2232,9 +2232,9 @@ private void set_power_master_ground(int y1,bool set)
                 set_ext_power_master(1, 2, false);
                 prf_allg.pruefung_reset();
                 prf_allg.warten(2000, "Reset_Device nach Spannungstest");
-                for (int i = 0; i < reslutle.Count; i++)
+                for (int i = 0; i < erg_list.Count; i++)
                 {
-                    if (reslutle[i] == false)
+                    if (erg_list[i] == false)
                         return false;
                 }
                 return true;
@@ -2259,7 +2259,7 @@ private void set_power_master_ground(int y1,bool set)
         {
             if (Hauptfenster.TSM_IgnorLED.Checked)
                 return true;
-            int indes_pruefen = 21;
+            int pruef_index = 21;
 
             System.Windows.Forms.ListViewItem pruef = new System.Windows.Forms.ListViewItem();
 
@@ -2284,7 +2284,7 @@ private void set_power_master_ground(int y1,bool set)
 
             try
             {
-                List<bool> reslutle = new List<bool>();
+                List<bool> erg_list = new List<bool>();
 
                 prf_allg.set_relais_2_4(false);
                 set_speise_ohm(true, true, false, false);
@@ -2355,7 +2355,7 @@ private void set_power_master_ground(int y1,bool set)
 
 
                 bool ergebnis_bootloader_Gruen_1 = false;
-                Thread.Sleep(prf_allg.get_toleranz(indes_pruefen).Item4);
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
                 Thread.Sleep(100);
                 Hauptfenster.add_debug_log("LED Auswertung Bootloader Gruen LED2");
                 if (!gerate.dev_led.eyeVision_pruefung_xml(Hauptfenster.config_dir + "Led_bootloader_Gruen2_hft.xml"))
@@ -2365,15 +2365,15 @@ private void set_power_master_ground(int y1,bool set)
                 }
                 if (gerate.dev_led.erg_all == false)
                 {
-                    prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_bootloader_Gruen_1, "");
+                    prf_allg.add_pruefergebnis(pruef_index, ergebnis_bootloader_Gruen_1, "");
                 }
                 else
                 {
                     ergebnis_bootloader_Gruen_1 = gerate.dev_led.erg_all;
-                    prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_bootloader_Gruen_1, "");
+                    prf_allg.add_pruefergebnis(pruef_index, ergebnis_bootloader_Gruen_1, "");
                 }
                 
-                reslutle.Add(ergebnis_bootloader_Gruen_1);
+                erg_list.Add(ergebnis_bootloader_Gruen_1);
 
                 
                 spannung = prf_allg.get_paramter(67);
@@ -2394,9 +2394,9 @@ private void set_power_master_ground(int y1,bool set)
                 gerate.dev_matrix.Set_Corsspoint(2, 190, power_on);
 
 
-                indes_pruefen++;
+                pruef_index++;
                 bool ergebnis_bootloader_Gruen_2 = false;
-                Thread.Sleep(prf_allg.get_toleranz(indes_pruefen).Item4);
+                Thread.Sleep(prf_allg.get_toleranz(pruef_index).Item4);
                 Thread.Sleep(100);
                 Hauptfenster.add_debug_log("LED Auswertung Bootloader Gruen LED1");
 
@@ -2407,21 +2407,21 @@ private void set_power_master_ground(int y1,bool set)
                 }
                 if (gerate.dev_led.erg_all == false)
                 {
-                    prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_bootloader_Gruen_2, "");
+                    prf_allg.add_pruefergebnis(pruef_index, ergebnis_bootloader_Gruen_2, "");
                 }
                 else
                 {
                     ergebnis_bootloader_Gruen_2 = gerate.dev_led.erg_all;
-                    prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_bootloader_Gruen_2, "");
+                    prf_allg.add_pruefergebnis(pruef_index, ergebnis_bootloader_Gruen_2, "");
                 }
                
-                reslutle.Add(ergebnis_bootloader_Gruen_2);
-                indes_pruefen++;
+                erg_list.Add(ergebnis_bootloader_Gruen_2);
+                pruef_index++;
 
                 Hauptfenster.add_debug_log("Warten auf IO-Link Ready");
                 bool ergebnis_bootloader_puefung = prf_allg.wait_IO_Link_ready(3000);
-                prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_bootloader_puefung, "");
-                reslutle.Add(ergebnis_bootloader_puefung);
+                prf_allg.add_pruefergebnis(pruef_index, ergebnis_bootloader_puefung, "");
+                erg_list.Add(ergebnis_bootloader_puefung);
 
                 gerate.dev_kalibrator.setOutputDisable();
                 set_speise_ohm(false, false, false, false);
@@ -2429,9 +2429,9 @@ private void set_power_master_ground(int y1,bool set)
 
                 prf_allg.pruefung_reset();
 
-                for (int i = 0; i < reslutle.Count; i++)
+                for (int i = 0; i < erg_list.Count; i++)
                 {
-                    if (reslutle[i] == false)
+                    if (erg_list[i] == false)
                         return false;
                 }
                 return true;
@@ -2507,7 +2507,7 @@ private void set_power_master_ground(int y1,bool set)
         private bool pruefung_8_0_0_Kalibrierung(bool einzelschritt)
         {
 
-            int indes_pruefen = 24;
+            int pruef_index = 24;
 
             System.Windows.Forms.ListViewItem pruef = new System.Windows.Forms.ListViewItem();
 
@@ -2543,7 +2543,7 @@ private void set_power_master_ground(int y1,bool set)
             
             try
             {
-                List<bool> reslutle = new List<bool>();
+                List<bool> erg_list = new List<bool>();
                 
                 byte[] buffer_daten = new byte[12];
                 byte[] buffer_daten_1 = new byte[12];
@@ -2560,26 +2560,26 @@ private void set_power_master_ground(int y1,bool set)
                 // state the module already has.
                 prf_allg.reset_device(false,false,true,2,4);
                 prf_allg.wait_IO_Link_ready();
-                reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, true, ""));
-                indes_pruefen++;
-                prf_allg.warten(prf_allg.get_toleranz(indes_pruefen).Item4);
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, true, ""));
+                pruef_index++;
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4);
                 // The return value is not used. The result is taken from istEntriegelt on the next
                 // line instead.
-                bool factory = prf_allg.factorymode_open(prf_allg.get_toleranz(indes_pruefen).Item4);
-                reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, ioLinkdevice.istEntriegelt(gerate.dev_IOlink), ""));
+                bool factory = prf_allg.factorymode_open(prf_allg.get_toleranz(pruef_index).Item4);
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, ioLinkdevice.istEntriegelt(gerate.dev_IOlink), ""));
 
                 prf_allg.wait_IO_Link_ready(3000);
-                indes_pruefen++;
+                pruef_index++;
                 set_speise_ohm(true, true, true, true);
-                reslutle.AddRange(lese_temperatur_raw_idx93(ref indes_pruefen, new byte[] { 0x17 }, new byte[] { 0x02 }, prf_allg.get_paramter(68)/*200*/,ref x93_value1));
-                indes_pruefen ++;
-                reslutle.AddRange(lese_temperatur_raw_idx93(ref indes_pruefen, new byte[] { 0x17 }, new byte[] { 0x02 }, prf_allg.get_paramter(69)/*3800*/,ref x93_value2));
-                indes_pruefen ++;
+                erg_list.AddRange(lese_temperatur_raw_idx93(ref pruef_index, new byte[] { 0x17 }, new byte[] { 0x02 }, prf_allg.get_paramter(68)/*200*/,ref x93_value1));
+                pruef_index ++;
+                erg_list.AddRange(lese_temperatur_raw_idx93(ref pruef_index, new byte[] { 0x17 }, new byte[] { 0x02 }, prf_allg.get_paramter(69)/*3800*/,ref x93_value2));
+                pruef_index ++;
                 // The ADC gains passed here are 1, 2, 4, 8 and 16 for the ranges 0x17 down to
                 // 0x13. Raw values are divided by them.
                 ergebnis_berechnung= berechnung_Ohm(Convert.ToInt32(prf_allg.get_paramter(68)), Convert.ToInt32(prf_allg.get_paramter(69)), x93_value1, x93_value2, 1,ref gain_adj,ref offset_ADJ);
                 Hauptfenster.add_debug_log("Ergbnis: Faktor GAINadj: " + gain_adj.ToString()+ " und OFFSETadj: " + offset_ADJ.ToString());
-                reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_berechnung, ""));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, ergebnis_berechnung, ""));
                 // BitConverter gives little-endian bytes on this platform. The Reverse call puts
                 // the high byte first in the buffer.
                 byte[] current_first_gain_adj = BitConverter.GetBytes(gain_adj);
@@ -2597,17 +2597,17 @@ private void set_power_master_ground(int y1,bool set)
                 Hauptfenster.add_debug_log("Ergbnis: Zwischenspeicher GAIN_0x66: " + BitConverter.ToString(buffer_daten_1));
                 Hauptfenster.add_debug_log("Ergbnis: Zwischenspeicher Offset_0x63: " + BitConverter.ToString(buffer_daten));
 
-                indes_pruefen += 1;
+                pruef_index += 1;
                 set_speise_ohm(true, true, true, true);
                 // x93_value1 and x93_value2 are reused for every range. If the read fails, an
                 // exception leaves the method before stale values can be used.
-                reslutle.AddRange(lese_temperatur_raw_idx93(ref indes_pruefen, new byte[] { 0x16 }, new byte[] { 0x02 }, prf_allg.get_paramter(70)/*100*/, ref x93_value1));
-                indes_pruefen ++;
-                reslutle.AddRange(lese_temperatur_raw_idx93(ref indes_pruefen, new byte[] { 0x16 }, new byte[] { 0x02 }, prf_allg.get_paramter(71)/*1900*/,ref x93_value2));
-                indes_pruefen ++;
+                erg_list.AddRange(lese_temperatur_raw_idx93(ref pruef_index, new byte[] { 0x16 }, new byte[] { 0x02 }, prf_allg.get_paramter(70)/*100*/, ref x93_value1));
+                pruef_index ++;
+                erg_list.AddRange(lese_temperatur_raw_idx93(ref pruef_index, new byte[] { 0x16 }, new byte[] { 0x02 }, prf_allg.get_paramter(71)/*1900*/,ref x93_value2));
+                pruef_index ++;
                 ergebnis_berechnung = berechnung_Ohm(Convert.ToInt32(prf_allg.get_paramter(70)), Convert.ToInt32(prf_allg.get_paramter(71)), x93_value1, x93_value2, 2, ref gain_adj, ref offset_ADJ);
                 Hauptfenster.add_debug_log("Ergbnis: Faktor GAINadj: " + gain_adj.ToString() + " und OFFSETadj: " + offset_ADJ.ToString());
-                reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_berechnung, ""));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, ergebnis_berechnung, ""));
                 byte[] current_secund_gain_adj = BitConverter.GetBytes(gain_adj);
                 Array.Reverse(current_secund_gain_adj);
                 byte[] current_secund_temp_out = BitConverter.GetBytes(offset_ADJ);
@@ -2620,15 +2620,15 @@ private void set_power_master_ground(int y1,bool set)
                 Hauptfenster.add_debug_log("Ergbnis: Zwischenspeicher GAIN_0x66: " + BitConverter.ToString(buffer_daten_1));
                 Hauptfenster.add_debug_log("Ergbnis: Zwischenspeicher Offset_0x63: " + BitConverter.ToString(buffer_daten));
 
-                indes_pruefen += 1;
+                pruef_index += 1;
                 set_speise_ohm(true, true, true, true);
-                reslutle.AddRange(lese_temperatur_raw_idx93(ref indes_pruefen, new byte[] { 0x15 }, new byte[] { 0x02 }, prf_allg.get_paramter(72)/*40*/, ref x93_value1));
-                indes_pruefen ++;
-                reslutle.AddRange(lese_temperatur_raw_idx93(ref indes_pruefen, new byte[] { 0x15 }, new byte[] { 0x02 }, prf_allg.get_paramter(73)/*760*/,ref x93_value2));
-                indes_pruefen ++;
+                erg_list.AddRange(lese_temperatur_raw_idx93(ref pruef_index, new byte[] { 0x15 }, new byte[] { 0x02 }, prf_allg.get_paramter(72)/*40*/, ref x93_value1));
+                pruef_index ++;
+                erg_list.AddRange(lese_temperatur_raw_idx93(ref pruef_index, new byte[] { 0x15 }, new byte[] { 0x02 }, prf_allg.get_paramter(73)/*760*/,ref x93_value2));
+                pruef_index ++;
                 ergebnis_berechnung = berechnung_Ohm(Convert.ToInt32(prf_allg.get_paramter(72)), Convert.ToInt32(prf_allg.get_paramter(73)), x93_value1, x93_value2, 4, ref gain_adj, ref offset_ADJ);
                 Hauptfenster.add_debug_log("Ergbnis: Faktor GAINadj: " + gain_adj.ToString() + " und OFFSETadj: " + offset_ADJ.ToString());
-                reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_berechnung, ""));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, ergebnis_berechnung, ""));
                 byte[] current_third_gain_adj = BitConverter.GetBytes(gain_adj);
                 Array.Reverse(current_third_gain_adj);
                 byte[] current_third_temp_out = BitConverter.GetBytes(offset_ADJ);
@@ -2641,15 +2641,15 @@ private void set_power_master_ground(int y1,bool set)
                 Hauptfenster.add_debug_log("Ergbnis: Zwischenspeicher GAIN_0x66: " + BitConverter.ToString(buffer_daten_1));
                 Hauptfenster.add_debug_log("Ergbnis: Zwischenspeicher Offset_0x63: " + BitConverter.ToString(buffer_daten));
 
-                indes_pruefen += 1;
+                pruef_index += 1;
                 set_speise_ohm(true, true, true, true);
-                reslutle.AddRange(lese_temperatur_raw_idx93(ref indes_pruefen, new byte[] { 0x14 }, new byte[] { 0x02 }, prf_allg.get_paramter(74)/*20*/,ref x93_value1));
-                indes_pruefen ++;
-                reslutle.AddRange(lese_temperatur_raw_idx93(ref indes_pruefen, new byte[] { 0x14 }, new byte[] { 0x02 }, prf_allg.get_paramter(75)/*380*/,ref x93_value2));
-                indes_pruefen ++;
+                erg_list.AddRange(lese_temperatur_raw_idx93(ref pruef_index, new byte[] { 0x14 }, new byte[] { 0x02 }, prf_allg.get_paramter(74)/*20*/,ref x93_value1));
+                pruef_index ++;
+                erg_list.AddRange(lese_temperatur_raw_idx93(ref pruef_index, new byte[] { 0x14 }, new byte[] { 0x02 }, prf_allg.get_paramter(75)/*380*/,ref x93_value2));
+                pruef_index ++;
                 ergebnis_berechnung = berechnung_Ohm(Convert.ToInt32(prf_allg.get_paramter(74)), Convert.ToInt32(prf_allg.get_paramter(75)), x93_value1, x93_value2, 8, ref gain_adj, ref offset_ADJ);
                 Hauptfenster.add_debug_log("Ergbnis: Faktor GAINadj: " + gain_adj.ToString() + " und OFFSETadj: " + offset_ADJ.ToString());
-                reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_berechnung, ""));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, ergebnis_berechnung, ""));
                 byte[] current_fourth_gain_adj = BitConverter.GetBytes(gain_adj);
                 Array.Reverse(current_fourth_gain_adj);
                 byte[] current_fourth_temp_out = BitConverter.GetBytes(offset_ADJ);
@@ -2662,15 +2662,15 @@ private void set_power_master_ground(int y1,bool set)
                 Hauptfenster.add_debug_log("Ergbnis: Zwischenspeicher GAIN_0x66: " + BitConverter.ToString(buffer_daten_1));
                 Hauptfenster.add_debug_log("Ergbnis: Zwischenspeicher Offset_0x63: " + BitConverter.ToString(buffer_daten));
 
-                indes_pruefen += 1;
+                pruef_index += 1;
                 set_speise_ohm(true, true, true, true);
-                reslutle.AddRange(lese_temperatur_raw_idx93(ref indes_pruefen, new byte[] { 0x13 }, new byte[] { 0x02 }, prf_allg.get_paramter(76)/*55*/,ref x93_value1));
-                indes_pruefen ++;
-                reslutle.AddRange(lese_temperatur_raw_idx93(ref indes_pruefen, new byte[] { 0x13 }, new byte[] { 0x02 }, prf_allg.get_paramter(77)/*145*/, ref x93_value2));
-                indes_pruefen ++;
+                erg_list.AddRange(lese_temperatur_raw_idx93(ref pruef_index, new byte[] { 0x13 }, new byte[] { 0x02 }, prf_allg.get_paramter(76)/*55*/,ref x93_value1));
+                pruef_index ++;
+                erg_list.AddRange(lese_temperatur_raw_idx93(ref pruef_index, new byte[] { 0x13 }, new byte[] { 0x02 }, prf_allg.get_paramter(77)/*145*/, ref x93_value2));
+                pruef_index ++;
                 ergebnis_berechnung = berechnung_Ohm(Convert.ToInt32(prf_allg.get_paramter(76)), Convert.ToInt32(prf_allg.get_paramter(77)), x93_value1, x93_value2, 16, ref gain_adj, ref offset_ADJ);
                 Hauptfenster.add_debug_log("Ergbnis: Faktor GAINadj: " + gain_adj.ToString() + " und OFFSETadj: " + offset_ADJ.ToString());
-                reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, ergebnis_berechnung, ""));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, ergebnis_berechnung, ""));
                 byte[] current_fith_gain_adj = BitConverter.GetBytes(gain_adj);
                 Array.Reverse(current_fith_gain_adj);
                 byte[] current_fith_temp_out = BitConverter.GetBytes(offset_ADJ);
@@ -2683,43 +2683,43 @@ private void set_power_master_ground(int y1,bool set)
                 Hauptfenster.add_debug_log("Ergbnis: Zwischenspeicher GAIN_0x66: " + BitConverter.ToString(buffer_daten_1));
                 Hauptfenster.add_debug_log("Ergbnis: Zwischenspeicher Offset_0x63: " + BitConverter.ToString(buffer_daten));
 
-                indes_pruefen += 1;
+                pruef_index += 1;
                 Hauptfenster.add_debug_log("Stelle Kalibrator auf Wert: " + prf_allg.get_paramter(78).ToString());
                 gerate.dev_kalibrator.setOhmAusgang(prf_allg.get_paramter(78));
-                reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, true, ""));            
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, true, ""));            
                 gerate.dev_kalibrator.setOutputEnable();
-                prf_allg.warten(prf_allg.get_toleranz(indes_pruefen).Item4);
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4);
                
                 
                 // The relay is switched before the 0x14 single-point measurement.
                 prf_allg.set_relais_1_2(true);
 
 
-                indes_pruefen++;
+                pruef_index++;
                 Hauptfenster.add_debug_log("Update register idx_44");
                 // This is the only call that passes the third argument 3 to switch_mode.
-                double ret_ergebnis = prf_allg.switch_mode(new byte[] { 0x14 }, prf_allg.get_toleranz(indes_pruefen).Item4, 3);
-                reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, ret_ergebnis, ""));
+                double ret_ergebnis = prf_allg.switch_mode(new byte[] { 0x14 }, prf_allg.get_toleranz(pruef_index).Item4, 3);
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, ret_ergebnis, ""));
 
-                indes_pruefen++;
+                pruef_index++;
                 Hauptfenster.add_debug_log("Update register idx_48");
                 prf_allg.write_io_link(0x48, 0, new byte[] { 0x01 });
-                prf_allg.warten(prf_allg.get_toleranz(indes_pruefen).Item4, "Warten nach Schreiben");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, "Warten nach Schreiben");
                 byte[] rcv_0x48 = new byte[2];
                 gerate.dev_IOlink.ReadDeviceData(0x48, 0, ref rcv_0x48);
-                reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, Convert.ToDouble(rcv_0x48[0].ToString()), ""));
-                indes_pruefen++;
-                prf_allg.warten(prf_allg.get_toleranz(indes_pruefen).Item4," bis Messung startet.");
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(rcv_0x48[0].ToString()), ""));
+                pruef_index++;
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4," bis Messung startet.");
                 // Averages the aux ADC reading over a count and delay taken from parameters 91 and
                 // 92. A count of 0 throws a DivideByZeroException.
                 x93_value1 = read_aux_adc_raw_value_MW(Convert.ToInt32(prf_allg.get_paramter(91)), Convert.ToInt32(prf_allg.get_paramter(92)));
-                indes_pruefen++;
+                pruef_index++;
                 // No range check is made here, unlike berechnung_Ohm. The following result is
                 // always recorded as true.
                 berechnung_Ohm_single(x93_value1, ref gain_adj, ref offset_ADJ);
        
                 Hauptfenster.add_debug_log("Ergbnis: Faktor GAINadj: " + gain_adj.ToString() + " und OFFSETadj: " + offset_ADJ.ToString());
-                reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, true, ""));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, true, ""));
                 byte[] current_sixth_gain_adj = BitConverter.GetBytes(gain_adj);
                 Array.Reverse(current_sixth_gain_adj);
                 byte[] current_sixth_temp_out = BitConverter.GetBytes(offset_ADJ);
@@ -2734,33 +2734,33 @@ private void set_power_master_ground(int y1,bool set)
 
                 // The index jumps to the fixed value 62 for the write steps, regardless of how far
                 // the index advanced above.
-                indes_pruefen = 62;
+                pruef_index = 62;
                 Hauptfenster.add_debug_log("Speichern der Offset-Werte in 0x64");
                 // Offsets go to 0x64 and gains to 0x67, even though the log text names 0x63 and
                 // 0x66.
                 bool ergbnis_write = prf_allg.write_io_link(0x64, 0, buffer_daten);
-                reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, ergbnis_write, ""));
-                indes_pruefen++;
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, ergbnis_write, ""));
+                pruef_index++;
                 Hauptfenster.add_debug_log("Speichern der Gain-Werte in 0x67");
                 ergbnis_write = prf_allg.write_io_link(0x67, 0, buffer_daten_1);
-                reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, ergbnis_write, ""));
-                indes_pruefen++;
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, ergbnis_write, ""));
+                pruef_index++;
                 Hauptfenster.add_debug_log("Im Eeprom sichern");
                 byte[] data = { 0xA5 };
                 // Writing 0xA5 to index 0x61 is the save command, which is also used in
                 // schreibe_moduldaten.
                 ergbnis_write = prf_allg.write_io_link(0x61, 0, data);
-                reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, ergbnis_write, ""));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, ergbnis_write, ""));
 
 
-                prf_allg.warten(prf_allg.get_toleranz(indes_pruefen).Item4," bis Speicherung durchgeführt ist.");
+                prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4," bis Speicherung durchgeführt ist.");
 
                 prf_allg.pruefung_reset();
 
                 // Any false in the list fails the step, but every write above still runs first.
-                for (int i = 0; i < reslutle.Count; i++)
+                for (int i = 0; i < erg_list.Count; i++)
                 {
-                    if (reslutle[i] == false)
+                    if (erg_list[i] == false)
                         return false;
                 }
                 return true;
@@ -2914,7 +2914,7 @@ private void set_power_master_ground(int y1,bool set)
         private bool pruefung_9_0_0_Check_Kalibrierung(bool einzelschritt)
         {
 
-            int indes_pruefen = 65;
+            int pruef_index = 65;
 
             System.Windows.Forms.ListViewItem pruef = new System.Windows.Forms.ListViewItem();
 
@@ -2948,59 +2948,59 @@ private void set_power_master_ground(int y1,bool set)
 
             try
             {
-                List<bool> reslutle = new List<bool>();
+                List<bool> erg_list = new List<bool>();
 
 
                 prf_allg.reset_device(false, false, true, 2, 4);
                 prf_allg.wait_IO_Link_ready();
-                reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, true, ""));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, true, ""));
                 {
                     set_speise_ohm(true, true, true, true);
-                    indes_pruefen++;
-                    reslutle.AddRange(lese_temperatur(ref indes_pruefen, new byte[] { 0x17 }, new byte[] { 0x02 },-190, prf_allg.get_paramter(79)/*200*/));
-                    indes_pruefen++;
-                    reslutle.AddRange(lese_temperatur(ref indes_pruefen, new byte[] { 0x17 }, new byte[] { 0x02 }, 840, prf_allg.get_paramter(80)/*3800*/));
+                    pruef_index++;
+                    erg_list.AddRange(lese_temperatur(ref pruef_index, new byte[] { 0x17 }, new byte[] { 0x02 },-190, prf_allg.get_paramter(79)/*200*/));
+                    pruef_index++;
+                    erg_list.AddRange(lese_temperatur(ref pruef_index, new byte[] { 0x17 }, new byte[] { 0x02 }, 840, prf_allg.get_paramter(80)/*3800*/));
 
-                    indes_pruefen++;
-                    reslutle.AddRange(lese_temperatur(ref indes_pruefen, new byte[] { 0x16 }, new byte[] { 0x02 },-190, prf_allg.get_paramter(81)/*100*/));
-                    indes_pruefen++;
-                    reslutle.AddRange(lese_temperatur(ref indes_pruefen, new byte[] { 0x16 }, new byte[] { 0x02 },840, prf_allg.get_paramter(82)/*1900*/));
+                    pruef_index++;
+                    erg_list.AddRange(lese_temperatur(ref pruef_index, new byte[] { 0x16 }, new byte[] { 0x02 },-190, prf_allg.get_paramter(81)/*100*/));
+                    pruef_index++;
+                    erg_list.AddRange(lese_temperatur(ref pruef_index, new byte[] { 0x16 }, new byte[] { 0x02 },840, prf_allg.get_paramter(82)/*1900*/));
 
-                    indes_pruefen++;
-                    reslutle.AddRange(lese_temperatur(ref indes_pruefen, new byte[] { 0x15 }, new byte[] { 0x02 },-190, prf_allg.get_paramter(83)/*40*/));
-                    indes_pruefen++;
-                    reslutle.AddRange(lese_temperatur(ref indes_pruefen, new byte[] { 0x15 }, new byte[] { 0x02 },840, prf_allg.get_paramter(84)/*760*/));
+                    pruef_index++;
+                    erg_list.AddRange(lese_temperatur(ref pruef_index, new byte[] { 0x15 }, new byte[] { 0x02 },-190, prf_allg.get_paramter(83)/*40*/));
+                    pruef_index++;
+                    erg_list.AddRange(lese_temperatur(ref pruef_index, new byte[] { 0x15 }, new byte[] { 0x02 },840, prf_allg.get_paramter(84)/*760*/));
 
-                    indes_pruefen++;
-                    reslutle.AddRange(lese_temperatur(ref indes_pruefen, new byte[] { 0x14 }, new byte[] { 0x02 }, -190, prf_allg.get_paramter(85)/*20*/));
-                    indes_pruefen++;
-                    reslutle.AddRange(lese_temperatur(ref indes_pruefen, new byte[] { 0x14 }, new byte[] { 0x02 },      840, prf_allg.get_paramter(86)/*380*/));
+                    pruef_index++;
+                    erg_list.AddRange(lese_temperatur(ref pruef_index, new byte[] { 0x14 }, new byte[] { 0x02 }, -190, prf_allg.get_paramter(85)/*20*/));
+                    pruef_index++;
+                    erg_list.AddRange(lese_temperatur(ref pruef_index, new byte[] { 0x14 }, new byte[] { 0x02 },      840, prf_allg.get_paramter(86)/*380*/));
 
-                    indes_pruefen++;
+                    pruef_index++;
                     // Range 0x13 reports in hundredths of a degree, so the factor is 0.01 and the
                     // setpoints are −110 and 120.
-                    reslutle.AddRange(lese_temperatur(ref indes_pruefen, new byte[] { 0x13 }, new byte[] { 0x02 },        -110, prf_allg.get_paramter(87)/*55*/,0.01));
-                    indes_pruefen++;
-                    reslutle.AddRange(lese_temperatur(ref indes_pruefen, new byte[] { 0x13 }, new byte[] { 0x02 },       120, prf_allg.get_paramter(88)/*145*/,0.01));
+                    erg_list.AddRange(lese_temperatur(ref pruef_index, new byte[] { 0x13 }, new byte[] { 0x02 },        -110, prf_allg.get_paramter(87)/*55*/,0.01));
+                    pruef_index++;
+                    erg_list.AddRange(lese_temperatur(ref pruef_index, new byte[] { 0x13 }, new byte[] { 0x02 },       120, prf_allg.get_paramter(88)/*145*/,0.01));
                     Hauptfenster.add_debug_log("3-LeiterMessunge, Öffne Pin 4");
                     // Opening pin 4 turns the 4-wire wiring into 3-wire wiring. Register 0x48 is
                     // set to 1 to match.
                     set_speise_ohm(true, true, true, false);
-                    indes_pruefen++;
-                    reslutle.AddRange(lese_temperatur(ref indes_pruefen, new byte[] { 0x14 }, new byte[] { 0x01 }, -190, prf_allg.get_paramter(89)/*20*/));
-                    indes_pruefen++;
-                    reslutle.AddRange(lese_temperatur(ref indes_pruefen, new byte[] { 0x14 }, new byte[] { 0x01 },     840, prf_allg.get_paramter(90)/*380*/));
+                    pruef_index++;
+                    erg_list.AddRange(lese_temperatur(ref pruef_index, new byte[] { 0x14 }, new byte[] { 0x01 }, -190, prf_allg.get_paramter(89)/*20*/));
+                    pruef_index++;
+                    erg_list.AddRange(lese_temperatur(ref pruef_index, new byte[] { 0x14 }, new byte[] { 0x01 },     840, prf_allg.get_paramter(90)/*380*/));
 
                     set_speise_ohm(false, false, false, false);
-                    indes_pruefen++;
+                    pruef_index++;
                     prf_allg.reset_device(false, false, true, 2, 4);
                     prf_allg.wait_IO_Link_ready();
-                    reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, true, ""));
-                    prf_allg.warten(prf_allg.get_toleranz(indes_pruefen).Item4," Warten bis bereit.");
-                    indes_pruefen++;
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, true, ""));
+                    prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4," Warten bis bereit.");
+                    pruef_index++;
                     byte[] rcv_0x48 = new byte[2];
                     gerate.dev_IOlink.ReadDeviceData(0x48, 0, ref rcv_0x48);
-                    reslutle.Add(prf_allg.add_pruefergebnis(indes_pruefen, Convert.ToDouble(rcv_0x48[0].ToString()), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(rcv_0x48[0].ToString()), ""));
                     
                 }
 
@@ -3010,9 +3010,9 @@ private void set_power_master_ground(int y1,bool set)
 
                 prf_allg.pruefung_reset();
 
-                for (int i = 0; i < reslutle.Count; i++)
+                for (int i = 0; i < erg_list.Count; i++)
                 {
-                    if (reslutle[i] == false)
+                    if (erg_list[i] == false)
                         return false;
                 }
                 return true;

@@ -1799,7 +1799,7 @@ namespace Pruefsystem
                 {
                     // Any other type is recorded as an error and stops here, unless ignore_error
                     // is set.
-                    prf_allg.add_preufergebnis("Modul Type " + artikel_geweahlt.modul_type.ToString() + " ungueltig oder unbekannt, Erwartet: 20 (HFT TH) oder 21 (FT TH) ", "", "", "Fehler", false);
+                    prf_allg.add_pruefergebnis("Modul Type " + artikel_geweahlt.modul_type.ToString() + " ungueltig oder unbekannt, Erwartet: 20 (HFT TH) oder 21 (FT TH) ", "", "", "Fehler", false);
                     if (Hauptfenster.ignore_error == false)
                         return false;
                 }
@@ -1820,13 +1820,13 @@ namespace Pruefsystem
                 // A reset with all flags set can take longer, hence 10 s instead of 3 s.
                 prf_allg.wait_IO_Link_ready(10000);
 
-                prf_allg.add_preufergebnis("Speicherrn", "", "", "OK", true);
+                prf_allg.add_pruefergebnis("Speicherrn", "", "", "OK", true);
 
                 return true;
             }
             catch (Exception e)
             {
-                prf_allg.add_preufergebnis("Fehler: ", "", "", e.ToString(), false);
+                prf_allg.add_pruefergebnis("Fehler: ", "", "", e.ToString(), false);
                 if (Hauptfenster.ignore_error == false)
                     return false;
             }
@@ -1880,7 +1880,7 @@ namespace Pruefsystem
             }
             catch (Exception e)
             {
-                prf_allg.add_preufergebnis("Fehler: ", "", "", e.ToString(), false);
+                prf_allg.add_pruefergebnis("Fehler: ", "", "", e.ToString(), false);
                 if (Hauptfenster.ignore_error == false)
                     return false;
             }

@@ -213,11 +213,11 @@ namespace Pruefsystem
 
 					//Datei lesen und prüfen ob die Datei manipuliert wurde
 					Boolean datei_geloescht = false, hash_manip = false;
-					string retunr = "";
+					string rueckgabe = "";
 					// The three out values describe the article-file check: whether it was
 					// changed, whether the hash was manipulated, and a status text. Each case
 					// below needs supervisor confirmation, otherwise the station is locked.
-					schicht.lade_artikel_datei(ref datei_geloescht, ref hash_manip, ref retunr);
+					schicht.lade_artikel_datei(ref datei_geloescht, ref hash_manip, ref rueckgabe);
 
 					if (datei_geloescht)
 					{
@@ -233,7 +233,7 @@ namespace Pruefsystem
 
 
 					}
-					else if (!hash_manip && retunr == "Datei geloescht")
+					else if (!hash_manip && rueckgabe == "Datei geloescht")
 					{
 						frm_schichtfuehrer_meldung schichtfuehrer_meldung = new frm_schichtfuehrer_meldung(schicht, "Es wurde eine Manipulation festgestellt. Die Datei wurde gelöscht! \n\nBitte wenden Sie sich an den Schichtführer oder an die Prüftechnik.", true);
 						if (schichtfuehrer_meldung.ShowDialog() != DialogResult.OK)
@@ -244,7 +244,7 @@ namespace Pruefsystem
 							return;
 						}
 					}
-					else if (!datei_geloescht && !hash_manip && retunr == "Fehler")
+					else if (!datei_geloescht && !hash_manip && rueckgabe == "Fehler")
 					{
 						frm_schichtfuehrer_meldung schichtfuehrer_meldung = new frm_schichtfuehrer_meldung(schicht, "Datei kann nicht geladen werden. Es kann keine Prüfung ausgeführt werden \n\nBitte wenden Sie sich an den Schichtführer oder an die Prüftechnik.", true);
 						if (schichtfuehrer_meldung.ShowDialog() != DialogResult.OK)
@@ -802,7 +802,7 @@ namespace Pruefsystem
 
 
 						    add_debug_log("Schreibe Text in PrüflisteListe");
-							pruefung.add_preufergebnis("Re-Abgleich erforderlich. Starten....", "1", "1", "1", true);
+							pruefung.add_pruefergebnis("Re-Abgleich erforderlich. Starten....", "1", "1", "1", true);
 
 							// Types 2-6 are calibrated as HFT output (type 1), and types 7-11 as
 							// HFT input (type 0).
@@ -851,7 +851,7 @@ namespace Pruefsystem
 
 							if (abgleich_ok)
 							{
-								pruefung.add_preufergebnis("Re-Abgleich abgeschlossen.", "1", "1", "1", true);
+								pruefung.add_pruefergebnis("Re-Abgleich abgeschlossen.", "1", "1", "1", true);
 								// After a successful re-calibration, the real data is stamped
 								// again and checked before the unit counts as good.
 								if (ablauf_std.pruefgruppe_Preagung("Prägung", false) && ablauf_std.pruefgruppe_Ueberprüfung_nach_preagung(false) && ablauf_std.pruefgruppe_modul_reset())
@@ -862,7 +862,7 @@ namespace Pruefsystem
 							}
 							else
 							{
-								pruefung.add_preufergebnis("Re-Abgleich abgeschlossen.", "1", "1", "0", true);
+								pruefung.add_pruefergebnis("Re-Abgleich abgeschlossen.", "1", "1", "0", true);
                                 add_debug_log("Erneute Prägung fehlerhaft!");
 							}
 						}

@@ -906,9 +906,9 @@ namespace Pruefsystem
                 }
                 try
                 {
-                    string blabla = "";
+                    string identifikation = "";
 
-                    hwd_schrank_geraete.dev_matrix.Identifikation(ref blabla);
+                    hwd_schrank_geraete.dev_matrix.Identifikation(ref identifikation);
                     device_status.Items.Add("Verbindung hergestellt");
                 }
                 catch (ArgumentException ex)

@@ -875,12 +875,12 @@ namespace Pruefsystem
 			System.Diagnostics.StackTrace stackTrace = new System.Diagnostics.StackTrace();    // get call stack
 			// The caller's name must be read here, on the calling thread. Inside the delegate,
 			// frame 1 would be the invoke machinery rather than the method that logged.
-			string text2 = stackTrace.GetFrame(1).GetMethod().Name + " \t " + log_text;
+			string log_zeile = stackTrace.GetFrame(1).GetMethod().Name + " \t " + log_text;
 			MethodInvoker method = delegate
 			{
 				// The timestamp is prepended only after the id lookup. The same method and text
 				// therefore always map to the same id, however often it is logged.
-				this.lst_debug.Items.Add(System.DateTime.Now.ToString() + " \t " + get_debug_log_id(text2) + "\t" + text2);
+				this.lst_debug.Items.Add(System.DateTime.Now.ToString() + " \t " + get_debug_log_id(log_zeile) + "\t" + log_zeile);
 				if (debug_infos)
 				{
 					if (!this.debug_log_hold_scroll)
@@ -902,7 +902,7 @@ namespace Pruefsystem
 						if (System.IO.Directory.Exists(save_debug_log_pfad))
 						{
 							Application.DoEvents();
-							File.AppendAllText(this.save_debug_log_pfad + "\\" + this.save_debug_log_filename + ".txt", System.DateTime.Now.ToString() + " - " + text2 + "\r\n");
+							File.AppendAllText(this.save_debug_log_pfad + "\\" + this.save_debug_log_filename + ".txt", System.DateTime.Now.ToString() + " - " + log_zeile + "\r\n");
 							Application.DoEvents();
 
 						}

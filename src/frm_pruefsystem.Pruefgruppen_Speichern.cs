@@ -123,7 +123,7 @@ namespace Pruefsystem
                             reset_modul_abgleich = true;
 
                             add_debug_log("Schreibe Text in PrüflisteListe");
-                            pruef_alle.add_preufergebnis("only_pruefung() \t Re-Abgleich erforderlich. Starten....", "1", "1", "1", true);
+                            pruef_alle.add_pruefergebnis("only_pruefung() \t Re-Abgleich erforderlich. Starten....", "1", "1", "1", true);
                             if (modul_typ == (byte)typ.FT_Output_Multi_SW_Brarivik)  //FT Modul -> AOUT
                             {
                                 add_debug_log("FT neuer Abgleich setzte modultyp auf modultyp=15 -> HFT Single Wire Output AOUT");
@@ -177,7 +177,7 @@ namespace Pruefsystem
                             // fertig_gut.
                             if (fertig_hft_in == true)
                             {
-                                pruef_alle.add_preufergebnis("only_pruefung() \t Re-Abgleich abgeschlossen.", "1", "1", "1", true);
+                                pruef_alle.add_pruefergebnis("only_pruefung() \t Re-Abgleich abgeschlossen.", "1", "1", "1", true);
                                 if (ablauf.pruefgruppe_Preagung("Prägung", false) && ablauf.pruefgruppe_Ueberprüfung_nach_preagung(false) &&
                                      ablauf.pruefgruppe_modul_reset() &&
                                     true)
@@ -188,7 +188,7 @@ namespace Pruefsystem
                             }
                             else
                             {
-                                pruef_alle.add_preufergebnis("Re-Abgleich abgeschlossen.", "1", "1", "0", true);
+                                pruef_alle.add_pruefergebnis("Re-Abgleich abgeschlossen.", "1", "1", "0", true);
                                 add_debug_log("Erneute Prägung fehlerhaft!");
                             }
                         }
@@ -709,10 +709,10 @@ namespace Pruefsystem
                 if (debug_infos) MessageBox.Show("Valdalio Datenbank S " + lbl_Auftragsnummer.Text + "\nSerienNr:" + lbl_serial.Text + "\nModulMac:" + mac + "\nPruefDauer:" + pruef_sec.ToString() + " \nGUT:" + pruef_ok.ToString(), "Datenbank - Set Data");
                 // 99 marks neither HFT nor FT. When both flags are set, FT wins because it is
                 // assigned last.
-                int providerx = 99;
-                if (HFT) providerx = 0;
-                if (FT) providerx = 1;
-                data.set_data(lbl_Auftragsnummer.Text, lbl_serial.Text, mac, "", pruef_sec, StartDateTime, providerx, pruef_ok);
+                int art = 99;
+                if (HFT) art = 0;
+                if (FT) art = 1;
+                data.set_data(lbl_Auftragsnummer.Text, lbl_serial.Text, mac, "", pruef_sec, StartDateTime, art, pruef_ok);
 
                 // The order is protocol, laser step, results, product. The && stops at the first
                 // failure, so no product row follows a failed result write, and the connection is

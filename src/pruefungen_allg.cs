@@ -113,7 +113,7 @@ namespace Pruefsystem
             }));
         }
 
-        public void add_preufergebnis(String text, String min, String max, String ist, bool status)
+        public void add_pruefergebnis(String text, String min, String max, String ist, bool status)
         {
             Hauptfenster.add_debug_log("Add Pruefergebniss: \t" + text + " - Min: " + min + " - Max: " + max + " - Ist: " + ist + " - Bewertung: " + status.ToString());
 
@@ -484,9 +484,9 @@ namespace Pruefsystem
             if (!praefix)
                 return wert.ToString() + einheit;
 
-            int num = 0;
+            int exponent = 0;
 
-            // Zero would never leave the scaling loops, so it stays at num 0 and gives "0 " +
+            // Zero would never leave the scaling loops, so it stays at exponent 0 and gives "0 " +
             // unit.
             if (wert == 0)
             {
@@ -498,36 +498,36 @@ namespace Pruefsystem
                     while (wert < 1)
                     {
                         wert *= 1000;
-                        num--;
+                        exponent--;
                     }
 
                     while (wert >= 1000)
                     {
                         wert *= 0.001;
-                        num++;
+                        exponent++;
                     }
                 }
                 else
                 {
-                    // Negative values mirror the positive case: -0.002 -> -2, num -1 -> "-2 m" +
-                    // unit.
+                    // Negative values mirror the positive case: -0.002 -> -2, exponent -1 ->
+                    // "-2 m" + unit.
                     while (wert > -1)
                     {
                         wert *= 1000;
-                        num--;
+                        exponent--;
                     }
 
                     while (wert <= -1000)
                     {
                         wert *= 0.001;
-                        num++;
+                        exponent++;
                     }
                 }
             }
 
             String vorsatz;
 
-            switch (num)
+            switch (exponent)
             {
                 case -8:
                     vorsatz = "y";
@@ -814,27 +814,27 @@ namespace Pruefsystem
         {
             Hauptfenster.add_debug_log("Schreibe VendorName 0x80 RAW: \t" + artikel_geweahlt.modul_VendorName);
             write_moduldaten(0x80, artikel_geweahlt.modul_VendorName);
-            add_preufergebnis("Schreibe VendorName 0x80: " + artikel_geweahlt.modul_VendorName, "", "", "ok", true);
+            add_pruefergebnis("Schreibe VendorName 0x80: " + artikel_geweahlt.modul_VendorName, "", "", "ok", true);
 
             Hauptfenster.add_debug_log("Schreibe VendorText 0x81 RAW: \t" + artikel_geweahlt.modul_VendorText);
             write_moduldaten(0x81, artikel_geweahlt.modul_VendorText);
-            add_preufergebnis("Schreibe VendorText 0x81: " + artikel_geweahlt.modul_VendorText, "", "", "ok", true);
+            add_pruefergebnis("Schreibe VendorText 0x81: " + artikel_geweahlt.modul_VendorText, "", "", "ok", true);
 
             Hauptfenster.add_debug_log("Schreibe Produktname 0x82 RAW: \t" + artikel_geweahlt.modul_ProduktName);
             write_moduldaten(0x82, artikel_geweahlt.modul_ProduktName);
-            add_preufergebnis("Schreibe Produktname 0x82: " + artikel_geweahlt.modul_ProduktName, "", "", "ok", true);
+            add_pruefergebnis("Schreibe Produktname 0x82: " + artikel_geweahlt.modul_ProduktName, "", "", "ok", true);
 
             Hauptfenster.add_debug_log("Schreibe ProduktID 0x83 RAW: \t" + artikel_geweahlt.modul_ProduktID);
             write_moduldaten(0x83, artikel_geweahlt.modul_ProduktID);
-            add_preufergebnis("Schreibe ProduktID 0x83: " + artikel_geweahlt.modul_ProduktID, "", "", "ok", true);
+            add_pruefergebnis("Schreibe ProduktID 0x83: " + artikel_geweahlt.modul_ProduktID, "", "", "ok", true);
 
             Hauptfenster.add_debug_log("Schreibe ProduktText 0x84 RAW: \t" + artikel_geweahlt.modul_ProduktText);
             write_moduldaten(0x84, artikel_geweahlt.modul_ProduktText);
-            add_preufergebnis("Schreibe ProduktText 0x84: " + artikel_geweahlt.modul_ProduktText, "", "", "ok", true);
+            add_pruefergebnis("Schreibe ProduktText 0x84: " + artikel_geweahlt.modul_ProduktText, "", "", "ok", true);
 
             Hauptfenster.add_debug_log("Schreibe SerialNumber 0x85 RAW: \t" + Hauptfenster.modul_Serial);
             write_moduldaten(0x85, Hauptfenster.modul_Serial);
-            add_preufergebnis("Schreibe SerialNumber 0x85: " + Hauptfenster.modul_Serial, "", "", "ok", true);
+            add_pruefergebnis("Schreibe SerialNumber 0x85: " + Hauptfenster.modul_Serial, "", "", "ok", true);
 
             // The hardware revision is only written when the article defines one. Otherwise the
             // module keeps its own, which also goes into the production code.
@@ -842,7 +842,7 @@ namespace Pruefsystem
             {
                 Hauptfenster.add_debug_log("Schreibe HardwareRevision 0x86 RAW: \t" + artikel_geweahlt.modul_HardwareRevision);
                 write_moduldaten(0x86, artikel_geweahlt.modul_HardwareRevision);
-                add_preufergebnis("Schreibe HardwareRevision 0x86: " + artikel_geweahlt.modul_HardwareRevision, "", "", "ok", true);
+                add_pruefergebnis("Schreibe HardwareRevision 0x86: " + artikel_geweahlt.modul_HardwareRevision, "", "", "ok", true);
             }
 
             // The production code is built right before writing and stored on the main form, so it
@@ -850,24 +850,24 @@ namespace Pruefsystem
             Hauptfenster.modul_MEProductionCode = get_modul_MEProductionCode();
             Hauptfenster.add_debug_log("Schreibe MEProductionCode 0x87: \t" + Hauptfenster.modul_MEProductionCode);
             write_moduldaten(0x87, Hauptfenster.modul_MEProductionCode);
-            add_preufergebnis("Schreibe MEProductionCode 0x87: " + Hauptfenster.modul_MEProductionCode, "", "", "ok", true);
+            add_pruefergebnis("Schreibe MEProductionCode 0x87: " + Hauptfenster.modul_MEProductionCode, "", "", "ok", true);
 
             Hauptfenster.add_debug_log("schreibe deviceid 0x88: \t" + BitConverter.ToString(artikel_geweahlt.modul_DeviceID));
             write_io_link(0x88, 0, artikel_geweahlt.modul_DeviceID);
-            add_preufergebnis("Schreibe DeviceId 0x88: " + BitConverter.ToString(artikel_geweahlt.modul_DeviceID), "", "", "ok", true);
+            add_pruefergebnis("Schreibe DeviceId 0x88: " + BitConverter.ToString(artikel_geweahlt.modul_DeviceID), "", "", "ok", true);
 
             Hauptfenster.add_debug_log("Schreibe MESerialNumber 0x89: \t" + Hauptfenster.modul_ME_Serial);
             // The ME serial number is written raw as ASCII, with no field length check, unlike the
             // strings written through write_moduldaten.
             byte[] buff = System.Text.Encoding.ASCII.GetBytes(Hauptfenster.modul_ME_Serial);
             write_io_link(0x89, 0, buff);
-            add_preufergebnis("Schreibe MESerialNumber 0x89: " + Hauptfenster.modul_ME_Serial, "", "", "ok", true);
+            add_pruefergebnis("Schreibe MESerialNumber 0x89: " + Hauptfenster.modul_ME_Serial, "", "", "ok", true);
 
             if (artikel_geweahlt.modul_wrt_VendorID)
             {
                 Hauptfenster.add_debug_log("Schreibe VendorID 0x8A: \t" + BitConverter.ToString(artikel_geweahlt.modul_VendorID));
                 write_io_link(0x8A, 0, artikel_geweahlt.modul_VendorID);
-                add_preufergebnis("Schreibe VendorID 0x8A: " + BitConverter.ToString(artikel_geweahlt.modul_VendorID), "", "", "ok", true);
+                add_pruefergebnis("Schreibe VendorID 0x8A: " + BitConverter.ToString(artikel_geweahlt.modul_VendorID), "", "", "ok", true);
             }
             else
             {
@@ -877,14 +877,14 @@ namespace Pruefsystem
 
             Hauptfenster.add_debug_log("Schreibe DeviceType 0x68: \t" + BitConverter.ToString(artikel_geweahlt.modul_DeviceType));
             write_io_link(0x68, 0, artikel_geweahlt.modul_DeviceType);
-            add_preufergebnis("Schreibe DeviceType 0x68: " + BitConverter.ToString(artikel_geweahlt.modul_DeviceType), "", "", "ok", true);
+            add_pruefergebnis("Schreibe DeviceType 0x68: " + BitConverter.ToString(artikel_geweahlt.modul_DeviceType), "", "", "ok", true);
 
             //--> Schreibe modul Specivicitaion tag 0x18
             if (artikel_geweahlt.modul_SpecificTag != "")
             {
                 Hauptfenster.add_debug_log("Schreibe modul_SpecificTag RAW: \t" + artikel_geweahlt.modul_SpecificTag);
                 write_moduldaten(0x18, artikel_geweahlt.modul_SpecificTag);     //--> INDEX 24(dez) = 18(hex) Specificitions Tag
-                add_preufergebnis("Schreibe modul_SpecificTag 0x18: " + artikel_geweahlt.modul_SpecificTag, "", "", "ok", true);
+                add_pruefergebnis("Schreibe modul_SpecificTag 0x18: " + artikel_geweahlt.modul_SpecificTag, "", "", "ok", true);
             }
 
             //--> Schreibe Offset und Gain Abgleich
@@ -894,12 +894,12 @@ namespace Pruefsystem
                 byte[] OffsAdjs_TH = new byte[6];
                 Hauptfenster.add_debug_log("Schreibe OffsetAdjustValue_TH 0x63: \t" + BitConverter.ToString(OffsAdjs_TH));
                 write_io_link(0x63, 0, OffsAdjs_TH);
-                add_preufergebnis("Schreibe OffsetAdjustValue_TH 0x63: " + BitConverter.ToString(OffsAdjs_TH), "", "", "ok", true);
+                add_pruefergebnis("Schreibe OffsetAdjustValue_TH 0x63: " + BitConverter.ToString(OffsAdjs_TH), "", "", "ok", true);
 
                 byte[] GainAdjs_TH = new byte[] { 0x80, 0x0, 0x80, 0x0, 0x80, 0x0 };
                 Hauptfenster.add_debug_log("Schreibe GainAdjustValue_TH 0x66: \t" + BitConverter.ToString(GainAdjs_TH));
                 write_io_link(0x66, 0, GainAdjs_TH);
-                add_preufergebnis("Schreibe GainAdjustValue_TH 0x66: " + BitConverter.ToString(GainAdjs_TH), "", "", "ok", true);
+                add_pruefergebnis("Schreibe GainAdjustValue_TH 0x66: " + BitConverter.ToString(GainAdjs_TH), "", "", "ok", true);
             }
 
             if (artikel_geweahlt.modul_type == 18 || artikel_geweahlt.modul_type == 19) //--> RTD -3 RM und New Gen
@@ -908,19 +908,19 @@ namespace Pruefsystem
                 byte[] OffsAdjs_RTD = new byte[12];
                 Hauptfenster.add_debug_log("Schreibe OffsetAdjustValue_RTD 0x64: \t" + BitConverter.ToString(OffsAdjs_RTD));
                 write_io_link(0x64, 0, OffsAdjs_RTD);
-                add_preufergebnis("Schreibe OffsetAdjustValue_RTD 0x64: " + BitConverter.ToString(OffsAdjs_RTD), "", "", "ok", true);
+                add_pruefergebnis("Schreibe OffsetAdjustValue_RTD 0x64: " + BitConverter.ToString(OffsAdjs_RTD), "", "", "ok", true);
 
                 byte[] GainAdjs_RTD = new byte[] { 0x80, 0x0, 0x80, 0x0, 0x80, 0x0, 0x80, 0x0, 0x80, 0x0, 0x80, 0x0 };
                 Hauptfenster.add_debug_log("Schreibe GainAdjustValue_RTD 0x67: \t" + BitConverter.ToString(GainAdjs_RTD));
                 write_io_link(0x67, 0, GainAdjs_RTD);
-                add_preufergebnis("Schreibe GainAdjustValue_RTD 0x67: " + BitConverter.ToString(GainAdjs_RTD), "", "", "ok", true);
+                add_pruefergebnis("Schreibe GainAdjustValue_RTD 0x67: " + BitConverter.ToString(GainAdjs_RTD), "", "", "ok", true);
             }
 
             // The LED adjust value is written for every module type.
             byte[] LEDAdjs_RTD = new byte[] { 0xB4, 0x50, 0xB4 };
             Hauptfenster.add_debug_log("Schreibe LEDAdjustValue 0x69: \t" + BitConverter.ToString(LEDAdjs_RTD));
             write_io_link(0x69, 0, LEDAdjs_RTD);
-            add_preufergebnis("Schreibe LEDAdjustValue 0x69: " + BitConverter.ToString(LEDAdjs_RTD), "", "", "ok", true);
+            add_pruefergebnis("Schreibe LEDAdjustValue 0x69: " + BitConverter.ToString(LEDAdjs_RTD), "", "", "ok", true);
         }
 
         /// <summary>
@@ -949,7 +949,7 @@ namespace Pruefsystem
                     //--> Schreibe modul Specivicitaion tag 0x18
                     Hauptfenster.add_debug_log("Schreibe modul_SpecificTag RAW: \t" + artikel_geweahlt.modul_SpecificTag);
                     write_moduldaten(0x18, artikel_geweahlt.modul_SpecificTag);
-                    add_preufergebnis("Schreibe modul_SpecificTag 0x18: \t" + artikel_geweahlt.modul_SpecificTag, "", "", "ok", true);
+                    add_pruefergebnis("Schreibe modul_SpecificTag 0x18: \t" + artikel_geweahlt.modul_SpecificTag, "", "", "ok", true);
 
                     if (fm)
                         factorymode_open();
@@ -959,7 +959,7 @@ namespace Pruefsystem
                 }
                 catch (Exception error)
                 {
-                    add_preufergebnis("Schreibe modul_SpecificTag 0x18: \t" + artikel_geweahlt.modul_SpecificTag, "", "", "fail", false);
+                    add_pruefergebnis("Schreibe modul_SpecificTag 0x18: \t" + artikel_geweahlt.modul_SpecificTag, "", "", "fail", false);
                     Hauptfenster.add_debug_log("Fehler: \t" + error.Message.ToString());
                     return false;
                 }

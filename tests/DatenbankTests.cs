@@ -33,10 +33,10 @@ namespace Pruefsystem.Tests
             {
                 Ui.Aufruf(st.frm, "get_ausgabe_art");
                 pruefungen_allg allg = new pruefungen_allg(st.frm, st.Liste("lst_gruppe"), st.Liste("lst_pruefung"), new str_geraete_schrank(), true, new Editoren.artikel.str_artikel { modul_type = 18 });
-                allg.add_preufergebnis("Temperatur", "-2 °C", "2 °C", "0,5 °C", true);
-                allg.add_preufergebnis("Stromaufnahme", "20 mA", "80 mA", ist2, ok);
+                allg.add_pruefergebnis("Temperatur", "-2 °C", "2 °C", "0,5 °C", true);
+                allg.add_pruefergebnis("Stromaufnahme", "20 mA", "80 mA", ist2, ok);
                 for (int i = 1; i <= weitere_schritte; i++)
-                    allg.add_preufergebnis("Schritt " + i, "0", "10", "5", true);
+                    allg.add_pruefergebnis("Schritt " + i, "0", "10", "5", true);
                 st.frm.lbl_serial.Text = serial;
                 st.frm.lbl_Auftragsnummer.Text = "A4711";
                 st.frm.lbl_Artikelnummer.Text = "1006000";
