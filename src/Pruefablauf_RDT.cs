@@ -2151,7 +2151,7 @@ private void set_power_master_ground(int y1,bool set)
                 // At nominal voltage neither flag may be set, and 0 is recorded. Otherwise the raw
                 // byte is recorded, parsed from its hex text as a decimal number.
                 if (payload_err_low == false && payload_err_hi == false)
-                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(0), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, 0, ""));
                 else
                     erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(rcv_bruch[3].ToString("X2")), ""));
 
@@ -2169,7 +2169,7 @@ private void set_power_master_ground(int y1,bool set)
                 int value1 = BitConverter.ToInt32(rcv_bruch1, 0);
                 bool payload_err_low1 = IsBitSet(rcv_bruch1[3], 5);
                 if (payload_err_low1 == true)
-                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(20), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, 20, ""));
                 else
                     erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(rcv_bruch1[3].ToString("X2")), ""));
 
@@ -2186,7 +2186,7 @@ private void set_power_master_ground(int y1,bool set)
                 bool payload_err_low2 = IsBitSet(rcv_bruch2[3], 5);
                 bool payload_err_hi2 = IsBitSet(rcv_bruch2[3], 4);
                 if (payload_err_low2 == false && payload_err_hi2 == false)
-                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(0), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, 0, ""));
                 else
                     erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(rcv_bruch2[3].ToString("X2")), ""));
 
@@ -2203,7 +2203,7 @@ private void set_power_master_ground(int y1,bool set)
                 // At this voltage only bit 4 is checked, and 10 is recorded when it is set.
                 bool payload_err_low3 = IsBitSet(rcv_bruch3[3], 4);
                 if (payload_err_low3 == true)
-                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(10), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, 10, ""));
                 else
                     erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(rcv_bruch3[3].ToString("X2")), ""));
 
@@ -2220,7 +2220,7 @@ private void set_power_master_ground(int y1,bool set)
                 bool payload_err_low4 = IsBitSet(rcv_bruch4[3], 5);
                 bool payload_err_hi4 = IsBitSet(rcv_bruch4[3], 4);
                 if (payload_err_low4 == false && payload_err_hi4 == false)
-                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(0), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, 0, ""));
                 else
                     erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(rcv_bruch4[3].ToString("X2")), ""));
 
@@ -2477,7 +2477,7 @@ private void set_power_master_ground(int y1,bool set)
                 prf_allg.write_io_link(0x48, 0, idx_48);
                 prf_allg.warten(prf_allg.get_toleranz(pruefnr).Item4," Warten nach Schreibvorgang.");
                 gerate.dev_IOlink.ReadDeviceData(0x48, 0, ref rcv_0x48);
-                reterg.Add(prf_allg.add_pruefergebnis(pruefnr, Convert.ToDouble(rcv_0x48[0].ToString()), ""));
+                reterg.Add(prf_allg.add_pruefergebnis(pruefnr, rcv_0x48[0], ""));
             }
 
             Hauptfenster.add_debug_log("lese_temperatur() - Prüfe idx_44");
@@ -2707,7 +2707,7 @@ private void set_power_master_ground(int y1,bool set)
                 prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4, "Warten nach Schreiben");
                 byte[] rcv_0x48 = new byte[2];
                 gerate.dev_IOlink.ReadDeviceData(0x48, 0, ref rcv_0x48);
-                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(rcv_0x48[0].ToString()), ""));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, rcv_0x48[0], ""));
                 pruef_index++;
                 prf_allg.warten(prf_allg.get_toleranz(pruef_index).Item4," bis Messung startet.");
                 // Averages the aux ADC reading over a count and delay taken from parameters 91 and
@@ -2780,16 +2780,16 @@ private void set_power_master_ground(int y1,bool set)
             // Converts a raw ADC count to a measured value: divide by the ADC gain, scale by the
             // fixed LSB factor and flip the sign. Example: raw -417 400 at gain 1 gives 417400 ×
             // 0.00047922 ≈ 200.03.
-            double M1_Ergebnis = ((double)raw_value1 / (double)adc_gain) * 0.0004792213439941406 * -1;
-            double M2_Ergebnis = ((double)raw_value2 / (double)adc_gain) * 0.0004792213439941406 * -1;
+            double M1_Ergebnis = ((double)raw_value1 / adc_gain) * 0.0004792213439941406 * -1;
+            double M2_Ergebnis = ((double)raw_value2 / adc_gain) * 0.0004792213439941406 * -1;
             Hauptfenster.add_debug_log("berechnung: Messpunkt1: " + Messpunkt1.ToString() + " Messwert1: " + M1_Ergebnis.ToString() + " Messpunkt2: " + Messpunkt2.ToString() + " Messwert2: " + M2_Ergebnis.ToString());
 
             // Two-point line through (M1, Messpunkt1) and (M2, Messpunkt2). Example: M1 = 200.2
             // and M2 = 3801.0 with points 200 and 3800 give GAIN = 3600 / 3600.8 ≈ 0.99978.
-            double GAIN = (double)(Messpunkt2 - Messpunkt1) / (M2_Ergebnis - M1_Ergebnis);
+            double GAIN = (Messpunkt2 - Messpunkt1) / (M2_Ergebnis - M1_Ergebnis);
             // OFFSET is the correction that maps M1 onto Messpunkt1 after the gain is applied.
             // With the numbers above it is 200 − 200.2 × 0.99978 ≈ −0.156.
-            double OFFSET = (double)(Messpunkt1 - M1_Ergebnis * GAIN);
+            double OFFSET = Messpunkt1 - M1_Ergebnis * GAIN;
             // Only gains strictly between 0.99 and 1.01 are accepted. Outside that band the method
             // returns false and leaves GAINadj and OFFSETadj holding their previous values.
             if (GAIN >= 1.01 || GAIN <= 0.99)
@@ -2806,7 +2806,7 @@ private void set_power_master_ground(int y1,bool set)
             // The offset is stored in thousandths. Example: −0.156 becomes −156. Convert.ToInt16
             // throws an OverflowException outside ±32.767, and that exception reaches the caller's
             // catch block.
-            OFFSETadj = Convert.ToInt16((double)OFFSET * 1000);
+            OFFSETadj = Convert.ToInt16(OFFSET * 1000);
 
             Hauptfenster.add_debug_log("berechnung: GAINadj: " + GAINadj.ToString() + " OFFSETadj: " + OFFSETadj.ToString());
 
@@ -2821,7 +2821,7 @@ private void set_power_master_ground(int y1,bool set)
         void berechnung_Ohm_single( int raw_value1, ref ushort GAINadj, ref short OFFSETadj)
         {
             // Dividing by 1 keeps the same formula as berechnung_Ohm with an ADC gain of 1.
-            double M1_Ergebnis = ((double)raw_value1 / (double)1) * 0.0004792213439941406 * -1;
+            double M1_Ergebnis = ((double)raw_value1 / 1) * 0.0004792213439941406 * -1;
 
             // The reference point is 0, so the offset is simply the negated measured value.
             double OFFSET = 0 - M1_Ergebnis;
@@ -2829,7 +2829,7 @@ private void set_power_master_ground(int y1,bool set)
             // The fixed value 32768 is always written here, whatever the reading.
             GAINadj = 32768;
             // Offsets beyond ±32.767 throw an OverflowException in Convert.ToInt16.
-            OFFSETadj = Convert.ToInt16((double)OFFSET * 1000);
+            OFFSETadj = Convert.ToInt16(OFFSET * 1000);
         }
 
         /// <summary>
@@ -3000,7 +3000,7 @@ private void set_power_master_ground(int y1,bool set)
                     pruef_index++;
                     byte[] rcv_0x48 = new byte[2];
                     gerate.dev_IOlink.ReadDeviceData(0x48, 0, ref rcv_0x48);
-                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(rcv_0x48[0].ToString()), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, rcv_0x48[0], ""));
                     
                 }
 

@@ -853,7 +853,7 @@ namespace Pruefsystem
         /*NUR intern*/
         public static double get_AnalogFromS7_U_Bi(int value) //Versorgungsspannung RAW -> Volatge
         {
-            return ((double)value / 2764.8);
+            return value / 2764.8;
         }
 
         public static double get_AnalogFromS7_U_Bi(byte[] value)//Versorgungsspannung RAW -> Volatge
@@ -872,7 +872,7 @@ namespace Pruefsystem
         /// </summary>
         public static double get_AnalogFromS7_U_Uni(int value) //Versorgungsspannung RAW -> Volatge
         {
-            return ((double)value / 2730.58333);
+            return value / 2730.58333;
         }
 
         public static double get_AnalogFromS7_U_Uni(byte[] value)//Versorgungsspannung RAW -> Volatge
@@ -889,7 +889,7 @@ namespace Pruefsystem
         /// </summary>
         public static double get_AnalogFromS7_I_full(int value)
         {
-            return ((double)value / 1382.4);
+            return value / 1382.4;
         }
 
         public static double get_AnalogFromS7_I_full(byte[] value)
@@ -905,7 +905,7 @@ namespace Pruefsystem
         public static double get_AnalogFrom_RAW_I(int value)
         {
 
-            return ((double)value / 1266.9906666d);
+            return value / 1266.9906666d;
         }
 
         public static double get_AnalogFrom_RAW_I(byte[] value)
@@ -923,7 +923,7 @@ namespace Pruefsystem
         /// </summary>
         public static double get_AnalogFromS7_I_hi(int value)
         {
-            return (double)(value / 1728d + 4.0);
+            return value / 1728d + 4.0;
         }
 
         public static double get_AnalogFromS7_I_hi(byte[] value)
@@ -942,7 +942,7 @@ namespace Pruefsystem
 
         public static double get_AnalogFrom_RAW_U(int value) //Versorgungsspannung RAW -> Volatge
         {
-            return (double)(value / 2730.583333d);
+            return value / 2730.583333d;
         }
 
         public static double get_AnalogFrom_RAW_U(byte[] value)//Versorgungsspannung RAW -> Volatge
@@ -2133,7 +2133,7 @@ namespace Pruefsystem
 
 
                 if (over_uals ==false && under_uals == false)
-                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(0), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, 0, ""));
                 else
                     erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(daten[3].ToString("X2")), ""));
 
@@ -2161,7 +2161,7 @@ namespace Pruefsystem
 
                 // After parameter 39 only the over-voltage flag may be set, recorded as 20.
                 if (over_uals == true && under_uals == false)
-                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(20), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, 20, ""));
                 else
                     erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(daten[3].ToString("X2")), ""));
 
@@ -2186,7 +2186,7 @@ namespace Pruefsystem
 
                 // After parameter 40 both flags must be clear again.
                 if (over_uals == false && under_uals == false)
-                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(0), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, 0, ""));
                 else
                     erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(daten[3].ToString("X2")), ""));
 
@@ -2208,7 +2208,7 @@ namespace Pruefsystem
 
                 // After parameter 41 only the under-voltage flag may be set, recorded as 10.
                 if (over_uals == false && under_uals == true)
-                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(10), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, 10, ""));
                 else
                     erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(daten[3].ToString("X2")), ""));
 
@@ -2231,7 +2231,7 @@ namespace Pruefsystem
 
                 // After parameter 42 both flags must be clear.
                 if (over_uals == false && under_uals == false)
-                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(0), ""));
+                    erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, 0, ""));
                 else
                     erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(daten[3].ToString("X2")), ""));
 
@@ -2542,7 +2542,7 @@ namespace Pruefsystem
                 Hauptfenster.add_debug_log("Prüfen Externe Vergleichstabelle PT1000");
                 input = new byte[2];
                 gerate.dev_IOlink.ReadDeviceData(0x47, 0, ref input);
-                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(input[0].ToString()), ""));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, input[0], ""));
 
                 gerate.dev_kalibrator.setOutputEnable();
                 pruef_index++;
@@ -2634,7 +2634,7 @@ namespace Pruefsystem
                 Hauptfenster.add_debug_log("keine Vergleichsstelle");
                 input = new byte[2];
                 gerate.dev_IOlink.ReadDeviceData(0x47, 0, ref input);
-                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(input[0].ToString()), ""));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, input[0], ""));
                 pruef_index++;
 
                 gerate.dev_kalibrator.setOutputDisable();
@@ -2977,7 +2977,7 @@ namespace Pruefsystem
 
                 input = new byte[2];
                 gerate.dev_IOlink.ReadDeviceData(0x47, 0, ref input);
-                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(input[0].ToString()), ""));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, input[0], ""));
 
                 pruef_index++;
 
@@ -3037,7 +3037,7 @@ namespace Pruefsystem
 
                 input = new byte[2];
                 gerate.dev_IOlink.ReadDeviceData(0x47, 0, ref input);
-                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(input[0].ToString()), ""));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, input[0], ""));
                 pruef_index++;
 
 
@@ -3052,7 +3052,7 @@ namespace Pruefsystem
 
                 input = new byte[2];
                 gerate.dev_IOlink.ReadDeviceData(0x47, 0, ref input);
-                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(input[0].ToString()), ""));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, input[0], ""));
 
                 pruef_index++;
 
@@ -3181,7 +3181,7 @@ namespace Pruefsystem
                 byte[] input1 = new byte[2];
                 gerate.dev_IOlink.ReadDeviceData(0x44, 0, ref input1);
                 // After the reset, 0x44 must still report the type written before.
-                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, Convert.ToDouble(input1[0].ToString()), ""));
+                erg_list.Add(prf_allg.add_pruefergebnis(pruef_index, input1[0], ""));
 
                 prf_allg.pruefung_reset();
                 foreach (bool item in erg_list)

@@ -1287,7 +1287,7 @@ namespace Pruefsystem
                         gerate.dev_IOlink.WriteDeviceData(0x02, 0x00, data2);
                         // Parameter 96 is the wait after a software reset in ms. It must fit in
                         // Int16 or Convert throws.
-                        Thread.Sleep((int)Convert.ToInt16(this.get_paramter(96)));
+                        Thread.Sleep(Convert.ToInt16(this.get_paramter(96)));
 
                         Hauptfenster.add_debug_log("reset_device() Software Reset -> fertig");
                     }
@@ -1316,7 +1316,7 @@ namespace Pruefsystem
                         Thread.Sleep(2500);
 
                         // Parameter 95 is an extra off time in ms on top of the fixed delays.
-                        Thread.Sleep((int)Convert.ToInt16(this.get_paramter(95)));
+                        Thread.Sleep(Convert.ToInt16(this.get_paramter(95)));
 
                         Hauptfenster.add_debug_log("reset_device() Schalte Spannung Prüefling an");
                         this.set_power_master_pruefling(y1, y2, true);
@@ -1430,7 +1430,7 @@ namespace Pruefsystem
         {
             double ist_mode = 99;
 
-            double soll_mode = Convert.ToDouble(DeviceType_mode[0].ToString());
+            double soll_mode = DeviceType_mode[0];
             Hauptfenster.add_debug_log("allg.switch_mode() Soll Modus: \t" + soll_mode.ToString());
 
             do
@@ -1440,15 +1440,15 @@ namespace Pruefsystem
                     trys--;
                     Hauptfenster.add_debug_log("allg.switch_mode() Soll Modus: \t" + soll_mode.ToString());
 
-                    Hauptfenster.setParameterServer_DeviceMode(gerate.dev_IOlink, (uint)0x4400, (byte)soll_mode);
-                    Hauptfenster.setParameterServer_DeviceMode(gerate.dev_IOlink, (uint)0x4400, (byte)soll_mode);
+                    Hauptfenster.setParameterServer_DeviceMode(gerate.dev_IOlink, 0x4400, (byte)soll_mode);
+                    Hauptfenster.setParameterServer_DeviceMode(gerate.dev_IOlink, 0x4400, (byte)soll_mode);
 
                     warten(sleep, "allg.switch_mode() Warten nach Schreibvorgang. \t" + sleep.ToString());
 
                     byte[] ist_mode_buff = new byte[2];
 
                     gerate.dev_IOlink.ReadDeviceData(0x44, 0x00, ref ist_mode_buff);
-                    ist_mode = Convert.ToDouble(ist_mode_buff[0].ToString());
+                    ist_mode = ist_mode_buff[0];
                     Hauptfenster.add_debug_log("allg.switch_mode() Ist Modus 1: \t" + ist_mode.ToString());
 
                     if (ist_mode == soll_mode)
