@@ -12,6 +12,7 @@ using DeviceLib;
 using System.Threading;
 using System.Net.NetworkInformation;
 using Pruefsystem.Editoren.artikel;
+using Pruefsystem.Global;
 using Pruefsystem;
 using System.Net.Mail;
 using System.Net.Sockets;
@@ -1700,7 +1701,7 @@ private void set_power_master_ground(int y1,bool set)
                     prf_allg.einzelpruefung_add(pruef);
                 }
 
-                if (artikel_geweahlt.modul_type == 18 || artikel_geweahlt.modul_type == 19)
+                if (artikel_geweahlt.modul_type == (byte)typ.HFT_RTD || artikel_geweahlt.modul_type == (byte)typ.FT_RTD)
                 {
                     prf_allg.factorymode_open(10);
                     byte[] rcv4_1 = new byte[2];
@@ -1786,7 +1787,7 @@ private void set_power_master_ground(int y1,bool set)
             {
                 bool factory_mode = prf_allg.factorymode_open(1000);
 
-                if (artikel_geweahlt.modul_type == 18 || artikel_geweahlt.modul_type == 19)
+                if (artikel_geweahlt.modul_type == (byte)typ.HFT_RTD || artikel_geweahlt.modul_type == (byte)typ.FT_RTD)
                 {
                     prf_allg.schreibe_moduldaten_allg();
                 }

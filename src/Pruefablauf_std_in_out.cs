@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using DeviceLib;
 using Pruefsystem.Editoren.artikel;
+using Pruefsystem.Global;
 
 namespace Pruefsystem
 {
@@ -512,7 +513,7 @@ namespace Pruefsystem
         /// </summary>
         private bool pruefung_Kontrolle_nach_Praegung()
         {
-            if (artikel_geweahlt.modul_type <= 1)
+            if (artikel_geweahlt.modul_type <= (byte)typ.HFT_Output_AIN)
                 return true;
             bool ausgang = !ist_eingang, strom = ist_strom_typ;
             messkreis(ausgang, strom, true);

@@ -11,6 +11,7 @@ namespace Pruefsystem
     using System.Net.Sockets;
     using System.Threading;
     using Pruefsystem.Editoren;
+    using Pruefsystem.Global;
 
 
     using DeviceLib;
@@ -1702,7 +1703,7 @@ namespace Pruefsystem
                     prf_allg.einzelpruefung_add(lvItem2);
                 }
 
-                if (artikel_geweahlt.modul_type == 20 || artikel_geweahlt.modul_type == 21)
+                if (artikel_geweahlt.modul_type == (byte)typ.HFT_TH || artikel_geweahlt.modul_type == (byte)typ.FT_TH)
                 {
                     prf_allg.factorymode_open(10);
 
@@ -1791,7 +1792,7 @@ namespace Pruefsystem
                 bool entsperrt = prf_allg.factorymode_open(1000);
 
 
-                if (artikel_geweahlt.modul_type == 20 || artikel_geweahlt.modul_type == 21)
+                if (artikel_geweahlt.modul_type == (byte)typ.HFT_TH || artikel_geweahlt.modul_type == (byte)typ.FT_TH)
                 {
                     prf_allg.schreibe_moduldaten_allg();
                 }

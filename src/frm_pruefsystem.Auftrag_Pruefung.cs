@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using BIB_Schichtfuehrer;
 using System.Text;
 using DeviceLib;
+using Pruefsystem.Global;
 
 namespace Pruefsystem
 {
@@ -658,10 +659,10 @@ namespace Pruefsystem
 
 			// Selects the test sequence by module type range: 0-11 standard I/O, 12-17 SW, 18-19
 			// RTD, 20-21 TH. Types outside 0-21 run no sequence.
-			if ((this.modul_typ >= 0 && this.modul_typ <= 11)) only_pruefung_std_in_out();
-			else if ((this.modul_typ >= 12 && this.modul_typ <= 17)) only_pruefung_SW_in_out();
-			else if ((this.modul_typ >= 18 && this.modul_typ <= 19)) only_pruefung_RTD();
-			else if ((this.modul_typ >= 20 && this.modul_typ <= 21)) only_pruefung_TH();
+			if ((this.modul_typ >= (byte)typ.HFT_Input_AIN && this.modul_typ <= (byte)typ.FT_Input_4_20)) only_pruefung_std_in_out();
+			else if ((this.modul_typ >= (byte)typ.FT_Output_Multi_SW_Brarivik && this.modul_typ <= (byte)typ.HFT_Input_Multi_SW_Valdalio)) only_pruefung_SW_in_out();
+			else if ((this.modul_typ >= (byte)typ.HFT_RTD && this.modul_typ <= (byte)typ.FT_RTD)) only_pruefung_RTD();
+			else if ((this.modul_typ >= (byte)typ.HFT_TH && this.modul_typ <= (byte)typ.FT_TH)) only_pruefung_TH();
 		}
 
 
@@ -679,7 +680,7 @@ namespace Pruefsystem
 			Pruefablauf_std_in_out ablauf_std = new Pruefablauf_std_in_out(this, pruefung, this.hwd_schrank_geraete, this.artikelgewaehlt);
 
 
-			if (this.modul_typ == 0) //HFT AIN
+			if (this.modul_typ == (byte)typ.HFT_Input_AIN) //HFT AIN
 			{
 				// The && chain stops at the first failing group, so the order decides which tests
 				// a faulty unit still gets; for example, LED is not tested after a failed supply
@@ -721,7 +722,7 @@ namespace Pruefsystem
                 }
             }
 
-			else if (this.modul_typ == 1)   //HFT AOUT
+			else if (this.modul_typ == (byte)typ.HFT_Output_AIN)   //HFT AOUT
 			{
 				if (ablauf_std.pruefgruppe_Versorgung()
 					&& ablauf_std.pruefgruppe_Sensor()
@@ -757,7 +758,7 @@ namespace Pruefsystem
 				}
 			}
 
-			else if ((this.modul_typ >= 2 && this.modul_typ <= 11) && this.reabgleich_erlauben)
+			else if ((this.modul_typ >= (byte)typ.FT_Output_Multi && this.modul_typ <= (byte)typ.FT_Input_4_20) && this.reabgleich_erlauben)
 			{
 				add_debug_log("FT Prüfungn mit erlaubten abgleich");
 
@@ -806,10 +807,10 @@ namespace Pruefsystem
 
 							// Types 2-6 are calibrated as HFT output (type 1), and types 7-11 as
 							// HFT input (type 0).
-							if ((modul_typ >= 2) && (modul_typ <= 6))
+							if ((modul_typ >= (byte)typ.FT_Output_Multi) && (modul_typ <= (byte)typ.FT_Output_4_20))
 							{
 								add_debug_log("FT neuer Abgleich setzte modultyp auf modultyp=1 -> HFT Output AOUT");
-								ablauf_std.set_modultype(1);                                      //ModulTyp einstellen für die Prägung
+								ablauf_std.set_modultype((byte)typ.HFT_Output_AIN);               //ModulTyp einstellen für die Prägung
 								this.artikelgewaehlt.modul_DeviceType = new byte[] { 0x0A };   //Devicetyp für Output einstellen
 
 								if (ablauf_std.pruefgruppe_Preagung("Modul Daten Re-Abgleich", false, true) && ablauf_std.pruefgruppe_Ableich_Aout_V(false) && ablauf_std.pruefgruppe_Ableich_Aout_I(false) && ablauf_std.pruefgruppe_modul_reset())
@@ -818,10 +819,10 @@ namespace Pruefsystem
                                     abgleich_ok = true;
 								}
 							}
-							else if ((modul_typ >= 7 && modul_typ <= 11))
+							else if ((modul_typ >= (byte)typ.FT_Input_Multi && modul_typ <= (byte)typ.FT_Input_4_20))
 							{
                                 add_debug_log("FT neuer Abgleich setzte modultyp auf modultyp=0 -> HFT Input AIN");
-                                ablauf_std.set_modultype(0);                                      //ModulTyp einstellen für die Prägung
+                                ablauf_std.set_modultype((byte)typ.HFT_Input_AIN);                //ModulTyp einstellen für die Prägung
 								this.artikelgewaehlt.modul_DeviceType = new byte[] { 0x05 };   //Devicetyp für Input einstellen
 
 								if (ablauf_std.pruefgruppe_Preagung("Modul Daten Re-Abgleich", false, true) && ablauf_std.pruefgruppe_Ableich_AIn_V(false) && ablauf_std.pruefgruppe_Ableich_AIn_I(false) && ablauf_std.pruefgruppe_modul_reset())
@@ -898,7 +899,7 @@ namespace Pruefsystem
 					}));
 				}
 			}
-			else if ((this.modul_typ >= 2 && this.modul_typ <= 11) && !this.reabgleich_erlauben)
+			else if ((this.modul_typ >= (byte)typ.FT_Output_Multi && this.modul_typ <= (byte)typ.FT_Input_4_20) && !this.reabgleich_erlauben)
 			{
 				if (ablauf_std.pruefgruppe_Versorgung()
 					&& ablauf_std.pruefgruppe_Sensor()

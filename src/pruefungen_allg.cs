@@ -11,6 +11,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using Pruefsystem.Global;
 
 namespace Pruefsystem
 {
@@ -302,31 +303,31 @@ namespace Pruefsystem
             // The file pair depends on modul_type. Types 18 to 21 load no re-adjustment file, so
             // re_abgleich keeps whatever an earlier load left in it. An unknown type leaves both
             // arrays unchanged.
-            if (artikel_geweahlt.modul_type == 0 || (artikel_geweahlt.modul_type >= 7 && artikel_geweahlt.modul_type <= 11))
+            if (artikel_geweahlt.modul_type == (byte)typ.HFT_Input_AIN || (artikel_geweahlt.modul_type >= (byte)typ.FT_Input_Multi && artikel_geweahlt.modul_type <= (byte)typ.FT_Input_4_20))
             {
                 toleranzen = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_in.shsw", Encoding.Default);
                 re_abgleich = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_abgleich.shsw", Encoding.Default);
             }
-            else if (artikel_geweahlt.modul_type == 1 || (artikel_geweahlt.modul_type >= 2 && artikel_geweahlt.modul_type <= 6))
+            else if (artikel_geweahlt.modul_type == (byte)typ.HFT_Output_AIN || (artikel_geweahlt.modul_type >= (byte)typ.FT_Output_Multi && artikel_geweahlt.modul_type <= (byte)typ.FT_Output_4_20))
             {
                 toleranzen = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_out.shsw", Encoding.Default);
                 re_abgleich = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_abgleich.shsw", Encoding.Default);
             }
-            else if (artikel_geweahlt.modul_type == 16 || artikel_geweahlt.modul_type == 17 || artikel_geweahlt.modul_type == 13 || artikel_geweahlt.modul_type == 14)
+            else if (artikel_geweahlt.modul_type == (byte)typ.HFT_Input_Multi_SW_Brarivik || artikel_geweahlt.modul_type == (byte)typ.HFT_Input_Multi_SW_Valdalio || artikel_geweahlt.modul_type == (byte)typ.FT_Input_Multi_SW_Brarivik || artikel_geweahlt.modul_type == (byte)typ.FT_Input_Multi_SW_Valdalio)
             {
                 toleranzen = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_in_sw.shsw", Encoding.Default);
                 re_abgleich = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_abgleich_sw.shsw", Encoding.Default);
             }
-            else if (artikel_geweahlt.modul_type == 15 || artikel_geweahlt.modul_type == 12)
+            else if (artikel_geweahlt.modul_type == (byte)typ.HFT_Output_Multi_SW || artikel_geweahlt.modul_type == (byte)typ.FT_Output_Multi_SW_Brarivik)
             {
                 toleranzen = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_out_sw.shsw", Encoding.Default);
                 re_abgleich = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_abgleich_sw.shsw", Encoding.Default);
             }
-            else if (artikel_geweahlt.modul_type == 18 || artikel_geweahlt.modul_type == 19)
+            else if (artikel_geweahlt.modul_type == (byte)typ.HFT_RTD || artikel_geweahlt.modul_type == (byte)typ.FT_RTD)
             {
                 toleranzen = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_rtd.shsw", Encoding.Default);
             }
-            else if (artikel_geweahlt.modul_type == 20 || artikel_geweahlt.modul_type == 21)
+            else if (artikel_geweahlt.modul_type == (byte)typ.HFT_TH || artikel_geweahlt.modul_type == (byte)typ.FT_TH)
             {
                 toleranzen = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_th.shsw", Encoding.Default);
             }
@@ -888,7 +889,7 @@ namespace Pruefsystem
             }
 
             //--> Schreibe Offset und Gain Abgleich
-            if (artikel_geweahlt.modul_type == 20 || artikel_geweahlt.modul_type == 21) //--> TH-3 RM und New GEN
+            if (artikel_geweahlt.modul_type == (byte)typ.HFT_TH || artikel_geweahlt.modul_type == (byte)typ.FT_TH) //--> TH-3 RM und New GEN
             {
                 //--> einfache Abgleichswerte ins Gerät schreiben, IST 0, soll 100%
                 byte[] OffsAdjs_TH = new byte[6];
@@ -902,7 +903,7 @@ namespace Pruefsystem
                 add_pruefergebnis("Schreibe GainAdjustValue_TH 0x66: " + BitConverter.ToString(GainAdjs_TH), "", "", "ok", true);
             }
 
-            if (artikel_geweahlt.modul_type == 18 || artikel_geweahlt.modul_type == 19) //--> RTD -3 RM und New Gen
+            if (artikel_geweahlt.modul_type == (byte)typ.HFT_RTD || artikel_geweahlt.modul_type == (byte)typ.FT_RTD) //--> RTD -3 RM und New Gen
             {
                 //--> einfache Abgleichswerte ins Gerät schreiben, IST 0, soll 100%
                 byte[] OffsAdjs_RTD = new byte[12];
