@@ -28,14 +28,14 @@ namespace Pruefsystem
         str_geraete_schrank gerate;
         cls_ValdalioIOLinkDevice ioLinkdevice = new cls_ValdalioIOLinkDevice();
        
-        str_artikel artikel_geweahlt;
+        str_artikel artikel_gewaehlt;
 
-        public Pruefablauf_rdt(frm_pruefsystem Hauptfenster, pruefungen_allg prf_allg, str_geraete_schrank gerate,str_artikel artikel_geweahlt)
+        public Pruefablauf_rdt(frm_pruefsystem Hauptfenster, pruefungen_allg prf_allg, str_geraete_schrank gerate,str_artikel artikel_gewaehlt)
         {
             this.prf_allg = prf_allg;
             this.gerate = gerate;
             this.Hauptfenster = Hauptfenster;
-            this.artikel_geweahlt = artikel_geweahlt;
+            this.artikel_gewaehlt = artikel_gewaehlt;
             Hauptfenster.add_debug_log("Pruefablauf_std_in_out INIT");
             pruef_init();
         }
@@ -43,7 +43,7 @@ namespace Pruefsystem
         public void set_modultype(int modultyp)
         {
             Hauptfenster.add_debug_log("Stelle Modultype um: " + modultyp.ToString());
-            artikel_geweahlt.modul_type = modultyp;
+            artikel_gewaehlt.modul_type = modultyp;
             prf_allg.set_modultype(modultyp);
         }
 
@@ -352,7 +352,7 @@ private void set_power_master_ground(int y1,bool set)
             }
         }
 
-        public bool pruefgruppe_Preagung(String title,bool einzelschritt)
+        public bool pruefgruppe_Praegung(String title,bool einzelschritt)
         {
             System.Windows.Forms.ListViewItem pruef = new System.Windows.Forms.ListViewItem();
             pruef.Text = title;
@@ -1701,7 +1701,7 @@ private void set_power_master_ground(int y1,bool set)
                     prf_allg.einzelpruefung_add(pruef);
                 }
 
-                if (artikel_geweahlt.modul_type == (byte)typ.HFT_RTD || artikel_geweahlt.modul_type == (byte)typ.FT_RTD)
+                if (artikel_gewaehlt.modul_type == (byte)typ.HFT_RTD || artikel_gewaehlt.modul_type == (byte)typ.FT_RTD)
                 {
                     prf_allg.factorymode_open(10);
                     byte[] rcv4_1 = new byte[2];
@@ -1787,13 +1787,13 @@ private void set_power_master_ground(int y1,bool set)
             {
                 bool factory_mode = prf_allg.factorymode_open(1000);
 
-                if (artikel_geweahlt.modul_type == (byte)typ.HFT_RTD || artikel_geweahlt.modul_type == (byte)typ.FT_RTD)
+                if (artikel_gewaehlt.modul_type == (byte)typ.HFT_RTD || artikel_gewaehlt.modul_type == (byte)typ.FT_RTD)
                 {
                     prf_allg.schreibe_moduldaten_allg();
                 }
                 else
                 {
-                    prf_allg.add_pruefergebnis("Modul Type " + artikel_geweahlt.modul_type.ToString() + " ungueltig oder unbekannt, Erwartet: 18 (HFT RTD) oder 19 (FT RTD) ", "", "", "Fehler",false);
+                    prf_allg.add_pruefergebnis("Modul Type " + artikel_gewaehlt.modul_type.ToString() + " ungueltig oder unbekannt, Erwartet: 18 (HFT RTD) oder 19 (FT RTD) ", "", "", "Fehler",false);
                     if (Hauptfenster.ignore_error == false)
                         return false;
                 }

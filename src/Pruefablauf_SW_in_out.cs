@@ -8,8 +8,8 @@ namespace Pruefsystem
     /// </summary>
     class Pruefablauf_SW_in_out : Pruefablauf_std_in_out
     {
-        public Pruefablauf_SW_in_out(frm_pruefsystem Hauptfenster, pruefungen_allg prf_allg, str_geraete_schrank gerate, str_artikel artikel_geweahlt)
-            : base(Hauptfenster, prf_allg, gerate, artikel_geweahlt)
+        public Pruefablauf_SW_in_out(frm_pruefsystem Hauptfenster, pruefungen_allg prf_allg, str_geraete_schrank gerate, str_artikel artikel_gewaehlt)
+            : base(Hauptfenster, prf_allg, gerate, artikel_gewaehlt)
         {
         }
     }

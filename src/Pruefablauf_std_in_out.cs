@@ -26,14 +26,14 @@ namespace Pruefsystem
         protected pruefungen_allg prf_allg;
         protected str_geraete_schrank gerate;
         protected cls_ValdalioIOLinkDevice ioLinkdevice = new cls_ValdalioIOLinkDevice();
-        protected str_artikel artikel_geweahlt;
+        protected str_artikel artikel_gewaehlt;
 
-        public Pruefablauf_std_in_out(frm_pruefsystem Hauptfenster, pruefungen_allg prf_allg, str_geraete_schrank gerate, str_artikel artikel_geweahlt)
+        public Pruefablauf_std_in_out(frm_pruefsystem Hauptfenster, pruefungen_allg prf_allg, str_geraete_schrank gerate, str_artikel artikel_gewaehlt)
         {
             this.prf_allg = prf_allg;
             this.gerate = gerate;
             this.Hauptfenster = Hauptfenster;
-            this.artikel_geweahlt = artikel_geweahlt;
+            this.artikel_gewaehlt = artikel_gewaehlt;
             Hauptfenster.add_debug_log("Pruefablauf_std_in_out INIT");
             pruef_init();
         }
@@ -41,7 +41,7 @@ namespace Pruefsystem
         public void set_modultype(int modultyp)
         {
             Hauptfenster.add_debug_log("Stelle Modultype um: " + modultyp.ToString());
-            artikel_geweahlt.modul_type = modultyp;
+            artikel_gewaehlt.modul_type = modultyp;
             prf_allg.set_modultype(modultyp);
         }
 
@@ -78,9 +78,9 @@ namespace Pruefsystem
         }
 
         #region Modultyp
-        bool ist_eingang { get { int t = artikel_geweahlt.modul_type; return t == 0 || (t >= 7 && t <= 11) || t == 13 || t == 14 || t == 16 || t == 17; } }
-        bool ist_strom_typ { get { int t = artikel_geweahlt.modul_type; return t == 5 || t == 6 || t == 10 || t == 11; } }
-        bool ist_4_20 { get { int t = artikel_geweahlt.modul_type; return t == 6 || t == 11; } }
+        bool ist_eingang { get { int t = artikel_gewaehlt.modul_type; return t == 0 || (t >= 7 && t <= 11) || t == 13 || t == 14 || t == 16 || t == 17; } }
+        bool ist_strom_typ { get { int t = artikel_gewaehlt.modul_type; return t == 5 || t == 6 || t == 10 || t == 11; } }
+        bool ist_4_20 { get { int t = artikel_gewaehlt.modul_type; return t == 6 || t == 11; } }
         #endregion
 
         #region Schaltungen
@@ -189,13 +189,13 @@ namespace Pruefsystem
             return pruefgruppe("Modul Diagnose", pruefung_Diagnose);
         }
 
-        public bool pruefgruppe_Preagung(string titel, bool einzelschritt)
+        public bool pruefgruppe_Praegung(string titel, bool einzelschritt)
         {
-            return pruefgruppe_Preagung(titel, einzelschritt, false);
+            return pruefgruppe_Praegung(titel, einzelschritt, false);
         }
 
         /// <summary>nur_modus: nur die Betriebsart (DeviceType) umstellen, keine Moduldaten schreiben.</summary>
-        public bool pruefgruppe_Preagung(string titel, bool einzelschritt, bool nur_modus)
+        public bool pruefgruppe_Praegung(string titel, bool einzelschritt, bool nur_modus)
         {
             return pruefgruppe(titel, () => pruefung_Praegung(nur_modus));
         }
@@ -230,7 +230,7 @@ namespace Pruefsystem
             return pruefgruppe("Abgleich AOut Strom", () => pruefung_Abgleich(30, 7, true, true, 12, 13, 14));
         }
 
-        public bool pruefgruppe_Ueberprüfung_nach_preagung(bool einzelschritt)
+        public bool pruefgruppe_Ueberprüfung_nach_praegung(bool einzelschritt)
         {
             return pruefgruppe("Überprüfung nach Prägung", () => pruefung_Ueberpruefung() & pruefung_Kontrolle_nach_Praegung());
         }
@@ -318,8 +318,8 @@ namespace Pruefsystem
             ergebnis.Add(prf_allg.add_pruefergebnis(6, prf_allg.factorymode_open(prf_allg.get_toleranz(6).Item4), ""));
             if (!nur_modus)
                 prf_allg.schreibe_moduldaten_allg();
-            double modus = prf_allg.switch_mode(artikel_geweahlt.modul_DeviceType, prf_allg.get_toleranz(7).Item4);
-            ergebnis.Add(prf_allg.add_pruefergebnis(7, modus == artikel_geweahlt.modul_DeviceType[0], ""));
+            double modus = prf_allg.switch_mode(artikel_gewaehlt.modul_DeviceType, prf_allg.get_toleranz(7).Item4);
+            ergebnis.Add(prf_allg.add_pruefergebnis(7, modus == artikel_gewaehlt.modul_DeviceType[0], ""));
             ergebnis.Add(prf_allg.add_pruefergebnis(8, prf_allg.write_io_link(0x61, 0, new byte[] { 0xA5 }), ""));
             prf_allg.warten(prf_allg.get_toleranz(8).Item4, " bis Speicherung durchgeführt ist.");
             prf_allg.factorymode_close();
@@ -490,8 +490,8 @@ namespace Pruefsystem
         {
             pruefling_ein(prf_allg.get_paramter(58));
             prf_allg.wait_IO_Link_ready();
-            string[] soll = { artikel_geweahlt.modul_VendorName, artikel_geweahlt.modul_ProduktName, artikel_geweahlt.modul_ProduktID,
-                              artikel_geweahlt.modul_ProduktText, Hauptfenster.modul_Serial, artikel_geweahlt.modul_HardwareRevision };
+            string[] soll = { artikel_gewaehlt.modul_VendorName, artikel_gewaehlt.modul_ProduktName, artikel_gewaehlt.modul_ProduktID,
+                              artikel_gewaehlt.modul_ProduktText, Hauptfenster.modul_Serial, artikel_gewaehlt.modul_HardwareRevision };
             int[] index = { 0x10, 0x12, 0x13, 0x14, 0x15, 0x16 };
             bool ok = true;
             for (int i = 0; i < index.Length; i++)
@@ -513,7 +513,7 @@ namespace Pruefsystem
         /// </summary>
         private bool pruefung_Kontrolle_nach_Praegung()
         {
-            if (artikel_geweahlt.modul_type <= (byte)typ.HFT_Output_AIN)
+            if (artikel_gewaehlt.modul_type <= (byte)typ.HFT_Output_AIN)
                 return true;
             bool ausgang = !ist_eingang, strom = ist_strom_typ;
             messkreis(ausgang, strom, true);

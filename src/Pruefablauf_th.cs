@@ -27,15 +27,15 @@ namespace Pruefsystem
         private pruefungen_allg prf_allg;
         private str_geraete_schrank gerate;
         private cls_ValdalioIOLinkDevice ioLinkdevice;
-        private Editoren.artikel.str_artikel artikel_geweahlt;
+        private Editoren.artikel.str_artikel artikel_gewaehlt;
 
-        public Pruefablauf_th(frm_pruefsystem Hauptfenster, pruefungen_allg prf_allg, str_geraete_schrank gerate, Editoren.artikel.str_artikel artikel_geweahlt)
+        public Pruefablauf_th(frm_pruefsystem Hauptfenster, pruefungen_allg prf_allg, str_geraete_schrank gerate, Editoren.artikel.str_artikel artikel_gewaehlt)
         {
             this.prf_allg = prf_allg;
             this.gerate = gerate;
             ioLinkdevice = new cls_ValdalioIOLinkDevice();
             this.Hauptfenster = Hauptfenster;
-            this.artikel_geweahlt = artikel_geweahlt;
+            this.artikel_gewaehlt = artikel_gewaehlt;
 
             Hauptfenster.add_debug_log("Pruefablauf_std_in_out INIT");
 
@@ -45,7 +45,7 @@ namespace Pruefsystem
         public void set_modultype(int modultyp)
         {
             Hauptfenster.add_debug_log("Stelle Modultype um: " + modultyp.ToString());
-            artikel_geweahlt.modul_type = modultyp;
+            artikel_gewaehlt.modul_type = modultyp;
             prf_allg.set_modultype(modultyp);
         }
 
@@ -157,7 +157,7 @@ namespace Pruefsystem
             }
         }
 
-        public bool pruefgruppe_Preagung(string title, bool einzelschritt)
+        public bool pruefgruppe_Praegung(string title, bool einzelschritt)
         {
             System.Windows.Forms.ListViewItem lvItem = new ListViewItem();
             lvItem.Text = title;     // A sub item has been added
@@ -1703,7 +1703,7 @@ namespace Pruefsystem
                     prf_allg.einzelpruefung_add(lvItem2);
                 }
 
-                if (artikel_geweahlt.modul_type == (byte)typ.HFT_TH || artikel_geweahlt.modul_type == (byte)typ.FT_TH)
+                if (artikel_gewaehlt.modul_type == (byte)typ.HFT_TH || artikel_gewaehlt.modul_type == (byte)typ.FT_TH)
                 {
                     prf_allg.factorymode_open(10);
 
@@ -1792,7 +1792,7 @@ namespace Pruefsystem
                 bool entsperrt = prf_allg.factorymode_open(1000);
 
 
-                if (artikel_geweahlt.modul_type == (byte)typ.HFT_TH || artikel_geweahlt.modul_type == (byte)typ.FT_TH)
+                if (artikel_gewaehlt.modul_type == (byte)typ.HFT_TH || artikel_gewaehlt.modul_type == (byte)typ.FT_TH)
                 {
                     prf_allg.schreibe_moduldaten_allg();
                 }
@@ -1800,7 +1800,7 @@ namespace Pruefsystem
                 {
                     // Any other type is recorded as an error and stops here, unless ignore_error
                     // is set.
-                    prf_allg.add_pruefergebnis("Modul Type " + artikel_geweahlt.modul_type.ToString() + " ungueltig oder unbekannt, Erwartet: 20 (HFT TH) oder 21 (FT TH) ", "", "", "Fehler", false);
+                    prf_allg.add_pruefergebnis("Modul Type " + artikel_gewaehlt.modul_type.ToString() + " ungueltig oder unbekannt, Erwartet: 20 (HFT TH) oder 21 (FT TH) ", "", "", "Fehler", false);
                     if (Hauptfenster.ignore_error == false)
                         return false;
                 }

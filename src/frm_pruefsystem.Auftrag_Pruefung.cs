@@ -689,7 +689,7 @@ namespace Pruefsystem
 					&& ablauf_std.pruefgruppe_Sensor()
 					&& ablauf_std.pruefgruppe_data_ohne_factory_mode(false)
 					&& ablauf_std.pruefgruppe_modul_diag()
-					&& ablauf_std.pruefgruppe_Preagung("Modul Daten", false)
+					&& ablauf_std.pruefgruppe_Praegung("Modul Daten", false)
 					&& ablauf_std.pruefgruppe_LED()
 					&& ablauf_std.pruefgruppe_Messwiderstand_Termperatur(false)
 					&& ablauf_std.pruefgruppe_Ableich_AIn_V(false)
@@ -728,7 +728,7 @@ namespace Pruefsystem
 					&& ablauf_std.pruefgruppe_Sensor()
 					&& ablauf_std.pruefgruppe_data_ohne_factory_mode(false)
 					&& ablauf_std.pruefgruppe_modul_diag()
-					&& ablauf_std.pruefgruppe_Preagung("Modul Daten", false)
+					&& ablauf_std.pruefgruppe_Praegung("Modul Daten", false)
 					&& ablauf_std.pruefgruppe_LED()
 					&& ablauf_std.pruefgruppe_Ableich_Aout_V(false)
 					&& ablauf_std.pruefgruppe_Ableich_Aout_I(false)
@@ -770,14 +770,14 @@ namespace Pruefsystem
 					&& ablauf_std.pruefgruppe_data_ohne_factory_mode(false)
 					&& ablauf_std.pruefgruppe_modul_diag()
 					&& ablauf_std.pruefgruppe_LED()
-                    && ablauf_std.pruefgruppe_Preagung("Modul auf Multi-Mode stellen", false, true)
+                    && ablauf_std.pruefgruppe_Praegung("Modul auf Multi-Mode stellen", false, true)
                     && ablauf_std.pruefgruppe_Messwiderstand_Termperatur(false)
 					)
 				{
 
 					// re_abgleich is checked after stamping, so even a unit that stamped correctly
 					// goes into re-calibration when it was requested.
-					if (ablauf_std.pruefgruppe_Preagung("Prägung", false) && ablauf_std.pruefgruppe_Ueberprüfung_nach_preagung(false) && !re_abgleich && ablauf_std.pruefgruppe_modul_reset())
+					if (ablauf_std.pruefgruppe_Praegung("Prägung", false) && ablauf_std.pruefgruppe_Ueberprüfung_nach_praegung(false) && !re_abgleich && ablauf_std.pruefgruppe_modul_reset())
 					{
 						add_debug_log("FT geprägt ohne weitern abgleich. Fertig. Alles gut.");
 						umprägung_ok = true;
@@ -813,7 +813,7 @@ namespace Pruefsystem
 								ablauf_std.set_modultype((byte)typ.HFT_Output_AIN);               //ModulTyp einstellen für die Prägung
 								this.artikelgewaehlt.modul_DeviceType = new byte[] { 0x0A };   //Devicetyp für Output einstellen
 
-								if (ablauf_std.pruefgruppe_Preagung("Modul Daten Re-Abgleich", false, true) && ablauf_std.pruefgruppe_Ableich_Aout_V(false) && ablauf_std.pruefgruppe_Ableich_Aout_I(false) && ablauf_std.pruefgruppe_modul_reset())
+								if (ablauf_std.pruefgruppe_Praegung("Modul Daten Re-Abgleich", false, true) && ablauf_std.pruefgruppe_Ableich_Aout_V(false) && ablauf_std.pruefgruppe_Ableich_Aout_I(false) && ablauf_std.pruefgruppe_modul_reset())
 								{
                                     add_debug_log("FT-AOUT neuer Abgleich FERTIG Alles GUT");
                                     abgleich_ok = true;
@@ -825,7 +825,7 @@ namespace Pruefsystem
                                 ablauf_std.set_modultype((byte)typ.HFT_Input_AIN);                //ModulTyp einstellen für die Prägung
 								this.artikelgewaehlt.modul_DeviceType = new byte[] { 0x05 };   //Devicetyp für Input einstellen
 
-								if (ablauf_std.pruefgruppe_Preagung("Modul Daten Re-Abgleich", false, true) && ablauf_std.pruefgruppe_Ableich_AIn_V(false) && ablauf_std.pruefgruppe_Ableich_AIn_I(false) && ablauf_std.pruefgruppe_modul_reset())
+								if (ablauf_std.pruefgruppe_Praegung("Modul Daten Re-Abgleich", false, true) && ablauf_std.pruefgruppe_Ableich_AIn_V(false) && ablauf_std.pruefgruppe_Ableich_AIn_I(false) && ablauf_std.pruefgruppe_modul_reset())
 								{
                                     add_debug_log("FT-AIN neuer Abgleich FERTIG Alles GUT");
 									abgleich_ok = true;
@@ -855,7 +855,7 @@ namespace Pruefsystem
 								pruefung.add_pruefergebnis("Re-Abgleich abgeschlossen.", "1", "1", "1", true);
 								// After a successful re-calibration, the real data is stamped
 								// again and checked before the unit counts as good.
-								if (ablauf_std.pruefgruppe_Preagung("Prägung", false) && ablauf_std.pruefgruppe_Ueberprüfung_nach_preagung(false) && ablauf_std.pruefgruppe_modul_reset())
+								if (ablauf_std.pruefgruppe_Praegung("Prägung", false) && ablauf_std.pruefgruppe_Ueberprüfung_nach_praegung(false) && ablauf_std.pruefgruppe_modul_reset())
 								{
                                     add_debug_log("Erneute Prägung und Prüfung FERTIG Alles GUT");
 									umprägung_ok = true;
@@ -907,8 +907,8 @@ namespace Pruefsystem
 					&& ablauf_std.pruefgruppe_modul_diag()
 					&& ablauf_std.pruefgruppe_LED()
 					&& ablauf_std.pruefgruppe_Messwiderstand_Termperatur(false)
-                    && ablauf_std.pruefgruppe_Preagung("Prägung", false)
-                    && ablauf_std.pruefgruppe_Ueberprüfung_nach_preagung(false)
+                    && ablauf_std.pruefgruppe_Praegung("Prägung", false)
+                    && ablauf_std.pruefgruppe_Ueberprüfung_nach_praegung(false)
                     && ablauf_std.pruefgruppe_modul_reset()
 				   )
 				{

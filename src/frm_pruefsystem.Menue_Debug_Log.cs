@@ -202,12 +202,12 @@ namespace Pruefsystem
 			}
 			if (this.lbl_Schrank.Visible == true && this.label7.Visible == true)
 			{
-				this.tsm_schrnak_info_fenster.Checked = true;
+				this.tsm_schrank_info_fenster.Checked = true;
 				diagnoseAdminToolStripMenuItem.Visible = true;
 			}
 			else
 			{
-				this.tsm_schrnak_info_fenster.Checked = false;
+				this.tsm_schrank_info_fenster.Checked = false;
 				diagnoseAdminToolStripMenuItem.Visible = false;
 			}
 			// version() also returns "Debug" when not network deployed, so such runs always show
@@ -425,13 +425,13 @@ namespace Pruefsystem
 			tsm_adapter_ut_ignor.Enabled = true;
 		}
 
-		private void tsm_schrnak_info_fenster_Click(object sender, EventArgs e)
+		private void tsm_schrank_info_fenster_Click(object sender, EventArgs e)
 		{
-			tsm_schrnak_info_fenster.Enabled = false;
+			tsm_schrank_info_fenster.Enabled = false;
 			frm_passwort frm_passwort = new frm_passwort(this, this.passwd);
 			if (frm_passwort.ShowDialog() == DialogResult.OK)
 			{
-				if (!this.tsm_schrnak_info_fenster.Checked)
+				if (!this.tsm_schrank_info_fenster.Checked)
 				{
 					this.label7.Visible = true;
 					this.lbl_Schrank.Visible = true;
@@ -446,7 +446,7 @@ namespace Pruefsystem
 			{
 				MessageBox.Show("Zugang verweigert!", "Fehler", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
-			tsm_schrnak_info_fenster.Enabled = true;
+			tsm_schrank_info_fenster.Enabled = true;
 		}
 
 		private void ignorAdapterCubeToolStripMenuItem_Click(object sender, EventArgs e)

@@ -37,7 +37,7 @@ namespace Pruefsystem
                     ablauf.pruefgruppe_Sensor() &&  //Sensor
                     ablauf.pruefgruppe_data_ohne_factory_mode(false) &&  //Datenprüfung
                     ablauf.pruefgruppe_modul_diag() && //Diagnose
-                    ablauf.pruefgruppe_Preagung("Modul Daten", false) &&
+                    ablauf.pruefgruppe_Praegung("Modul Daten", false) &&
                     ablauf.pruefgruppe_LED() &&  //LED
                     ablauf.pruefgruppe_Messwiderstand_Termperatur(false) && //Messwiderstand Temperatur
                     ablauf.pruefgruppe_Ableich_AIn_V(false) && //Abgleich Multi V
@@ -64,7 +64,7 @@ namespace Pruefsystem
                      ablauf.pruefgruppe_Sensor() &&  //Sensor
                      ablauf.pruefgruppe_data_ohne_factory_mode(false) &&  //Datenprüfung
                      ablauf.pruefgruppe_modul_diag() && //Diagnose
-                     ablauf.pruefgruppe_Preagung("Modul Daten", false) &&
+                     ablauf.pruefgruppe_Praegung("Modul Daten", false) &&
                      ablauf.pruefgruppe_LED() &&  //LED
                     ablauf.pruefgruppe_Ableich_Aout_V(false) && //Abgleich Multi V
                      ablauf.pruefgruppe_Ableich_Aout_I(false) && //Abgleich Multi I
@@ -91,15 +91,15 @@ namespace Pruefsystem
                    ablauf.pruefgruppe_data_ohne_factory_mode(false) && //Datenprüfung
                    ablauf.pruefgruppe_modul_diag() &&
                    ablauf.pruefgruppe_LED() &&
-                   ablauf.pruefgruppe_Preagung("Modul auf Multi-Mode stellen", false, true) &&
+                   ablauf.pruefgruppe_Praegung("Modul auf Multi-Mode stellen", false, true) &&
                    ablauf.pruefgruppe_Messwiderstand_Termperatur(false) //Messwiderstand Temperatur
                     )
                 {
                     // re_abgleich is read only after Prägung and its check have run, so the value
                     // they leave decides the branch. If it is true, the else branch starts a
                     // re-calibration even when both steps passed.
-                    if (ablauf.pruefgruppe_Preagung("Prägung", false) &&
-                        ablauf.pruefgruppe_Ueberprüfung_nach_preagung(false) &&
+                    if (ablauf.pruefgruppe_Praegung("Prägung", false) &&
+                        ablauf.pruefgruppe_Ueberprüfung_nach_praegung(false) &&
                         re_abgleich == false &&
                         ablauf.pruefgruppe_modul_reset() &&
                         true)
@@ -132,7 +132,7 @@ namespace Pruefsystem
                                 // A new array replaces the reference rather than editing it, so
                                 // modulType_alt still holds the original bytes for the restore.
                                 artikelgewaehlt.modul_DeviceType = new byte[] { 0x0a};//HFT Modul -> AOUT
-                                if (ablauf.pruefgruppe_Preagung("Modul Daten Re-Abgleich", false, true) &&
+                                if (ablauf.pruefgruppe_Praegung("Modul Daten Re-Abgleich", false, true) &&
                                    ablauf.pruefgruppe_Ableich_Aout_V(false) && //Abgleich Multi V
                                    ablauf.pruefgruppe_Ableich_Aout_I(false) && //Abgleich Multi I
                                    ablauf.pruefgruppe_modul_reset() &&
@@ -149,7 +149,7 @@ namespace Pruefsystem
 
                                 artikelgewaehlt.modul_DeviceType = new byte[] { 0x05 };//HFT Modul -> AIN
 
-                                if (ablauf.pruefgruppe_Preagung("Modul Daten Re-Abgleich", false, true) &&
+                                if (ablauf.pruefgruppe_Praegung("Modul Daten Re-Abgleich", false, true) &&
                                    ablauf.pruefgruppe_Ableich_AIn_V(false) && //Abgleich Multi V
                                    ablauf.pruefgruppe_Ableich_AIn_I(false) && //Abgleich Multi I
                                    ablauf.pruefgruppe_modul_reset() &&
@@ -178,7 +178,7 @@ namespace Pruefsystem
                             if (fertig_hft_in == true)
                             {
                                 pruef_alle.add_pruefergebnis("only_pruefung() \t Re-Abgleich abgeschlossen.", "1", "1", "1", true);
-                                if (ablauf.pruefgruppe_Preagung("Prägung", false) && ablauf.pruefgruppe_Ueberprüfung_nach_preagung(false) &&
+                                if (ablauf.pruefgruppe_Praegung("Prägung", false) && ablauf.pruefgruppe_Ueberprüfung_nach_praegung(false) &&
                                      ablauf.pruefgruppe_modul_reset() &&
                                     true)
                                 {
@@ -221,8 +221,8 @@ namespace Pruefsystem
                     ablauf.pruefgruppe_modul_diag() &&
                     ablauf.pruefgruppe_LED() &&
                     ablauf.pruefgruppe_Messwiderstand_Termperatur(false) && //Messwiderstand Temperatur
-                    ablauf.pruefgruppe_Preagung("Prägung", false) &&
-                    ablauf.pruefgruppe_Ueberprüfung_nach_preagung(false) &&
+                    ablauf.pruefgruppe_Praegung("Prägung", false) &&
+                    ablauf.pruefgruppe_Ueberprüfung_nach_praegung(false) &&
                     ablauf.pruefgruppe_modul_reset() &&
                     true)
                 {
@@ -257,7 +257,7 @@ namespace Pruefsystem
                 if (ablauf.pruefgruppe_Versorgung() &&  //Stromaufnahme
                      ablauf.pruefgruppe_data_ohne_factory_mode(false) &&  //Datenprüfung
                      ablauf.pruefgruppe_modul_diag() && //Diagnose
-                     ablauf.pruefgruppe_Preagung("TH Fertigungsdaten", false) &&
+                     ablauf.pruefgruppe_Praegung("TH Fertigungsdaten", false) &&
                      ablauf.pruefgruppe_Temperatur("Temperaturmessung", false) && //Temperaturmessung
                      ablauf.pruefgruppe_LED() &&  //LED
                      ablauf.pruefgruppe_Spannungsüberwachung("Spannungsdiagnose", false) && //Spannungsüberwachung
@@ -316,7 +316,7 @@ namespace Pruefsystem
                 if (ablauf.pruefgruppe_Versorgung() &&  //Stromaufnahme
                     ablauf.pruefgruppe_data_ohne_factory_mode(false) &&  //Datenprüfung
                      ablauf.pruefgruppe_modul_diag() && //Diagnose
-                     ablauf.pruefgruppe_Preagung("RTD Fertigungsdaten", false) &&
+                     ablauf.pruefgruppe_Praegung("RTD Fertigungsdaten", false) &&
                      ablauf.pruefgruppe_Temperatur("Temperaturmessung", false) && //Temperatur
                      ablauf.pruefgruppe_LED() &&  //LED
                      ablauf.pruefgruppe_Spannungsüberwachung("Spannungsdiagnose", false) && //Spannungsüberwachung

@@ -280,7 +280,7 @@ namespace Pruefsystem
         public Label lbl_Schrank;
         private ToolStripMenuItem zusatzFunktionenToolStripMenuItem;
         private ToolStripMenuItem tsm_adapter_ut_ignor;
-        private ToolStripMenuItem tsm_schrnak_info_fenster;
+        private ToolStripMenuItem tsm_schrank_info_fenster;
         private ToolStripMenuItem tsm_edit_admin_paswd;
         private ToolStripMenuItem murrDBTestToolStripMenuItem;
         private ToolStripMenuItem murrDBInfoToolStripMenuItem;

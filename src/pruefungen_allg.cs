@@ -34,13 +34,13 @@ namespace Pruefsystem
         private DateTime last_write;
 
         private frm_pruefsystem Hauptfenster;
-        private Editoren.artikel.str_artikel artikel_geweahlt;
+        private Editoren.artikel.str_artikel artikel_gewaehlt;
         private str_geraete_schrank gerate;
 
         //--------------------------------------------------------------------------
         //--> Init
         //--------------------------------------------------------------------------
-        public pruefungen_allg(frm_pruefsystem Hauptfenster, ListView lst_gruppe, ListView lst_pruefung, str_geraete_schrank gerate, bool praefix, Editoren.artikel.str_artikel artikel_geweahlt)
+        public pruefungen_allg(frm_pruefsystem Hauptfenster, ListView lst_gruppe, ListView lst_pruefung, str_geraete_schrank gerate, bool praefix, Editoren.artikel.str_artikel artikel_gewaehlt)
         {
             this.Hauptfenster = Hauptfenster;
             this.gerate = gerate;
@@ -48,7 +48,7 @@ namespace Pruefsystem
             this.lst_pruefung = lst_pruefung;
             this.lst_gruppe = lst_gruppe;
             this.praefix = praefix;
-            this.artikel_geweahlt = artikel_geweahlt;
+            this.artikel_gewaehlt = artikel_gewaehlt;
 
             lade_toleranzen();
             lade_paramter();
@@ -72,7 +72,7 @@ namespace Pruefsystem
             Hauptfenster.add_debug_log("Stelle Modultype um: \t" + modultyp.ToString());
             // Only the field is changed here. The tolerance files stay as loaded until
             // reinit_pruefung is called.
-            artikel_geweahlt.modul_type = modultyp;
+            artikel_gewaehlt.modul_type = modultyp;
         }
 
         /// <summary>
@@ -303,31 +303,31 @@ namespace Pruefsystem
             // The file pair depends on modul_type. Types 18 to 21 load no re-adjustment file, so
             // re_abgleich keeps whatever an earlier load left in it. An unknown type leaves both
             // arrays unchanged.
-            if (artikel_geweahlt.modul_type == (byte)typ.HFT_Input_AIN || (artikel_geweahlt.modul_type >= (byte)typ.FT_Input_Multi && artikel_geweahlt.modul_type <= (byte)typ.FT_Input_4_20))
+            if (artikel_gewaehlt.modul_type == (byte)typ.HFT_Input_AIN || (artikel_gewaehlt.modul_type >= (byte)typ.FT_Input_Multi && artikel_gewaehlt.modul_type <= (byte)typ.FT_Input_4_20))
             {
                 toleranzen = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_in.shsw", Encoding.Default);
                 re_abgleich = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_abgleich.shsw", Encoding.Default);
             }
-            else if (artikel_geweahlt.modul_type == (byte)typ.HFT_Output_AIN || (artikel_geweahlt.modul_type >= (byte)typ.FT_Output_Multi && artikel_geweahlt.modul_type <= (byte)typ.FT_Output_4_20))
+            else if (artikel_gewaehlt.modul_type == (byte)typ.HFT_Output_AIN || (artikel_gewaehlt.modul_type >= (byte)typ.FT_Output_Multi && artikel_gewaehlt.modul_type <= (byte)typ.FT_Output_4_20))
             {
                 toleranzen = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_out.shsw", Encoding.Default);
                 re_abgleich = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_abgleich.shsw", Encoding.Default);
             }
-            else if (artikel_geweahlt.modul_type == (byte)typ.HFT_Input_Multi_SW_Brarivik || artikel_geweahlt.modul_type == (byte)typ.HFT_Input_Multi_SW_Valdalio || artikel_geweahlt.modul_type == (byte)typ.FT_Input_Multi_SW_Brarivik || artikel_geweahlt.modul_type == (byte)typ.FT_Input_Multi_SW_Valdalio)
+            else if (artikel_gewaehlt.modul_type == (byte)typ.HFT_Input_Multi_SW_Brarivik || artikel_gewaehlt.modul_type == (byte)typ.HFT_Input_Multi_SW_Valdalio || artikel_gewaehlt.modul_type == (byte)typ.FT_Input_Multi_SW_Brarivik || artikel_gewaehlt.modul_type == (byte)typ.FT_Input_Multi_SW_Valdalio)
             {
                 toleranzen = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_in_sw.shsw", Encoding.Default);
                 re_abgleich = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_abgleich_sw.shsw", Encoding.Default);
             }
-            else if (artikel_geweahlt.modul_type == (byte)typ.HFT_Output_Multi_SW || artikel_geweahlt.modul_type == (byte)typ.FT_Output_Multi_SW_Brarivik)
+            else if (artikel_gewaehlt.modul_type == (byte)typ.HFT_Output_Multi_SW || artikel_gewaehlt.modul_type == (byte)typ.FT_Output_Multi_SW_Brarivik)
             {
                 toleranzen = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_out_sw.shsw", Encoding.Default);
                 re_abgleich = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_abgleich_sw.shsw", Encoding.Default);
             }
-            else if (artikel_geweahlt.modul_type == (byte)typ.HFT_RTD || artikel_geweahlt.modul_type == (byte)typ.FT_RTD)
+            else if (artikel_gewaehlt.modul_type == (byte)typ.HFT_RTD || artikel_gewaehlt.modul_type == (byte)typ.FT_RTD)
             {
                 toleranzen = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_rtd.shsw", Encoding.Default);
             }
-            else if (artikel_geweahlt.modul_type == (byte)typ.HFT_TH || artikel_geweahlt.modul_type == (byte)typ.FT_TH)
+            else if (artikel_gewaehlt.modul_type == (byte)typ.HFT_TH || artikel_gewaehlt.modul_type == (byte)typ.FT_TH)
             {
                 toleranzen = File.ReadAllLines(Hauptfenster.config_dir + "pruef_config_io_link_th.shsw", Encoding.Default);
             }
@@ -674,13 +674,13 @@ namespace Pruefsystem
 
             // The article's hardware revision takes precedence over the one read from the module.
             // The module value is used unchanged, with no HW stripping.
-            if (artikel_geweahlt.modul_HardwareRevision != "")
+            if (artikel_gewaehlt.modul_HardwareRevision != "")
             {
-                Hauptfenster.add_debug_log("ArtikelDaten:\t HardwareRevision: " + artikel_geweahlt.modul_HardwareRevision.Replace("HW", ""));
+                Hauptfenster.add_debug_log("ArtikelDaten:\t HardwareRevision: " + artikel_gewaehlt.modul_HardwareRevision.Replace("HW", ""));
                 String buff = "";  //--> HW11 -> 11
 
                 Hauptfenster.add_debug_log("Lösche 'HW' in HardwareRevision");
-                buff += artikel_geweahlt.modul_HardwareRevision.Replace("HW", "");
+                buff += artikel_gewaehlt.modul_HardwareRevision.Replace("HW", "");
                 Hauptfenster.add_debug_log("Lösche leerzeichen in HardwareRevision");
                 buff = buff.Trim();
 
@@ -813,25 +813,25 @@ namespace Pruefsystem
         /// </summary>
         public void schreibe_moduldaten_allg()
         {
-            Hauptfenster.add_debug_log("Schreibe VendorName 0x80 RAW: \t" + artikel_geweahlt.modul_VendorName);
-            write_moduldaten(0x80, artikel_geweahlt.modul_VendorName);
-            add_pruefergebnis("Schreibe VendorName 0x80: " + artikel_geweahlt.modul_VendorName, "", "", "ok", true);
+            Hauptfenster.add_debug_log("Schreibe VendorName 0x80 RAW: \t" + artikel_gewaehlt.modul_VendorName);
+            write_moduldaten(0x80, artikel_gewaehlt.modul_VendorName);
+            add_pruefergebnis("Schreibe VendorName 0x80: " + artikel_gewaehlt.modul_VendorName, "", "", "ok", true);
 
-            Hauptfenster.add_debug_log("Schreibe VendorText 0x81 RAW: \t" + artikel_geweahlt.modul_VendorText);
-            write_moduldaten(0x81, artikel_geweahlt.modul_VendorText);
-            add_pruefergebnis("Schreibe VendorText 0x81: " + artikel_geweahlt.modul_VendorText, "", "", "ok", true);
+            Hauptfenster.add_debug_log("Schreibe VendorText 0x81 RAW: \t" + artikel_gewaehlt.modul_VendorText);
+            write_moduldaten(0x81, artikel_gewaehlt.modul_VendorText);
+            add_pruefergebnis("Schreibe VendorText 0x81: " + artikel_gewaehlt.modul_VendorText, "", "", "ok", true);
 
-            Hauptfenster.add_debug_log("Schreibe Produktname 0x82 RAW: \t" + artikel_geweahlt.modul_ProduktName);
-            write_moduldaten(0x82, artikel_geweahlt.modul_ProduktName);
-            add_pruefergebnis("Schreibe Produktname 0x82: " + artikel_geweahlt.modul_ProduktName, "", "", "ok", true);
+            Hauptfenster.add_debug_log("Schreibe Produktname 0x82 RAW: \t" + artikel_gewaehlt.modul_ProduktName);
+            write_moduldaten(0x82, artikel_gewaehlt.modul_ProduktName);
+            add_pruefergebnis("Schreibe Produktname 0x82: " + artikel_gewaehlt.modul_ProduktName, "", "", "ok", true);
 
-            Hauptfenster.add_debug_log("Schreibe ProduktID 0x83 RAW: \t" + artikel_geweahlt.modul_ProduktID);
-            write_moduldaten(0x83, artikel_geweahlt.modul_ProduktID);
-            add_pruefergebnis("Schreibe ProduktID 0x83: " + artikel_geweahlt.modul_ProduktID, "", "", "ok", true);
+            Hauptfenster.add_debug_log("Schreibe ProduktID 0x83 RAW: \t" + artikel_gewaehlt.modul_ProduktID);
+            write_moduldaten(0x83, artikel_gewaehlt.modul_ProduktID);
+            add_pruefergebnis("Schreibe ProduktID 0x83: " + artikel_gewaehlt.modul_ProduktID, "", "", "ok", true);
 
-            Hauptfenster.add_debug_log("Schreibe ProduktText 0x84 RAW: \t" + artikel_geweahlt.modul_ProduktText);
-            write_moduldaten(0x84, artikel_geweahlt.modul_ProduktText);
-            add_pruefergebnis("Schreibe ProduktText 0x84: " + artikel_geweahlt.modul_ProduktText, "", "", "ok", true);
+            Hauptfenster.add_debug_log("Schreibe ProduktText 0x84 RAW: \t" + artikel_gewaehlt.modul_ProduktText);
+            write_moduldaten(0x84, artikel_gewaehlt.modul_ProduktText);
+            add_pruefergebnis("Schreibe ProduktText 0x84: " + artikel_gewaehlt.modul_ProduktText, "", "", "ok", true);
 
             Hauptfenster.add_debug_log("Schreibe SerialNumber 0x85 RAW: \t" + Hauptfenster.modul_Serial);
             write_moduldaten(0x85, Hauptfenster.modul_Serial);
@@ -839,11 +839,11 @@ namespace Pruefsystem
 
             // The hardware revision is only written when the article defines one. Otherwise the
             // module keeps its own, which also goes into the production code.
-            if (artikel_geweahlt.modul_HardwareRevision != "")
+            if (artikel_gewaehlt.modul_HardwareRevision != "")
             {
-                Hauptfenster.add_debug_log("Schreibe HardwareRevision 0x86 RAW: \t" + artikel_geweahlt.modul_HardwareRevision);
-                write_moduldaten(0x86, artikel_geweahlt.modul_HardwareRevision);
-                add_pruefergebnis("Schreibe HardwareRevision 0x86: " + artikel_geweahlt.modul_HardwareRevision, "", "", "ok", true);
+                Hauptfenster.add_debug_log("Schreibe HardwareRevision 0x86 RAW: \t" + artikel_gewaehlt.modul_HardwareRevision);
+                write_moduldaten(0x86, artikel_gewaehlt.modul_HardwareRevision);
+                add_pruefergebnis("Schreibe HardwareRevision 0x86: " + artikel_gewaehlt.modul_HardwareRevision, "", "", "ok", true);
             }
 
             // The production code is built right before writing and stored on the main form, so it
@@ -853,9 +853,9 @@ namespace Pruefsystem
             write_moduldaten(0x87, Hauptfenster.modul_MEProductionCode);
             add_pruefergebnis("Schreibe MEProductionCode 0x87: " + Hauptfenster.modul_MEProductionCode, "", "", "ok", true);
 
-            Hauptfenster.add_debug_log("schreibe deviceid 0x88: \t" + BitConverter.ToString(artikel_geweahlt.modul_DeviceID));
-            write_io_link(0x88, 0, artikel_geweahlt.modul_DeviceID);
-            add_pruefergebnis("Schreibe DeviceId 0x88: " + BitConverter.ToString(artikel_geweahlt.modul_DeviceID), "", "", "ok", true);
+            Hauptfenster.add_debug_log("schreibe deviceid 0x88: \t" + BitConverter.ToString(artikel_gewaehlt.modul_DeviceID));
+            write_io_link(0x88, 0, artikel_gewaehlt.modul_DeviceID);
+            add_pruefergebnis("Schreibe DeviceId 0x88: " + BitConverter.ToString(artikel_gewaehlt.modul_DeviceID), "", "", "ok", true);
 
             Hauptfenster.add_debug_log("Schreibe MESerialNumber 0x89: \t" + Hauptfenster.modul_ME_Serial);
             // The ME serial number is written raw as ASCII, with no field length check, unlike the
@@ -864,11 +864,11 @@ namespace Pruefsystem
             write_io_link(0x89, 0, buff);
             add_pruefergebnis("Schreibe MESerialNumber 0x89: " + Hauptfenster.modul_ME_Serial, "", "", "ok", true);
 
-            if (artikel_geweahlt.modul_wrt_VendorID)
+            if (artikel_gewaehlt.modul_wrt_VendorID)
             {
-                Hauptfenster.add_debug_log("Schreibe VendorID 0x8A: \t" + BitConverter.ToString(artikel_geweahlt.modul_VendorID));
-                write_io_link(0x8A, 0, artikel_geweahlt.modul_VendorID);
-                add_pruefergebnis("Schreibe VendorID 0x8A: " + BitConverter.ToString(artikel_geweahlt.modul_VendorID), "", "", "ok", true);
+                Hauptfenster.add_debug_log("Schreibe VendorID 0x8A: \t" + BitConverter.ToString(artikel_gewaehlt.modul_VendorID));
+                write_io_link(0x8A, 0, artikel_gewaehlt.modul_VendorID);
+                add_pruefergebnis("Schreibe VendorID 0x8A: " + BitConverter.ToString(artikel_gewaehlt.modul_VendorID), "", "", "ok", true);
             }
             else
             {
@@ -876,20 +876,20 @@ namespace Pruefsystem
                 Hauptfenster.add_debug_log("ÜBERSPRINGE Schreibe VendorID 0x8A");
             }
 
-            Hauptfenster.add_debug_log("Schreibe DeviceType 0x68: \t" + BitConverter.ToString(artikel_geweahlt.modul_DeviceType));
-            write_io_link(0x68, 0, artikel_geweahlt.modul_DeviceType);
-            add_pruefergebnis("Schreibe DeviceType 0x68: " + BitConverter.ToString(artikel_geweahlt.modul_DeviceType), "", "", "ok", true);
+            Hauptfenster.add_debug_log("Schreibe DeviceType 0x68: \t" + BitConverter.ToString(artikel_gewaehlt.modul_DeviceType));
+            write_io_link(0x68, 0, artikel_gewaehlt.modul_DeviceType);
+            add_pruefergebnis("Schreibe DeviceType 0x68: " + BitConverter.ToString(artikel_gewaehlt.modul_DeviceType), "", "", "ok", true);
 
             //--> Schreibe modul Specivicitaion tag 0x18
-            if (artikel_geweahlt.modul_SpecificTag != "")
+            if (artikel_gewaehlt.modul_SpecificTag != "")
             {
-                Hauptfenster.add_debug_log("Schreibe modul_SpecificTag RAW: \t" + artikel_geweahlt.modul_SpecificTag);
-                write_moduldaten(0x18, artikel_geweahlt.modul_SpecificTag);     //--> INDEX 24(dez) = 18(hex) Specificitions Tag
-                add_pruefergebnis("Schreibe modul_SpecificTag 0x18: " + artikel_geweahlt.modul_SpecificTag, "", "", "ok", true);
+                Hauptfenster.add_debug_log("Schreibe modul_SpecificTag RAW: \t" + artikel_gewaehlt.modul_SpecificTag);
+                write_moduldaten(0x18, artikel_gewaehlt.modul_SpecificTag);     //--> INDEX 24(dez) = 18(hex) Specificitions Tag
+                add_pruefergebnis("Schreibe modul_SpecificTag 0x18: " + artikel_gewaehlt.modul_SpecificTag, "", "", "ok", true);
             }
 
             //--> Schreibe Offset und Gain Abgleich
-            if (artikel_geweahlt.modul_type == (byte)typ.HFT_TH || artikel_geweahlt.modul_type == (byte)typ.FT_TH) //--> TH-3 RM und New GEN
+            if (artikel_gewaehlt.modul_type == (byte)typ.HFT_TH || artikel_gewaehlt.modul_type == (byte)typ.FT_TH) //--> TH-3 RM und New GEN
             {
                 //--> einfache Abgleichswerte ins Gerät schreiben, IST 0, soll 100%
                 byte[] OffsAdjs_TH = new byte[6];
@@ -903,7 +903,7 @@ namespace Pruefsystem
                 add_pruefergebnis("Schreibe GainAdjustValue_TH 0x66: " + BitConverter.ToString(GainAdjs_TH), "", "", "ok", true);
             }
 
-            if (artikel_geweahlt.modul_type == (byte)typ.HFT_RTD || artikel_geweahlt.modul_type == (byte)typ.FT_RTD) //--> RTD -3 RM und New Gen
+            if (artikel_gewaehlt.modul_type == (byte)typ.HFT_RTD || artikel_gewaehlt.modul_type == (byte)typ.FT_RTD) //--> RTD -3 RM und New Gen
             {
                 //--> einfache Abgleichswerte ins Gerät schreiben, IST 0, soll 100%
                 byte[] OffsAdjs_RTD = new byte[12];
@@ -933,7 +933,7 @@ namespace Pruefsystem
         {
             Hauptfenster.add_debug_log("Start");
 
-            if (artikel_geweahlt.modul_SpecificTag != "")
+            if (artikel_gewaehlt.modul_SpecificTag != "")
             {
                 try
                 {
@@ -948,9 +948,9 @@ namespace Pruefsystem
                         factorymode_close();
 
                     //--> Schreibe modul Specivicitaion tag 0x18
-                    Hauptfenster.add_debug_log("Schreibe modul_SpecificTag RAW: \t" + artikel_geweahlt.modul_SpecificTag);
-                    write_moduldaten(0x18, artikel_geweahlt.modul_SpecificTag);
-                    add_pruefergebnis("Schreibe modul_SpecificTag 0x18: \t" + artikel_geweahlt.modul_SpecificTag, "", "", "ok", true);
+                    Hauptfenster.add_debug_log("Schreibe modul_SpecificTag RAW: \t" + artikel_gewaehlt.modul_SpecificTag);
+                    write_moduldaten(0x18, artikel_gewaehlt.modul_SpecificTag);
+                    add_pruefergebnis("Schreibe modul_SpecificTag 0x18: \t" + artikel_gewaehlt.modul_SpecificTag, "", "", "ok", true);
 
                     if (fm)
                         factorymode_open();
@@ -960,7 +960,7 @@ namespace Pruefsystem
                 }
                 catch (Exception error)
                 {
-                    add_pruefergebnis("Schreibe modul_SpecificTag 0x18: \t" + artikel_geweahlt.modul_SpecificTag, "", "", "fail", false);
+                    add_pruefergebnis("Schreibe modul_SpecificTag 0x18: \t" + artikel_gewaehlt.modul_SpecificTag, "", "", "fail", false);
                     Hauptfenster.add_debug_log("Fehler: \t" + error.Message.ToString());
                     return false;
                 }
