@@ -2142,7 +2142,6 @@ private void set_power_master_ground(int y1,bool set)
                 // longer one.
                 byte[] rcv_bruch = new byte[2];
                 gerate.dev_IOlink.ReadDeviceData(0x45, 0, ref rcv_bruch);
-                string hex_string = BitConverter.ToString(rcv_bruch, 0);
                 Hauptfenster.add_debug_log("Lese Daten von 0x45:  " + BitConverter.ToString(rcv_bruch, 0));
                 int value = BitConverter.ToInt32(rcv_bruch, 0);
                 // Bit 5 of byte 3 is read as the low-voltage flag and bit 4 as the high-voltage

@@ -1018,7 +1018,6 @@ namespace Pruefsystem
         /// </summary>
         private int read_main_adc_raw_value()
         {
-            byte[] input = new byte[0];
             Hauptfenster.add_debug_log("Lese read_main_adc_raw_value");
             byte[] input2 = new byte[4];
             gerate.dev_IOlink.ReadDeviceData(0x93, 1, ref input2);
@@ -2124,7 +2123,6 @@ namespace Pruefsystem
                 byte[] daten = new byte[2];
                 gerate.dev_IOlink.ReadDeviceData(0x45, 0, ref daten);
 
-                string s2 =  BitConverter.ToString(daten, 0);
                 Hauptfenster.add_debug_log("Lese Daten von 0x45:  "+BitConverter.ToString(daten, 0));
               
                 int value = BitConverter.ToInt32(daten, 0);

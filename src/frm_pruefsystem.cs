@@ -636,8 +636,7 @@ namespace Pruefsystem
             //Prüft ob die IP gültig ist
             string pattern = @"\b(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\b";
             // Falls gültig returniere True, sonst False
-            bool test = Regex.IsMatch(adresse, pattern);
-            return test;
+            return Regex.IsMatch(adresse, pattern);
         }
 
         /// <summary>
