@@ -786,14 +786,14 @@ namespace Pruefsystem
                 if (TSM_IgnorLED.Checked == true || TSM_manuelLED.Checked == true) add_debug_log("LED Runtime Ignorieren");
                 // The LED row counts as connected when either LED override menu item is checked,
                 // even if there is no socket connection.
-                if ((EyeVison_prozess_läuft & hwd_schrank_geraete.dev_led.eyeVision_connect()) || TSM_IgnorLED.Checked == true || TSM_manuelLED.Checked == true)
+                if ((EyeVision_prozess_läuft & hwd_schrank_geraete.dev_led.eyeVision_connect()) || TSM_IgnorLED.Checked == true || TSM_manuelLED.Checked == true)
                     device_status.Items.Add("Verbindung hergestellt");
                 else
                     device_status.Items.Add("Runtime: " + proc_eyevision.Responding + " Socket: Fehler");
             }
             catch
             {
-                device_status.Items.Add("Runtime: " + EyeVison_prozess_läuft + " Socket: Fehler");
+                device_status.Items.Add("Runtime: " + EyeVision_prozess_läuft + " Socket: Fehler");
 
             }
 

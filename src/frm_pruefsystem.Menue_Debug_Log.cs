@@ -138,9 +138,9 @@ namespace Pruefsystem
 			this.TSM_pruef_hold.Enabled = true;
 		}
 
-		private void TMS_allconfig_Click(object sender, EventArgs e)
+		private void TSM_allconfig_Click(object sender, EventArgs e)
 		{
-			this.TMS_allconfig.Enabled = false;
+			this.TSM_allconfig.Enabled = false;
 			frm_passwort passwdfrm = new frm_passwort(this, this.passwd);
 			if (passwdfrm.ShowDialog() == DialogResult.OK)
 			{
@@ -155,7 +155,7 @@ namespace Pruefsystem
 				MessageBox.Show("Zugang verweigert!", "Fehler", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
 
-			this.TMS_allconfig.Enabled = true;
+			this.TSM_allconfig.Enabled = true;
 		}
 
 		private void TSM_info_Click(object sender, EventArgs e)

@@ -206,7 +206,7 @@ namespace Pruefsystem
 
         private string evtPfad = @"C:\Program Files\EVT\EyeVision_V3_2_018\bin\Runtime.exe";
         private Process proc_eyevision;
-        private bool EyeVison_prozess_läuft = false;
+        private bool EyeVision_prozess_läuft = false;
 
         public bool autoprf_aktiv = false;
 
@@ -261,7 +261,7 @@ namespace Pruefsystem
         private Label lbl_ignore;
         private System.Windows.Forms.Timer trm_device;
         private ToolStripMenuItem TSM_info;
-        private ToolStripMenuItem TMS_allconfig;
+        private ToolStripMenuItem TSM_allconfig;
         private ToolStripMenuItem TSM_pruef_hold;
         private ToolStripMenuItem tsm_beiFehlerPrüfungFortsetzen;
         private Label lbl_einzel_schritt;
@@ -381,7 +381,7 @@ namespace Pruefsystem
                 // A false result opens the matching editor so the operator can supply the missing
                 // configuration before initialisation continues.
                 if (!lade_config_algemein())
-                    TMS_allconfig_Click(sender, e);
+                    TSM_allconfig_Click(sender, e);
                 add_debug_log("Start Version: \t" + version());
 
                 add_debug_log("Lade Konfig");
@@ -554,7 +554,7 @@ namespace Pruefsystem
                 {
                     add_debug_log("Suche EyeVision Prozess Runtime");
                     if (proc.ProcessName == "Runtime") {
-                        EyeVison_prozess_läuft = true;
+                        EyeVision_prozess_läuft = true;
                         add_debug_log("Gefunden, Runtime läuft");
                     }
                 }
@@ -564,7 +564,7 @@ namespace Pruefsystem
                 // The runtime is started only when no matching process was found and the
                 // executable exists at evtPfad; a missing file only shows a message and device
                 // setup still continues.
-                if (!EyeVison_prozess_läuft) {
+                if (!EyeVision_prozess_läuft) {
                     add_debug_log("EyeVision Prozess Runtime starten");
                     if (File.Exists(evtPfad))
                     {
@@ -588,7 +588,7 @@ namespace Pruefsystem
                             Application.DoEvents();
                             Thread.Sleep(10);
                             if (proc.ProcessName == "Runtime") {
-                                EyeVison_prozess_läuft = true;
+                                EyeVision_prozess_läuft = true;
                                 add_debug_log("Prüfe Runtime: Runtime läuft");
                             }
                         }

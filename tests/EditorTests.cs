@@ -50,7 +50,7 @@ namespace Pruefsystem.Tests
                     Zelle(f, "Schichtfuehrer_Passwort", 1, "neu");
                     return Dialoge.Ausfuellen(f, "Speichern");
                 });
-                Menue(st, "TMS_allconfig_Click", d);
+                Menue(st, "TSM_allconfig_Click", d);
                 Assert.True(d.Enthaelt("Schichtfuehrer_Serial_Retry muss eine ganze Zahl sein"));
                 Assert.False(st.frm.mengen_eingabe);
                 Assert.Equal(4, st.frm.Schichtfuehrer_serial_retry);
@@ -190,7 +190,7 @@ namespace Pruefsystem.Tests
                     Zelle(f, "HFT_AIN_RDT", 1, "1006000;1006009");
                     return Dialoge.Ausfuellen(f, "Speichern");
                 });
-                Menue(st, "TMS_allconfig_Click", d);
+                Menue(st, "TSM_allconfig_Click", d);
                 string fehler = "";
                 Ui.Run(() => fehler = new frm_erfassung(st.frm, 27, 27).uebernehmen("1006009", "A1", "1"));
                 Assert.Null(fehler);
